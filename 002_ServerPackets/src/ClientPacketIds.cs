@@ -1,0 +1,257 @@
+/// <summary>
+/// Ids are assigned by position from ClientVersion = 0, so Disconnect = 1, KeepAlive = 2 and Login
+/// = 5. Inserting or removing a member renumbers every later id, so server and client must be built
+/// from the same list.
+/// </summary>
+public enum ClientPacketIds : short
+{
+    ClientVersion,
+    Disconnect,
+    KeepAlive,
+    NewAccount,
+    ChangePassword,
+    Login,
+    NewCharacter,
+    DeleteCharacter,
+    StartGame,
+    LogOut,
+    Turn,
+    Walk,
+    Run,
+    Action,
+    Chat,
+    MoveItem,
+    StoreItem,
+    TakeBackItem,
+    MergeItem,
+    EquipItem,
+    RemoveItem,
+    RemoveSlotItem,
+    SplitItem,
+    AttemptStoreItem,
+    AttemptWithdrawItem,
+    UseItem,
+    DropItem,
+    DepositRefineItem,
+    RetrieveRefineItem,
+    RefineCancel,
+    RefineItem,
+    CheckRefine,
+    ReplaceWedRing,
+    DepositTradeItem,
+    RetrieveTradeItem,
+    DropGold,
+    PickUp,
+    RequestMapInfo,
+    TeleportToNPC,
+    SearchMap,
+    NobilityGold,
+    Inspect,
+    Observe,
+    ChangeAMode,
+    ChangePMode,
+    ChangeTrade,
+    Attack,
+    RangeAttack,
+    Harvest,
+    CallNPC,
+    OpenChest,
+    BuyItem,
+    SellItem,
+    CraftItem,
+    RepairItem,
+    RevealItem,
+    RollGrade,
+    BuyItemBack,
+    SRepairItem,
+    ConfirmRepairAll,
+    SpendAbilityPoint,
+    MagicKey,
+    Magic,
+    SwitchGroup,
+    AddMember,
+    DellMember,
+    GroupInvite,
+    RequestLFMList,
+    RequestLFMMapList,
+    RequestNearbyPlayers,
+    CreateLFMListing,
+    UpdateLFMListing,
+    DelistLFM,
+    ApplyToGroup,
+    LFMDeclineApplicant,
+    TownRevive,
+    SpellToggle,
+    ConsignItem,
+    MarketSearch,
+    MarketRefresh,
+    MarketSort,
+    MarketPage,
+    MarketBuy,
+    MarketGetBack,
+    RequestUserName,
+    RequestChatItem,
+    RequestAlliance,
+    AllianceInvite,
+    AllianceDelete,
+    EditGuildMember,
+    EditGuildNotice,
+    GuildInvite,
+    GuildNameReturn,
+    RequestGuildInfo,
+    GuildStorageGoldChange,
+    GuildStorageItemChange,
+    GuildWarReturn,
+    MarriageRequest,
+    MarriageReply,
+    ChangeMarriage,
+    DivorceRequest,
+    DivorceReply,
+    AddMentor,
+    MentorReply,
+    AllowMentor,
+    CancelMentor,
+    TradeRequest,
+    TradeReply,
+    TradeGold,
+    TradeConfirm,
+    TradeCancel,
+    EquipSlotItem,
+    FishingCast,
+    FishingChangeAutocast,
+    AcceptQuest,
+    FinishQuest,
+    AbandonQuest,
+    ShareQuest,
+    AcceptReincarnation,
+    CancelReincarnation,
+    CombineItem,
+    SetConcentration,
+    AwakeningNeedMaterials,
+    AwakeningLockedItem,
+    Awakening,
+    DisassembleItem,
+    DowngradeAwakening,
+    ResetAddedItem,
+    CollectCardReward,
+    RequestAchievementInfos,
+    AchievementClaim,
+    RequestCodexInfos,
+    DepositCodexItem,
+    CodexClaim,
+    AutoFillCodex,
+    AutoFillCodexResponse,
+    RequestSeasonPassInfo,
+    SeasonPassClaim,
+    SortInventory,
+    SaveAutoOptions,
+    ToggleAutoPlay,
+    ToggleAutoCast,
+    LockItem,
+    SendMail,
+    ReadMail,
+    CollectParcel,
+    DeleteMail,
+    LockMail,
+    MailLockedItem,
+    MailCost,
+    UpdateIntelligentCreature,
+    IntelligentCreaturePickup,
+    EquipWardrobe,
+    AddFriend,
+    RemoveFriend,
+    RefreshFriends,
+    AddMemo,
+    GuildBuffUpdate,
+    NPCConfirmInput,
+    GameshopBuy,
+    ReportIssue,
+    GetRanking,
+    GetCardRanking,
+    GetAchievementRanking,
+    GetStatisticRanking,
+    GetNobilityRanking,
+    Opendoor,
+    MapTeleport,
+    AdjustGuildTax,
+    MarketGetAllSold,
+    RequestGuildWar,
+    RequestBonusGuildLevelUpgrade,
+    RequestExpandGuildSotrage,
+    RequestSabukWar,
+    CheatReport,
+    TimeCheck,
+    MoveCraftItemToInven,
+    TakeBackCraftItem,
+    RetrieveTradeCraftItem,
+    DropCraftItem,
+    GuildTerritoryPage,
+    PurchaseGuildTerritory,
+    RequestMapStats,
+    ToggleMapFavorite,
+    ResetSessionStats,
+    UseSpecialSkill,
+    MapEventProgress,  // Get timed event progress
+    
+    // Lotto Lottery System
+    OpenLottoDialog,   // Request current lotto status
+    BuyLottoTicket,    // Purchase a lotto ticket
+    ClaimLottoPrize,   // Claim winnings for a ticket
+    ClearLottoTickets, // Clear expired/unclaimable tickets
+    
+    // Bingo Lottery System
+    OpenBingoDialog,   // Request current bingo status
+    BuyBingoTickets,   // Purchase bingo tickets
+    ClaimBingoPrize,   // Claim winnings for a line
+    ClearBingoTickets,  // Clear expired tickets
+    ToggleBingoAutoMark, // Toggle auto-mark for a ticket
+    
+    // Roulette Betting System
+    OpenRouletteDialog,  // Open dialog and get draw status
+    PlaceRouletteBet,    // Place a bet on a specific number
+    RemoveRouletteBet,   // Remove a bet from a specific number
+    ClearRouletteBets,   // Clear all current bets
+    RepeatRouletteBets,  // Re-place previously ended draw bets
+    RouletteSpinComplete, // Signal client wheel animation finished
+
+    /// <summary>
+    /// LFMAcceptApplicant sits after the roulette block rather than beside the other LFM ids.
+    /// Moving it there would shift every id in between.
+    /// </summary>
+    LFMAcceptApplicant,
+
+    ClearLFMMeetingPoint,
+
+    CancelGroupApplication,
+
+    LootRollVote,
+    RequestGroupRunHistory,
+    RequestLiveGroupRollRankings,
+    RequestGroupLeaderVote,
+    SubmitGroupPeerRating,
+    RequestMyGroupPeerRatings,
+
+    /// <summary>
+    /// RemoveAbilityPoint is separate from SpendAbilityPoint for the same reason: relocating it
+    /// renumbers the ids it passes.
+    /// </summary>
+    RemoveAbilityPoint,
+    SaveParagon,
+    ResetParagonTab,
+
+    OpenPityDropDialog,
+
+    OpenUltimateTalentDialog,
+    SaveUltimateTalents,
+    SwitchUltimatePath,
+    SetUltimatePulseColour,
+    RequestUltimatePreview,
+    UnlockUltimateTier,
+    ActivateUltimatePath,
+
+    /// <summary>
+    /// Append new ids after the last member so that existing ids keep their values.
+    /// </summary>
+    ChangeChatBubbleColour,
+    ChangeChatBubbleAvatar
+}

@@ -1,0 +1,56 @@
+using System;
+
+[Flags]
+public enum LevelEffects : byte
+{
+    /// <summary>
+    /// Values are sequential: Mist = 1, RedDragon = 2, BlueDragon = 3, and AuraN = N + 3, so Aura42
+    /// = 45.
+    /// </summary>
+    None,
+    Mist,
+    RedDragon,
+    BlueDragon,
+    Aura1,
+    Aura2,
+    Aura3,
+    Aura4,
+    Aura5,
+    Aura6,
+    Aura7,
+    Aura8,
+    Aura9,
+    Aura10,
+    Aura11,
+    Aura12,
+    Aura13,
+    Aura14,
+    Aura15,
+    Aura16,
+    Aura17,
+    Aura18,
+    Aura19,
+    Aura20,
+    Aura21,
+    Aura22,
+    Aura23,
+    Aura24,
+    Aura25,
+    Aura26,
+    Aura27,
+    Aura28,
+    Aura29,
+    Aura30,
+    Aura31,
+    Aura32,
+    Aura33,
+    Aura34,
+    Aura35,
+    Aura36,
+    Aura37,
+    Aura38,
+    Aura39,
+    Aura40,
+    Aura41,
+    Aura42,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Normal = 0 through Night = 4.
+/// </summary>
+public enum LightSetting : byte
+{
+    Normal, Dawn, Day, Evening, Night
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Hunt = 0 is the default event type.
+/// </summary>
+public enum MapEventType : byte
+{
+    Hunt,
+    Survive,
+    Wave,
+    Boss,
+    Damage,
+    Protection
+}
