@@ -18,9 +18,9 @@ namespace ServerPackets
         protected override void ReadPacket(BinaryReader reader)
         {
             RollId = reader.ReadInt32();
-            // The item is read between RollId and DroppedBy, so the number of bytes it consumes
-            // fixes where DroppedBy starts.
-            Item = new UserItem(reader, int.MaxValue, int.MaxValue);
+            // The item sits between RollId and DroppedBy behind a flag that says whether there is one,
+            // so the number of bytes it consumes fixes where DroppedBy starts.
+            Item = reader.ReadBoolean() ? new UserItem(reader, int.MaxValue, int.MaxValue) : null;
             DroppedBy = reader.ReadString();
             SecondsTotal = reader.ReadInt32();
         }
@@ -28,6 +28,7 @@ namespace ServerPackets
         protected override void WritePacket(BinaryWriter writer)
         {
             writer.Write(RollId);
+            writer.Write(Item != null);
             Item?.Save(writer);
             writer.Write(DroppedBy ?? "");
             writer.Write(SecondsTotal);

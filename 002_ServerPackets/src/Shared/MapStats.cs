@@ -454,7 +454,7 @@ namespace Shared
                 var parts = MapName.Split('_');
                 if (parts.Length > 1)
                 {
-                    var floor = parts[^1];
+                    var floor = parts[parts.Length - 1];
                     if (floor == "KR")
                         return "King Room";
                     if (floor.EndsWith("F"))
@@ -476,7 +476,7 @@ namespace Shared
                 var parts = MapName.Split('_');
                 if (parts.Length > 1)
                 {
-                    var floor = parts[^1];
+                    var floor = parts[parts.Length - 1];
                     if (floor == "KR")
                         return 999;
                     // Only parts that parse as integers once their F characters are removed count
@@ -644,7 +644,7 @@ namespace Shared
                     IsFavorite = reader.ReadBoolean();
 
                     // Second break point. Streams that end after the favourite flag fall back to
-                    // the legacy handler, which reads a single death count.
+                    // the legacy handler, which keeps the single death count read first.
                     try
                     {
                         DeathsFromMonsters = reader.ReadInt32();
@@ -925,21 +925,11 @@ namespace Shared
                     }
                     catch (EndOfStreamException)
                     {
-                        // Fallback for the shortest stream that still has a favourite flag. It
-                        // reads one Int32 as a combined death count and books it entirely as
-                        // monster deaths. If that read also fails, both death counters become
-                        // zero.
-                        try
-                        {
-                            var legacyDeaths = reader.ReadInt32();
-                            DeathsFromMonsters = legacyDeaths;
-                            DeathsFromPlayers = 0;
-                        }
-                        catch
-                        {
-                            DeathsFromMonsters = 0;
-                            DeathsFromPlayers = 0;
-                        }
+                        // Fallback for the shortest stream that still has a favourite flag. Its one
+                        // Int32, a combined death count, was read above as DeathsFromMonsters (which
+                        // stays zero when the stream ends before it), so it is booked entirely as
+                        // monster deaths.
+                        DeathsFromPlayers = 0;
 
                         DamageDealt = 0;
                         DamageTaken = 0;

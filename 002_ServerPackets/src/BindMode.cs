@@ -1,0 +1,6 @@
+[System.Flags]
+public enum BindMode : short
+{
+    None = 0,
+    DontSell = 1
+}

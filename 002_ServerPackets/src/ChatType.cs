@@ -1,0 +1,6 @@
+public enum ChatType : byte
+{
+    Normal,
+    System,
+    Hint
+}

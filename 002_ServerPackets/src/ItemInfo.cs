@@ -1,0 +1,25 @@
+/// <summary>
+/// The data of one kind of item. The reader constructor reads exactly what Save writes.
+/// </summary>
+public class ItemInfo
+{
+    public int Index;
+    public ItemType Type;
+    public byte Effect;
+
+    public ItemInfo() { }
+
+    public ItemInfo(BinaryReader reader, int version = int.MaxValue, int customVersion = int.MaxValue, bool client = true)
+    {
+        Index = reader.ReadInt32();
+        Type = (ItemType)reader.ReadByte();
+        Effect = reader.ReadByte();
+    }
+
+    public void Save(BinaryWriter writer)
+    {
+        writer.Write(Index);
+        writer.Write((byte)Type);
+        writer.Write(Effect);
+    }
+}

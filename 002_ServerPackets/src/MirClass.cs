@@ -1,0 +1,8 @@
+public enum MirClass : byte
+{
+    Warrior,
+    Wizard,
+    Taoist,
+    Assassin,
+    Archer
+}

@@ -1,0 +1,5 @@
+public enum MirGender : byte
+{
+    Male,
+    Female
+}

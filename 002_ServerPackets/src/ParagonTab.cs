@@ -1,0 +1,7 @@
+public enum ParagonTab : byte
+{
+    Discipline,
+    Elements,
+    Endurance,
+    Technique
+}

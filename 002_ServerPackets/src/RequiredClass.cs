@@ -1,0 +1,4 @@
+public enum RequiredClass : byte
+{
+    None
+}

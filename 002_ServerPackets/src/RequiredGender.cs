@@ -1,0 +1,6 @@
+[System.Flags]
+public enum RequiredGender : byte
+{
+    Male = 1,
+    Female = 2
+}
