@@ -218,7 +218,7 @@ namespace Client.MirUtils
                 if (string.IsNullOrEmpty(targetLang)) return text;
 
                 // The text goes percent-escaped into the query string.
-                string url = $"https://translate.googleapis.com/translate_a/single?client=gtx&sl={sourceLanguage}&tl={targetLang}&dt=t&q={Uri.EscapeDataString(text)}";
+                string url = $"{Settings.TranslationUrl}translate_a/single?client=gtx&sl={sourceLanguage}&tl={targetLang}&dt=t&q={Uri.EscapeDataString(text)}";
 
                 using (var client = new System.Net.Http.HttpClient())
                 {
@@ -373,7 +373,7 @@ namespace Client.MirUtils
                             
                             // A result equal to the source, or one containing the source in any
                             // case, counts as no translation.
-                            if (!string.IsNullOrWhiteSpace(result) && result != text && !result.Contains(text, StringComparison.OrdinalIgnoreCase))
+                            if (!string.IsNullOrWhiteSpace(result) && result != text && result.IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0)
                             {
                                 // Verify the translation contains actual readable text
                                 // If it contains accented characters, it's likely valid

@@ -61,7 +61,8 @@ namespace Client.MirScenes.Dialogs
             // arrives rather than when the server started it.
             EndTime = CMain.Time + time;
             ChestID = chestID;
-            Percent = 100f;
+            // Percent is a share from 0 to 1, so a new countdown starts with a full bar.
+            Percent = 1f;
 
             Show();
         }
@@ -75,8 +76,8 @@ namespace Client.MirScenes.Dialogs
             // Show time above 5000 gives a value over 1 and a bar wider than the image.
             Percent = remainingTime / 5000F;
 
-            // TimeSpan.Seconds is only the seconds component, so 65000 ms would read as 5 seconds.
-            RemainingTimeLabel.Text = $"Opening Chest...\n \n({(TimeSpan.FromMilliseconds(remainingTime).Seconds)} seconds)";
+            // Whole seconds left, minutes included, so 65000 ms reads as 65 seconds.
+            RemainingTimeLabel.Text = $"Opening Chest...\n \n({(int)TimeSpan.FromMilliseconds(remainingTime).TotalSeconds} seconds)";
 
             Redraw();
         }
