@@ -37,6 +37,7 @@ namespace Client
             MouseDown += (o, e) => MirScene.ActiveScene?.OnMouseDown(e);
             MouseUp += (o, e) => MirScene.ActiveScene?.OnMouseUp(e);
             MouseClick += (o, e) => MirScene.ActiveScene?.OnMouseClick(e);
+            MouseDoubleClick += (o, e) => MirScene.ActiveScene?.OnMouseDoubleClick(e);
             MouseWheel += (o, e) => MirScene.ActiveScene?.OnMouseWheel(e);
             KeyDown += (o, e) => { UpdateKeys(e); MirScene.ActiveScene?.OnKeyDown(e); };
             KeyUp += (o, e) => { UpdateKeys(e); MirScene.ActiveScene?.OnKeyUp(e); };

@@ -103,7 +103,7 @@ namespace Client.MirControls
         /// <summary>
         /// Show the display immediately
         /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Visible) return;            
             Visible = true;
@@ -111,7 +111,7 @@ namespace Client.MirControls
         /// <summary>
         /// Hide the display immediately
         /// </summary>
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;            
             Visible = false;

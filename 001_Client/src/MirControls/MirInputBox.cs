@@ -29,26 +29,9 @@ namespace Client.MirControls
             new MirLabel { Parent = this, Location = new Point(10, 10), Size = new Size(340, 40), Text = prompt, DrawFormat = TextFormatFlags.WordBreak, NotControl = true };
             InputTextBox = new MirTextBox { Parent = this, Location = new Point(10, 60), Size = new Size(340, 18), Border = true, BorderColour = Color.Gray };
 
-            OKButton = CreateButton("OK", new Point(90, 96));
-            CancelButton = CreateButton("Cancel", new Point(190, 96));
+            OKButton = MirMessageBox.CreateButton(this, "OK", new Point(90, 96));
+            CancelButton = MirMessageBox.CreateButton(this, "Cancel", new Point(190, 96));
             CancelButton.Click += (o, e) => Dispose();
-        }
-
-        private MirButton CreateButton(string text, Point location)
-        {
-            return new MirButton
-            {
-                Parent = this,
-                Location = location,
-                Size = new Size(80, 24),
-                Text = text,
-                CenterText = true,
-                DrawControlTexture = true,
-                BackColour = Color.FromArgb(255, 48, 40, 32),
-                Border = true,
-                BorderColour = Color.FromArgb(255, 160, 120, 75),
-                Sound = SoundList.ButtonA
-            };
         }
 
         public override void Show()

@@ -72,9 +72,17 @@ namespace Client.MirControls
 
         private MirButton CreateButton(string text, Point location)
         {
-            MirButton button = new MirButton
+            MirButton button = CreateButton(this, text, location);
+            button.Click += (o, e) => Dispose();
+            return button;
+        }
+
+        // The plain text button of the message and input boxes.
+        internal static MirButton CreateButton(MirControl parent, string text, Point location)
+        {
+            return new MirButton
             {
-                Parent = this,
+                Parent = parent,
                 Location = location,
                 Size = new Size(80, 24),
                 Text = text,
@@ -85,8 +93,6 @@ namespace Client.MirControls
                 BorderColour = Color.FromArgb(255, 160, 120, 75),
                 Sound = SoundList.ButtonA
             };
-            button.Click += (o, e) => Dispose();
-            return button;
         }
 
         public static void Show(string message, bool allowKeys = true)
