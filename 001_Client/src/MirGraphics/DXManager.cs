@@ -15,7 +15,7 @@ namespace Client.MirGraphics
         public static Device Device;
         public static Sprite Sprite;
 
-        // Controls that created a texture; Clean releases those of disposed controls.
+        // Controls that hold a texture of their own.
         public static List<MirControl> ControlList = new List<MirControl>();
 
         public static float Opacity = 1F;
@@ -71,19 +71,6 @@ namespace Client.MirGraphics
             Sprite.End();
             Device.EndScene();
             Device.Present();
-        }
-
-        public static void Clean()
-        {
-            for (int i = ControlList.Count - 1; i >= 0; i--)
-            {
-                MirControl control = ControlList[i];
-                if (!control.IsDisposed) continue;
-
-                if (control.ControlTexture != null && !control.ControlTexture.Disposed)
-                    control.ControlTexture.Dispose();
-                ControlList.RemoveAt(i);
-            }
         }
     }
 }

@@ -147,27 +147,10 @@ namespace Client.MirGraphics
             return GetImage(index)?.TrueBounds ?? Rectangle.Empty;
         }
 
-        public Point GetOffSet(int index)
-        {
-            MImage image = GetImage(index);
-            return image == null ? Point.Empty : new Point(image.X, image.Y);
-        }
-
         public int GetCount()
         {
             if (!_initialized) Initialize();
             return _images?.Length ?? 0;
-        }
-
-        // point is relative to the image's top-left corner. Accurate tests the pixel's alpha; otherwise
-        // any point inside the image counts.
-        public bool VisiblePixel(int index, Point point, bool accurate)
-        {
-            MImage image = GetImage(index);
-            if (image == null || point.X < 0 || point.Y < 0 || point.X >= image.Width || point.Y >= image.Height) return false;
-            if (image.Data == null || !accurate) return true;
-
-            return image.Data[(point.Y * image.Width + point.X) * 4 + 3] > 0;
         }
 
         private sealed class MImage
