@@ -70,7 +70,7 @@ public enum ClientPacketIds : short
     Magic,
     SwitchGroup,
     AddMember,
-    DellMember,
+    DelMember,
     GroupInvite,
     RequestLFMList,
     RequestLFMMapList,

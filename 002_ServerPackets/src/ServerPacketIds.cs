@@ -28,5 +28,10 @@ public enum ServerPacketIds : short
     LootRollUpdate,
     LootRollResult,
     LiveGroupRollRankings,
-    MapEventProgress
+    MapEventProgress,
+    GroupMemberList,
+    GroupAllowed,
+    LFMApplicant,
+    LFMApplicantWithdrawn,
+    MyGroupPeerRatings
 }

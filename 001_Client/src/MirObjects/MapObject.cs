@@ -6,5 +6,6 @@ namespace Client.MirObjects
 
         public uint ObjectID;
         public string Name = string.Empty;
+        public System.Drawing.Point CurrentLocation;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Client.MirControls;
@@ -26,6 +27,12 @@ namespace Client.MirScenes
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public FriendDialog FriendDialog;
+        public GroupSummaryDialog GroupSummaryDialog;
+        public SocialDialog SocialDialog;
+        public LfmApplicantDialog LfmApplicantDialog;
+
+        public static event Action MeetingPointMapsReloadRequested;
 
         public GameScene()
         {
@@ -37,6 +44,10 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            FriendDialog = new FriendDialog { Parent = this, Visible = false };
+            GroupSummaryDialog = new GroupSummaryDialog { Parent = this };
+            SocialDialog = new SocialDialog { Parent = this, Visible = false };
+            LfmApplicantDialog = new LfmApplicantDialog { Parent = this, Visible = false };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -51,6 +62,10 @@ namespace Client.MirScenes
                 case Keys.F12:
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
+                    break;
+                case Keys.G:
+                    if (SocialDialog.Visible) SocialDialog.Hide();
+                    else SocialDialog.Show();
                     break;
                 default:
                     return;
@@ -79,6 +94,46 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
                     break;
+                case (short)ServerPacketIds.GroupMemberList:
+                    GroupMemberList((S.GroupMemberList)p);
+                    break;
+                case (short)ServerPacketIds.GroupAllowed:
+                    GroupDialog.AllowGroup = ((S.GroupAllowed)p).AllowGroup;
+                    break;
+                case (short)ServerPacketIds.LFMListings:
+                    SocialDialog.ReceiveLFMListings(((S.LFMListings)p).Listings);
+                    break;
+                case (short)ServerPacketIds.LFMMapList:
+                    SocialDialog.ReceiveLFMMapList(((S.LFMMapList)p).Maps);
+                    break;
+                case (short)ServerPacketIds.NearbyPlayerList:
+                    SocialDialog.ReceiveNearbyPlayers(((S.NearbyPlayerList)p).Players);
+                    break;
+                case (short)ServerPacketIds.GroupRunHistory:
+                    SocialDialog.ReceiveGroupRunHistory((S.GroupRunHistory)p);
+                    break;
+                case (short)ServerPacketIds.LiveGroupRollRankings:
+                    SocialDialog.ReceiveLiveGroupRollRankings((S.LiveGroupRollRankings)p);
+                    break;
+                case (short)ServerPacketIds.MyGroupPeerRatings:
+                    SocialDialog.ReceiveMyGroupPeerRatings((S.MyGroupPeerRatings)p);
+                    break;
+                case (short)ServerPacketIds.LFMApplicant:
+                    LfmApplicantDialog.Push((S.LFMApplicant)p);
+                    break;
+                case (short)ServerPacketIds.LFMApplicantWithdrawn:
+                    LfmApplicantDialog.Remove(((S.LFMApplicantWithdrawn)p).Name);
+                    break;
+                case (short)ServerPacketIds.LFMApplicationResult:
+                    ChatDialog.ReceiveChat(((S.LFMApplicationResult)p).Message, ChatType.Hint);
+                    break;
+                case (short)ServerPacketIds.GroupMeetingPoint:
+                    GroupMeetingPoint((S.GroupMeetingPoint)p);
+                    break;
+                case (short)ServerPacketIds.MapMeetingPoints:
+                    SocialDialog.MapMeetingPointsMapIndex = ((S.MapMeetingPoints)p).MapIndex;
+                    SocialDialog.MapMeetingPointsCache = ((S.MapMeetingPoints)p).Points;
+                    break;
             }
         }
 
@@ -105,6 +160,23 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void GroupMemberList(S.GroupMemberList p)
+        {
+            GroupDialog.GroupList = p.Members;
+            GroupDialog.GroupMembersMap.Clear();
+            for (int i = 0; i < p.Members.Count && i < p.Maps.Count; i++)
+                GroupDialog.GroupMembersMap[p.Members[i].PlayerName] = p.Maps[i];
+            SocialDialog.SyncGroupSummaryHideSession();
+            GroupSummaryDialog.Update();
+        }
+
+        private void GroupMeetingPoint(S.GroupMeetingPoint p)
+        {
+            SocialDialog.MeetingPointMapIndex = p.MapIndex;
+            SocialDialog.MeetingPointX = p.X;
+            SocialDialog.MeetingPointY = p.Y;
         }
     }
 }

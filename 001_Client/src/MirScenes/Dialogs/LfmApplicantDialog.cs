@@ -282,7 +282,7 @@ namespace Client.MirScenes.Dialogs
                             : $"{queued} waiting — Next: {next.name}{nextGuild}";
                         // Text longer than 42 characters is cut to 39 characters plus an ellipsis.
                         if (_queueLabel.Text.Length > 42)
-                            _queueLabel.Text = _queueLabel.Text[..39] + "…";
+                            _queueLabel.Text = _queueLabel.Text.Substring(0, 39) + "…";
                     }
                 }
                 _queueLabel.Visible = true;

@@ -344,6 +344,7 @@ namespace Client.MirScenes.Dialogs
             FindGroupsPanel.Visible = (tab == 1);
             if (GroupHistoryPanel != null) GroupHistoryPanel.Visible = (tab == 2);
             if (PeerNotesPanel != null) PeerNotesPanel.Visible = (tab == 3);
+            SetGroupHistorySearchSuppressed(_groupHistorySearchSuppressed);
 
             if (FriendsAndGroupTabButton != null)
                 FriendsAndGroupTabButton.Index = (tab == 0) ? 848 : 847;

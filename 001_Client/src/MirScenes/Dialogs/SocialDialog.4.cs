@@ -579,7 +579,7 @@ namespace Client.MirScenes.Dialogs
                         ? "Editing rating for: " + _peerSelectedName
                         : "Select a row above to edit.";
                     _peerSelectedNameLabel.ForeColour = _peerSelectedName.Length > 0 ? Color.Gold : Color.White;
-                    PopulateDropSelections(r);
+                    SelectPeerRow(r);
                 };
 
                 var cx = 6;
@@ -651,7 +651,27 @@ namespace Client.MirScenes.Dialogs
                 };
                 y += 20;
             }
+
+            MirLabel PeerRatingsHeaderMakeClickable(string caption, int width, PeerSortMode mode)
+            {
+                var label = new MirLabel
+                {
+                    Parent = header, Location = new Point(x, 2), Size = new Size(width, 16), AutoSize = false,
+                    Text = caption, ForeColour = _peerSortMode == mode ? Color.Gold : Color.White, Sound = SoundList.ButtonA
+                };
+                label.Click += (_, _) =>
+                {
+                    // Clicking the active column again turns the order round.
+                    if (_peerSortMode == mode) _peerSortDescending = !_peerSortDescending;
+                    _peerSortMode = mode;
+                    RefreshPeerRatingsTable();
+                };
+                x += width;
+                return label;
+            }
         }
+
+        private enum PeerSortMode { RatedTime, Name, Honesty, Friendly, Sharing, Useful }
 
         private static string FmtScore(byte v)
         {

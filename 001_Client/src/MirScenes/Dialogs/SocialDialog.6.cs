@@ -362,7 +362,7 @@ namespace Client.MirScenes.Dialogs
                     joinBtn.Click += (s, ev) =>
                     {
                         SelectedLFMListing = entry;
-                        ShowCreateGroupDialog(isEdit: true, existingListing: entry);
+                        ShowCreateGroupDialog(isEdit: true, existing: entry);
                         RefreshFindGroupsList();
                     };
                 }
@@ -431,9 +431,8 @@ namespace Client.MirScenes.Dialogs
             // activity code n-1, so index 1 sends 0 (Leveling).
             byte activityFilter = actSel == 0 ? (byte)255 : (byte)(actSel - 1);
             int clsSel = FindGroupsClassDropDown?.SelectedIndex ?? 0;
-            // Class filter defaults to 0, and both index 0 and index 1 send 0, so the server gets
-            // the same value for those two choices.
-            byte classFilter = 0;
+            // Index 0 (Any) sends 255, like the activity filter; the classes send their MirClass value.
+            byte classFilter = 255;
             if (clsSel == 1) classFilter = 0;
             else if (clsSel == 2) classFilter = 1;
             else if (clsSel == 3) classFilter = 2;
@@ -450,6 +449,25 @@ namespace Client.MirScenes.Dialogs
                 MinLevelFilter = minLevelFilter, 
                 MaxLevelFilter = maxLevelFilter 
             });
+        }
+
+        private void SendGroupApplication(LFMListingEntry entry)
+        {
+            if (!entry.PasswordProtected)
+            {
+                Apply("");
+                return;
+            }
+            var inputBox = new MirInputBox("This group needs a password.");
+            inputBox.OKButton.Click += (o, e) => { Apply(inputBox.InputTextBox.Text); inputBox.Dispose(); };
+            inputBox.Show();
+
+            void Apply(string password)
+            {
+                Network.Enqueue(new ApplyToGroup { LeaderName = entry.LeaderName, Password = password });
+                _activeAppliedLeader = entry.LeaderName;
+                RefreshFindGroupsList();
+            }
         }
 
         private void ShowCreateGroupDialog(bool isEdit)

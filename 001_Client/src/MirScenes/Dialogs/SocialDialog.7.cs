@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Net.Http;
 using System.Windows.Forms;
-using Client.Extensions;
 using Client.MirControls;
 using Client.MirGraphics;
 using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirSounds;
-using ClientPackets = C;
-using ServerPackets = S;
+using C = ClientPackets;
+using S = ServerPackets;
 
 namespace Client.MirScenes.Dialogs
 {
@@ -93,6 +91,10 @@ namespace Client.MirScenes.Dialogs
                     meetingReloadHandler = null;
                 }
                 _refreshCreateGroupMeetingMaps = null;
+                if (ReferenceEquals(_activeCreateGroupDialog, dlg)) _activeCreateGroupDialog = null;
+                FindGroupsPanel.Visible = _currentTab == 1;
+                PeerNotesPanel.Visible = _currentTab == 3;
+                FriendsAndGroupPanel.Visible = _currentTab == 0;
             };
             dlg.BringToFront();
 
@@ -420,15 +422,13 @@ namespace Client.MirScenes.Dialogs
                 {
                     meetingMapNames.Clear();
                     meetingMapIndices.Clear();
-                    foreach (DisplayRect rect in GameScene.Scene.NPCList.DisplayRects)
+                    foreach (var rect in LFMMapListCache)
                     {
-                        string name = rect.Name ?? "";
+                        string name = rect.Title ?? "";
                         if (string.IsNullOrWhiteSpace(name))
-                            name = Globals.MapInfoList.Binding.FirstOrDefault(x => x.Index == rect.Map)?.Title ?? "";
-                        if (string.IsNullOrWhiteSpace(name))
-                            name = $"Map #{rect.Map}";
-                        meetingMapNames.Add($"{name} (Map #{rect.Map})");
-                        meetingMapIndices.Add(rect.Map);
+                            name = $"Map #{rect.MapIndex}";
+                        meetingMapNames.Add($"{name} (Map #{rect.MapIndex})");
+                        meetingMapIndices.Add(rect.MapIndex);
                     }
                     meetingMapDropDown.Items = meetingMapNames;
                     // Pick order: first the map in MapMeetingPointsMapIndex, then desiredMapId,
@@ -506,7 +506,7 @@ namespace Client.MirScenes.Dialogs
 
             createMeetingUseCurrentBtn.Click += (o, e) =>
             {
-                MirMap map = GameScene.Scene?.MapControl;
+                MapControl map = GameScene.Scene?.MapControl;
                 if (map == null) return;
                 int idx = meetingMapDropDown.SelectedIndex;
                 if (idx < 0 || idx >= meetingMapIndices.Count) return;
@@ -572,26 +572,25 @@ namespace Client.MirScenes.Dialogs
                     return;
                 }
 
-                var cmd = new ClientPackets.CreateGroupListing
+                var cmd = new ClientPackets.CreateLFMListing
                 {
-                    ReplaceExisting = isEdit,
-                    ActivityType = (ServerPackets.LFMActivityType)Math.Max(0, Math.Min(4, activityDropDown.SelectedIndex)),
-                    LootMode = (ServerPackets.LFMLootMode)Math.Max(0, Math.Min(2, lootDropDown.SelectedIndex)),
-                    GoldLootMode = (ServerPackets.LFMGoldMode)Math.Max(0, Math.Min(1, goldDropDown.SelectedIndex)),
+                    Activity = (byte)Math.Max(0, Math.Min(4, activityDropDown.SelectedIndex)),
+                    LootMode = (byte)Math.Max(0, Math.Min(2, lootDropDown.SelectedIndex)),
+                    GoldLootMode = (byte)Math.Max(0, Math.Min(1, goldDropDown.SelectedIndex)),
                     WarriorSlots = MirDropDownSlotIndexToSlots(warSlots.SelectedIndex),
                     WizardSlots = MirDropDownSlotIndexToSlots(wizSlots.SelectedIndex),
                     TaoistSlots = MirDropDownSlotIndexToSlots(taoSlots.SelectedIndex),
                     Description = descBox.Text.Trim(),
-                    MinLevel = minLvl,
-                    MaxLevel = maxLvl,
-                    MaxMembers = maxMem,
-                    DurationMinutes = dur,
-                    Password = pwdBox.Text.Trim(),
-                    MeetingPointVisibility = (ServerPackets.LFMMeetingPointVisibility)Math.Max(0, Math.Min(2, meetingVisDropDown.SelectedIndex)),
+                    MinLevel = (ushort)minLvl,
+                    MaxLevel = (ushort)maxLvl,
+                    MaxMembers = (byte)Math.Min(255, (int)maxMem),
+                    DurationMinutes = (ushort)Math.Min(ushort.MaxValue, dur),
+                    PasswordHash = pwdBox.Text.Trim(),
+                    MeetingPointVisibility = (byte)Math.Max(0, Math.Min(2, meetingVisDropDown.SelectedIndex)),
                     Name = name
                 };
 
-                if (cmd.MeetingPointVisibility != ServerPackets.LFMMeetingPointVisibility.Hidden)
+                if (cmd.MeetingPointVisibility != 0)
                 {
                     int mapSel = meetingMapDropDown.SelectedIndex;
                     // If no row is selected, the map falls back to the listing's or the player's
@@ -629,7 +628,15 @@ namespace Client.MirScenes.Dialogs
 
                 // The packet is queued before the form is disposed. No reply is awaited, so
                 // server-side rejection is not shown here.
-                Network.Enqueue(cmd);
+                Network.Enqueue(!isEdit ? cmd : new ClientPackets.UpdateLFMListing
+                {
+                    Name = cmd.Name, Description = cmd.Description, Activity = cmd.Activity, LootMode = cmd.LootMode,
+                    GoldLootMode = cmd.GoldLootMode, WarriorSlots = cmd.WarriorSlots, WizardSlots = cmd.WizardSlots,
+                    TaoistSlots = cmd.TaoistSlots, MinLevel = cmd.MinLevel, MaxLevel = cmd.MaxLevel, MaxMembers = cmd.MaxMembers,
+                    DurationMinutes = cmd.DurationMinutes, PasswordHash = cmd.PasswordHash, MeetingMapIndex = cmd.MeetingMapIndex,
+                    MeetingX = cmd.MeetingX, MeetingY = cmd.MeetingY, MeetingPointVisibility = cmd.MeetingPointVisibility
+                });
+                RequestLFMListWithFilters();
                 dlg.Dispose();
             };
         }
@@ -652,7 +659,17 @@ namespace Client.MirScenes.Dialogs
             _nextLiveRollRankingsRequest = 0;
             Network.Enqueue(new ClientPackets.RequestLiveGroupRollRankings());
         }
-        public void Show(int tab) { _currentTab = tab; Show(); }
+        public void Show(int tab)
+        {
+            if (Visible) SwitchTab(tab);
+            else { _currentTab = tab; Show(); }
+        }
+
+        // Slot dropdown rows: 0 is "Any" (0), 1 is "0" (255), row n is n - 1 slots.
+        private static byte MirDropDownSlotIndexToSlots(int selectedIndex)
+        {
+            return (byte)(selectedIndex <= 0 ? 0 : selectedIndex == 1 ? 255 : selectedIndex - 1);
+        }
 
         public void Hide()
         {

@@ -1,0 +1,11 @@
+namespace Client
+{
+    /// <summary>
+    /// Texts shown to the player.
+    /// </summary>
+    public static class GameLanguage
+    {
+        public static string GroupAddEnterName = "Enter the name of the player you want to invite.";
+        public static string GroupRemoveEnterName = "Enter the name of the player you want to remove.";
+    }
+}

@@ -1,0 +1,43 @@
+using System.IO;
+
+namespace ClientPackets
+{
+    /// <summary>
+    /// Allows (true) or refuses group invites.
+    /// </summary>
+    public sealed class SwitchGroup : Packet
+    {
+        public override short Index => (short)ClientPacketIds.SwitchGroup;
+
+        public bool AllowGroup;
+
+        protected override void ReadPacket(BinaryReader reader) { AllowGroup = reader.ReadBoolean(); }
+        protected override void WritePacket(BinaryWriter writer) { writer.Write(AllowGroup); }
+    }
+
+    /// <summary>
+    /// Invites a player to the group.
+    /// </summary>
+    public sealed class AddMember : Packet
+    {
+        public override short Index => (short)ClientPacketIds.AddMember;
+
+        public string Name = "";
+
+        protected override void ReadPacket(BinaryReader reader) { Name = reader.ReadString(); }
+        protected override void WritePacket(BinaryWriter writer) { writer.Write(Name ?? ""); }
+    }
+
+    /// <summary>
+    /// Removes a player from the group.
+    /// </summary>
+    public sealed class DelMember : Packet
+    {
+        public override short Index => (short)ClientPacketIds.DelMember;
+
+        public string Name = "";
+
+        protected override void ReadPacket(BinaryReader reader) { Name = reader.ReadString(); }
+        protected override void WritePacket(BinaryWriter writer) { writer.Write(Name ?? ""); }
+    }
+}
