@@ -495,11 +495,13 @@ namespace Client.MirScenes.Dialogs
             {
                 Parent = GroupHistoryPanel,
                 Location = new Point(panelW - 180, 26),
+                Library = Libraries.Prguse, Index = 2086, UnTickedIndex = 2086, TickedIndex = 2087,
                 Checked = true
             };
             _historySortDescCheckBox.Click += (o, e) =>
             {
                 _groupHistorySortDescending = _historySortDescCheckBox.Checked;
+                _historySortDescLabel.Text = _groupHistorySortDescending ? "Sort: high → low" : "Sort: low → high";
                 _groupHistoryScrollOffset = 0;
                 RefreshGroupHistoryList();
             };
