@@ -311,7 +311,7 @@ namespace Client.MirScenes.Dialogs
                 Parent = dlg, Location = new Point(164, inputY), Size = new Size(180, 20), Border = true
             };
             // When editing, an empty password box is meant to keep the current password. The clear
-            // button only empties this box.
+            // button puts the marker that removes it.
             pwdBox.Hint = isEdit ? "Enter a NEW password to change it. Leave blank to keep it. (Use Clear below to remove it)" : "Optional group password";
             var pwdClearBtn = new MirButton
             {
@@ -322,7 +322,7 @@ namespace Client.MirScenes.Dialogs
             pwdClearBtn.Click += (o, e) =>
             {
                 if (pwdBox != null)
-                    pwdBox.Text = "";
+                    pwdBox.Text = "__CLEAR__";
             };
             inputY += 32;
 
