@@ -344,6 +344,7 @@ namespace Client.MirScenes.Dialogs
             FindGroupsPanel.Visible = (tab == 1);
             if (GroupHistoryPanel != null) GroupHistoryPanel.Visible = (tab == 2);
             if (PeerNotesPanel != null) PeerNotesPanel.Visible = (tab == 3);
+            SetGroupHistorySearchSuppressed(_groupHistorySearchSuppressed);
 
             if (FriendsAndGroupTabButton != null)
                 FriendsAndGroupTabButton.Index = (tab == 0) ? 848 : 847;
@@ -494,11 +495,13 @@ namespace Client.MirScenes.Dialogs
             {
                 Parent = GroupHistoryPanel,
                 Location = new Point(panelW - 180, 26),
+                Library = Libraries.Prguse, Index = 2086, UnTickedIndex = 2086, TickedIndex = 2087,
                 Checked = true
             };
             _historySortDescCheckBox.Click += (o, e) =>
             {
                 _groupHistorySortDescending = _historySortDescCheckBox.Checked;
+                _historySortDescLabel.Text = _groupHistorySortDescending ? "Sort: high → low" : "Sort: low → high";
                 _groupHistoryScrollOffset = 0;
                 RefreshGroupHistoryList();
             };
