@@ -26,6 +26,10 @@ namespace Client.MirScenes
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public LottoDialog LottoDialog;
+        public LottoDrawLiveDialog LottoDrawLiveDialog;
+        public BingoDialog BingoDialog;
+        public BingoDrawLiveDialog BingoDrawLiveDialog;
 
         public GameScene()
         {
@@ -37,6 +41,10 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            LottoDialog = new LottoDialog { Parent = this };
+            LottoDrawLiveDialog = new LottoDrawLiveDialog { Parent = this };
+            BingoDialog = new BingoDialog { Parent = this };
+            BingoDrawLiveDialog = new BingoDrawLiveDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -52,6 +60,14 @@ namespace Client.MirScenes
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
                     break;
+                case Keys.L:
+                    if (LottoDialog.Visible) LottoDialog.Hide();
+                    else LottoDialog.Show();
+                    break;
+                case Keys.B:
+                    if (BingoDialog.Visible) BingoDialog.Hide();
+                    else BingoDialog.Show();
+                    break;
                 default:
                     return;
             }
@@ -61,6 +77,7 @@ namespace Client.MirScenes
         public override void Process()
         {
             ChestDialog.Process();
+            LottoDrawLiveDialog.Process();
         }
 
         public void ProcessPacket(Packet p)
@@ -78,6 +95,21 @@ namespace Client.MirScenes
                     break;
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
+                    break;
+                case (short)ServerPacketIds.LottoDialogData:
+                    LottoDialog.UpdateData((S.LottoDialogData)p);
+                    break;
+                case (short)ServerPacketIds.LottoDrawLive:
+                    LottoDrawLive((S.LottoDrawLive)p);
+                    break;
+                case (short)ServerPacketIds.LottoDrawResult:
+                    LottoDrawResult((S.LottoDrawResult)p);
+                    break;
+                case (short)ServerPacketIds.BingoDialogData:
+                    BingoDialog.UpdateData((S.BingoDialogData)p);
+                    break;
+                case (short)ServerPacketIds.BingoDrawLive:
+                    BingoDrawLive((S.BingoDrawLive)p);
                     break;
             }
         }
@@ -105,6 +137,23 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void LottoDrawLive(S.LottoDrawLive p)
+        {
+            LottoDrawLiveDialog.StartDraw(p.WinningNumbers, p.DrawType);
+        }
+
+        private void LottoDrawResult(S.LottoDrawResult p)
+        {
+            string jackpot = p.HasJackpotWinner ? $", jackpot {p.JackpotAmount:N0} gold won" : string.Empty;
+            ChatDialog.ReceiveChat($"Lotto draw: {string.Join(", ", p.WinningNumbers)} - {p.WinnerCount} winner(s){jackpot}.", ChatType.System);
+        }
+
+        private void BingoDrawLive(S.BingoDrawLive p)
+        {
+            BingoDrawLiveDialog.UpdateDraw(p);
+            BingoDialog.UpdateDrawnNumbers(p.DrawnNumbers);
         }
     }
 }

@@ -20,6 +20,7 @@ namespace Client.MirScenes.Dialogs
         private List<BingoTicketControl> _ticketControls = new List<BingoTicketControl>();
         private List<MirLabel> _gameHistoryLabels = new List<MirLabel>();
         private List<MirLabel> _drawnNumberLabels = new List<MirLabel>();
+        private MirLabel _noTicketsLabel;
         private BingoDialogData _currentData;
         private int _ticketsScrollOffset = 0;
         private int _historyScrollOffset = 0;
@@ -477,6 +478,10 @@ namespace Client.MirScenes.Dialogs
                 // Update the number grid with new numbers
                 var newDrawnNumbers = drawnNumbers ?? new List<int>();
 
+                // A shorter list than last time belongs to a new game.
+                if (newDrawnNumbers.Count < _lastDrawnNumberCount)
+                    _lastDrawnNumberCount = 0;
+
                 // Check if new numbers were added
                 bool newNumbersAdded = newDrawnNumbers.Count > _lastDrawnNumberCount;
                 // The count is stored before the ticket loop so a repeated call with the same list
@@ -492,6 +497,9 @@ namespace Client.MirScenes.Dialogs
                 {
                     GameStatusLabel.Text = $"Game Status: IN PROGRESS - {newDrawnNumbers.Count} numbers drawn";
                     GameStatusLabel.ForeColour = Color.LightGreen;
+                    // Stop countdown when game is in progress, or its tick overwrites this status
+                    _gameStartTime = null;
+                    _countdownTimer.Stop();
                 }
 
                 UpdateNumberGridDisplay();
@@ -502,14 +510,8 @@ namespace Client.MirScenes.Dialogs
                 {
                     foreach (var control in _ticketControls)
                     {
-                        // Clear popup for ALL tickets that should fade when new numbers are added
-                        // This is essential because the server's GameInProgress might not be set yet
-                        if (newNumbersAdded)
-                        {
-                            control.ClearWinPopup();
-                        }
-
-                        if (control.TicketData != null && newDrawnNumbers != null)
+                        // With auto mark off, the server's marks stay.
+                        if (_autoMark && control.TicketData != null && newDrawnNumbers != null)
                         {
                             // Marks are rebuilt from scratch as the drawn numbers that appear on
                             // the ticket grid, in draw order, so marks not in the drawn list are
@@ -519,6 +521,14 @@ namespace Client.MirScenes.Dialogs
 
                         // Update the display to show all changes (auto marks, fade effects, etc.)
                         control.UpdateDisplay();
+
+                        // Clear popup for ALL tickets that should fade when new numbers are added
+                        // (after UpdateDisplay, which shows it again for a winning ticket).
+                        // This is essential because the server's GameInProgress might not be set yet
+                        if (newNumbersAdded)
+                        {
+                            control.ClearWinPopup();
+                        }
                     }
                 }
             }
@@ -655,12 +665,15 @@ namespace Client.MirScenes.Dialogs
             }
             _ticketControls.Clear();
 
-            if (_currentData?.Tickets == null || TicketsScroll == null)
+            _noTicketsLabel?.Dispose();
+            _noTicketsLabel = null;
+
+            if (_currentData?.Tickets == null || _currentData.Tickets.Count == 0 || TicketsScroll == null)
             {
                 // Show a message if no tickets
                 if (TicketsScroll != null && _currentData != null)
                 {
-                    MirLabel noTicketsLabel = new MirLabel
+                    _noTicketsLabel = new MirLabel
                     {
                         Parent = TicketsScroll,
                         Location = new Point(5, 5),
@@ -862,8 +875,7 @@ namespace Client.MirScenes.Dialogs
                         Visible = true,
                         Font = new Font(Settings.FontName, 8F),
                     };
-                    // The placeholder goes into the label list so the next rebuild disposes it;
-                    // the tickets placeholder above is not tracked the same way.
+                    // The placeholder goes into the label list so the next rebuild disposes it.
                     _gameHistoryLabels.Add(noHistoryLabel);
                 }
                 return;
@@ -1118,7 +1130,7 @@ namespace Client.MirScenes.Dialogs
 
         #region Methods
 
-        public void Show()
+        public override void Show()
         {
             // Returns early when already visible, so repeated Show calls don't send extra refresh
             // requests.
@@ -1154,7 +1166,7 @@ namespace Client.MirScenes.Dialogs
             Refresh();
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
 

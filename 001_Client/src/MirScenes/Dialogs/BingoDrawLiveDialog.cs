@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirGraphics;
-using ServerPackets = Server.Library.MessagePackets;
 
 namespace Client.MirScenes.Dialogs
 {
@@ -401,18 +400,14 @@ namespace Client.MirScenes.Dialogs
 
         #endregion
 
-        /// <summary>
-        /// Shadows the base members. Calls through a base-typed reference skip the flash-timer
-        /// handling.
-        /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Visible) return;
             Visible = true;
             BringToFront();
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
             Visible = false;

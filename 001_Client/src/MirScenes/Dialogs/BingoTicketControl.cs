@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirGraphics;
-using ServerPackets = Server.Library.MessagePackets;
 
 namespace Client.MirScenes.Dialogs
 {

@@ -40,6 +40,8 @@ namespace Client.MirScenes.Dialogs
         private LottoDialogData _currentData;
         private List<int> _selectedNumbers = new List<int>();
         private int _selectedTicketType = 0;
+        // TicketTypes index of each ticket-type combo position.
+        private List<int> _ticketTypeIndices = new List<int>();
         private string _selectedDrawType = "";
         private DateTime _selectedDrawDate = DateTime.Now.Date;
         private ulong _customPrice = 0;
@@ -735,6 +737,11 @@ namespace Client.MirScenes.Dialogs
                     return;
                 }
 
+                // Picks in progress and the custom price survive a refresh that keeps the ticket type.
+                var picks = new List<int>(_selectedNumbers);
+                string customPriceText = CustomPriceInput.Text;
+                int pickedType = _selectedTicketType;
+
                 // Update jackpot
                 if (JackpotLabel != null)
                 {
@@ -795,6 +802,7 @@ namespace Client.MirScenes.Dialogs
                     if (DrawTypeCombo == null || DrawTypeCombo.SelectedIndex < 0)
                     {
                         TicketTypeCombo.Items.Clear();
+                        _ticketTypeIndices.Clear();
                         if (data.TicketTypes != null)
                         {
                             foreach (var type in data.TicketTypes)
@@ -814,6 +822,13 @@ namespace Client.MirScenes.Dialogs
                             OnTicketTypeChanged();
                         }
                     }
+                }
+
+                if (_selectedTicketType == pickedType)
+                {
+                    _selectedNumbers = picks;
+                    UpdateSelectedNumbers();
+                    CustomPriceInput.Text = customPriceText;
                 }
 
                 // Update draw history first (always do this)
@@ -1232,9 +1247,8 @@ namespace Client.MirScenes.Dialogs
             int selectedIndex = TicketTypeCombo.SelectedIndex;
             if (selectedIndex >= 0)
             {
-                // The combo's position is stored as-is and is later used to index
-                // _currentData.TicketTypes.
-                _selectedTicketType = selectedIndex;
+                // The combo's position is mapped to its index in _currentData.TicketTypes.
+                _selectedTicketType = selectedIndex < _ticketTypeIndices.Count ? _ticketTypeIndices[selectedIndex] : selectedIndex;
                 // Clear selected numbers when ticket type changes
                 if (_selectedNumbers == null)
                     _selectedNumbers = new List<int>();
@@ -1325,7 +1339,11 @@ namespace Client.MirScenes.Dialogs
             // Items is replaced wholesale, and position i stays in step with
             // AvailableDrawDates[i]; OnDrawTypeChanged relies on that when it reads the selected
             // draw.
+            int selected = DrawTypeCombo.SelectedIndex;
             DrawTypeCombo.Items = drawOptions;
+            // A refresh keeps the chosen draw while it is still offered.
+            if (selected < drawOptions.Count)
+                DrawTypeCombo.SelectedIndex = selected;
         }
 
         private void OnDrawTypeChanged()
@@ -1405,6 +1423,7 @@ namespace Client.MirScenes.Dialogs
             }
 
             TicketTypeCombo.Items = ticketTypeItems;
+            _ticketTypeIndices = availableTypeIndices;
 
             // Try to preserve selection if the previously selected type is still available
             if (availableTypeIndices.Count > 0)
@@ -1455,12 +1474,17 @@ namespace Client.MirScenes.Dialogs
             return _currentData.TicketTypes[_selectedTicketType].NumbersRequired;
         }
 
+        // The buttons move the number at the top of each list's visible page (set by its arrows or the wheel).
         private void AddSelectedNumber()
         {
+            if (_availableNumbersScrollOffset < _availableNumberLabels.Count)
+                SelectAvailableNumber(int.Parse(_availableNumberLabels[_availableNumbersScrollOffset].Text));
         }
 
         private void RemoveSelectedNumber()
         {
+            if (_selectedNumbersScrollOffset < _selectedNumberLabels.Count)
+                RemoveNumber(int.Parse(_selectedNumberLabels[_selectedNumbersScrollOffset].Text));
         }
 
         private void QuickPick()
@@ -2000,7 +2024,7 @@ namespace Client.MirScenes.Dialogs
         /// and asks the server for fresh data through Refresh, and the dialog fills in when
         /// UpdateData is called.
         /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Visible)
                 return;
@@ -2132,10 +2156,9 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// Hiding keeps all state, so picks and custom price are still there on the next Show until
-        /// the refreshed data rebuilds the lists.
+        /// Hiding keeps all state, so picks and custom price are still there on the next Show.
         /// </summary>
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible)
                 return;

@@ -132,9 +132,9 @@ namespace Client.MirScenes.Dialogs
         public void StartDraw(List<int> winningNumbers, string drawType)
         {
             // Sorts a copy, so the caller's list is never reordered and balls always appear in
-            // ascending order. A null list becomes an empty one, and Process then does nothing for
-            // it.
-            _winningNumbers = winningNumbers?.OrderBy(n => n).ToList() ?? new List<int>();
+            // ascending order; only as many as there are balls are kept, so the draw always ends.
+            // A null list becomes an empty one, and Process then does nothing for it.
+            _winningNumbers = winningNumbers?.OrderBy(n => n).Take(NumberLabels.Length).ToList() ?? new List<int>();
             _currentRevealIndex = 0;
             // Starting the clock here means the first ball appears one RevealDelay after
             // StartDraw, not at once.
@@ -214,6 +214,7 @@ namespace Client.MirScenes.Dialogs
             if (_currentRevealIndex >= _winningNumbers.Count)
             {
                 StatusLabel.Text = "";
+                CloseButton.Visible = true;
             }
             else
             {
@@ -221,7 +222,7 @@ namespace Client.MirScenes.Dialogs
             }
         }
         
-        public void Show()
+        public override void Show()
         {
             // Show and Hide do nothing if the bar is already in the requested state, so
             // BringToFront runs only when it is newly shown.
@@ -230,7 +231,7 @@ namespace Client.MirScenes.Dialogs
             BringToFront();
         }
         
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
             Visible = false;
