@@ -295,6 +295,8 @@ public class BingoTests : IClassFixture<ClientFixture>
         Assert.Equal(Color.DarkGreen, Bingo.NumberGridScroll.Controls.OfType<MirLabel>().ElementAt(41).BackColour);
         Assert.Equal("Game Status: IN PROGRESS - 8 numbers drawn", Bingo.GameStatusLabel.Text);
         Assert.False(Ui.Get<Timer>(Bingo, "_countdownTimer").Enabled);
+        Assert.False(Bingo.BuyTicketsButton.Enabled);
+        Assert.EndsWith("Active", Ui.Get<MirLabel>(TicketControl(1), "_statusLabel").Text);
 
         GameScene.Scene.ProcessPacket(new S.BingoDrawLive());
         Assert.False(bar.Visible);

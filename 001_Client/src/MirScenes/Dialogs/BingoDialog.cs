@@ -504,6 +504,9 @@ namespace Client.MirScenes.Dialogs
 
                 UpdateNumberGridDisplay();
                 UpdateClearLostButton();
+                UpdateBuyTicketButton();
+                foreach (var control in _ticketControls)
+                    control.GameInProgress = _currentData.GameInProgress;
 
                 // If auto mark is enabled or new numbers were added, update auto marks and fade effects
                 if (_autoMark || newNumbersAdded)
