@@ -33,6 +33,10 @@ namespace Client.MirScenes
         public LfmApplicantDialog LfmApplicantDialog;
 
         public static event Action MeetingPointMapsReloadRequested;
+        public LottoDialog LottoDialog;
+        public LottoDrawLiveDialog LottoDrawLiveDialog;
+        public BingoDialog BingoDialog;
+        public BingoDrawLiveDialog BingoDrawLiveDialog;
 
         public GameScene()
         {
@@ -48,12 +52,19 @@ namespace Client.MirScenes
             GroupSummaryDialog = new GroupSummaryDialog { Parent = this };
             SocialDialog = new SocialDialog { Parent = this, Visible = false };
             LfmApplicantDialog = new LfmApplicantDialog { Parent = this, Visible = false };
+            LottoDialog = new LottoDialog { Parent = this };
+            LottoDrawLiveDialog = new LottoDrawLiveDialog { Parent = this };
+            BingoDialog = new BingoDialog { Parent = this };
+            BingoDrawLiveDialog = new BingoDrawLiveDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
 
         private void GameScene_KeyDown(object sender, KeyEventArgs e)
         {
+            // Keys typed into a text box (the chat line, a search box) are not shortcuts.
+            if (Program.Form?.ActiveControl is TextBox) return;
+
             switch (e.KeyCode)
             {
                 case Keys.Enter:
@@ -67,6 +78,14 @@ namespace Client.MirScenes
                     if (SocialDialog.Visible) SocialDialog.Hide();
                     else SocialDialog.Show();
                     break;
+                case Keys.L:
+                    if (LottoDialog.Visible) LottoDialog.Hide();
+                    else LottoDialog.Show();
+                    break;
+                case Keys.B:
+                    if (BingoDialog.Visible) BingoDialog.Hide();
+                    else BingoDialog.Show();
+                    break;
                 default:
                     return;
             }
@@ -76,6 +95,7 @@ namespace Client.MirScenes
         public override void Process()
         {
             ChestDialog.Process();
+            LottoDrawLiveDialog.Process();
         }
 
         public void ProcessPacket(Packet p)
@@ -134,6 +154,21 @@ namespace Client.MirScenes
                     SocialDialog.MapMeetingPointsMapIndex = ((S.MapMeetingPoints)p).MapIndex;
                     SocialDialog.MapMeetingPointsCache = ((S.MapMeetingPoints)p).Points;
                     break;
+                case (short)ServerPacketIds.LottoDialogData:
+                    LottoDialog.UpdateData((S.LottoDialogData)p);
+                    break;
+                case (short)ServerPacketIds.LottoDrawLive:
+                    LottoDrawLive((S.LottoDrawLive)p);
+                    break;
+                case (short)ServerPacketIds.LottoDrawResult:
+                    LottoDrawResult((S.LottoDrawResult)p);
+                    break;
+                case (short)ServerPacketIds.BingoDialogData:
+                    BingoDialog.UpdateData((S.BingoDialogData)p);
+                    break;
+                case (short)ServerPacketIds.BingoDrawLive:
+                    BingoDrawLive((S.BingoDrawLive)p);
+                    break;
             }
         }
 
@@ -177,6 +212,23 @@ namespace Client.MirScenes
             SocialDialog.MeetingPointMapIndex = p.MapIndex;
             SocialDialog.MeetingPointX = p.X;
             SocialDialog.MeetingPointY = p.Y;
+        }
+
+        private void LottoDrawLive(S.LottoDrawLive p)
+        {
+            LottoDrawLiveDialog.StartDraw(p.WinningNumbers, p.DrawType);
+        }
+
+        private void LottoDrawResult(S.LottoDrawResult p)
+        {
+            string jackpot = p.HasJackpotWinner ? $", jackpot {p.JackpotAmount:N0} gold won" : string.Empty;
+            ChatDialog.ReceiveChat($"Lotto draw: {string.Join(", ", p.WinningNumbers)} - {p.WinnerCount} winner(s){jackpot}.", ChatType.System);
+        }
+
+        private void BingoDrawLive(S.BingoDrawLive p)
+        {
+            BingoDrawLiveDialog.UpdateDraw(p);
+            BingoDialog.UpdateDrawnNumbers(p.DrawnNumbers);
         }
     }
 }
