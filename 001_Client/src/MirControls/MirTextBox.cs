@@ -32,6 +32,7 @@ namespace Client.MirControls
             TextBox = new TextBox
             {
                 BorderStyle = BorderStyle.None,
+                TabStop = false,
                 BackColor = Color.Black,
                 Font = new Font(Settings.FontName, Settings.FontSize),
                 Visible = false
