@@ -63,7 +63,7 @@ namespace Client.MirScenes
         private void GameScene_KeyDown(object sender, KeyEventArgs e)
         {
             // Keys typed into a text box (the chat line, a search box) are not shortcuts.
-            if (Program.Form?.ActiveControl is TextBox) return;
+            if (Program.Form?.ActiveControl is TextBox box && box.Focused) return;
 
             switch (e.KeyCode)
             {

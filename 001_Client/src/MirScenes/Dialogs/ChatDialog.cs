@@ -58,7 +58,14 @@ namespace Client.MirScenes.Dialogs
             if (text.Length > 0)
                 Network.Enqueue(new C.Chat { Message = text });
 
-            if (Program.Form != null) Program.Form.ActiveControl = null;
+            // Hands the keys back to the game window; Mono moves the focus off a box only while it is hidden.
+            if (Program.Form != null)
+            {
+                ChatTextBox.TextBox.Visible = false;
+                Program.Form.ActiveControl = null;
+                Program.Form.Focus();
+                ChatTextBox.TextBox.Visible = true;
+            }
         }
 
         public void ReceiveChat(string text, ChatType type)
