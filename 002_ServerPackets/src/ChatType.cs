@@ -2,5 +2,11 @@ public enum ChatType : byte
 {
     Normal,
     System,
-    Hint
+    Hint,
+    Group,
+    WhisperIn,
+    WhisperOut,
+    Guild,
+    Relationship,
+    Mentor
 }

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
+using Client.MirSounds;
 using S = ServerPackets;
 
 namespace Client.MirScenes
@@ -26,6 +27,8 @@ namespace Client.MirScenes
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public ChatOptionDialog ChatOptionDialog;
+        public ChatAvatarPickerDialog ChatAvatarPickerDialog;
 
         public GameScene()
         {
@@ -37,6 +40,8 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            ChatOptionDialog = new ChatOptionDialog { Parent = this, Visible = false };
+            ChatAvatarPickerDialog = new ChatAvatarPickerDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -51,6 +56,12 @@ namespace Client.MirScenes
                 case Keys.F12:
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
+                    break;
+                case Keys.O:
+                    ChatOptionDialog.Toggle();
+                    break;
+                case Keys.Q:
+                    QuestSpeechHelper.Repeat();
                     break;
                 default:
                     return;
@@ -79,6 +90,9 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
                     break;
+                case (short)ServerPacketIds.ChangeQuest:
+                    ChangeQuest((S.ChangeQuest)p);
+                    break;
             }
         }
 
@@ -105,6 +119,11 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void ChangeQuest(S.ChangeQuest p)
+        {
+            QuestSpeechHelper.TrySpeak(p.Quest, p.NPCIndex, true);
         }
     }
 }

@@ -12,9 +12,10 @@ namespace Client.MirSounds
     public static class QuestSpeechHelper
     {
         /// <summary>
-        /// The lazy groups make two markups on one line match separately instead of as one span.
+        /// A {text/colour} markup: no brace inside, so a {...} without '/' is left alone and two
+        /// markups on one line match separately.
         /// </summary>
-        private static readonly Regex ColourMarkup = new Regex("{(.*?/.*?)}", RegexOptions.Compiled);
+        private static readonly Regex ColourMarkup = new Regex("{([^{}/]*/[^{}]*)}", RegexOptions.Compiled);
 
         /// <summary>
         /// This holds the text after translation, so Repeat replays it without another request. It

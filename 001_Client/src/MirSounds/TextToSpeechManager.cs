@@ -123,6 +123,15 @@ namespace Client.MirSounds
         }
 
         /// <summary>
+        /// SAPI's SpVoice is driven late-bound, by member name: a COM object (System.__ComObject) or
+        /// any other engine without the WinRT synthesizer's SynthesizeTextToStreamAsync.
+        /// </summary>
+        private static bool IsSapi(Type synthesizerType)
+        {
+            return synthesizerType.GetMethod("SynthesizeTextToStreamAsync") == null;
+        }
+
+        /// <summary>
         /// Chooses the first installed SAPI voice whose description or Id matches voiceName. A
         /// blank name, a non-SAPI engine or no match leaves the current voice unchanged.
         /// </summary>
@@ -139,11 +148,9 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check for SAPI first (more common on Windows 7/8)
-                bool isSAPI = synthesizerType.Name == "__ComObject" || 
-                             synthesizerType.FullName.Contains("System.__ComObject");
+                bool isSAPI = IsSapi(synthesizerType);
                 
-                // A late-bound COM object has the runtime type System.__ComObject; this test is
-                // the only thing that separates the SAPI engine from any other object here.
+                // IsSapi is the only thing that separates the SAPI engine from the WinRT one here.
                 if (isSAPI)
                 {
                     try
@@ -294,7 +301,7 @@ namespace Client.MirSounds
                                             {
                                                 matches = true;
                                             }
-                                            else if (voiceDesc.Contains(voiceName, StringComparison.OrdinalIgnoreCase))
+                                            else if (voiceDesc.IndexOf(voiceName, StringComparison.OrdinalIgnoreCase) >= 0)
                                             {
                                                 matches = true;
                                             }
@@ -309,7 +316,7 @@ namespace Client.MirSounds
                                                 matches = true;
                                             }
                                             // Check if ID contains the voice name (case-insensitive)
-                                            else if (voiceId.Contains(voiceName, StringComparison.OrdinalIgnoreCase))
+                                            else if (voiceId.IndexOf(voiceName, StringComparison.OrdinalIgnoreCase) >= 0)
                                             {
                                                 matches = true;
                                             }
@@ -415,8 +422,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // SAPI doesn't support language selection directly, voices are already language-specific
-                bool isSAPI = synthesizerType.Name == "__ComObject" || 
-                             synthesizerType.FullName.Contains("System.__ComObject");
+                bool isSAPI = IsSapi(synthesizerType);
                 
                 if (isSAPI)
                 {
@@ -529,8 +535,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check if it's SAPI
-                bool isSAPI = synthesizerType.Name == "__ComObject" || 
-                             synthesizerType.FullName.Contains("System.__ComObject");
+                bool isSAPI = IsSapi(synthesizerType);
                 
                 if (isSAPI)
                 {
@@ -599,8 +604,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check for SAPI first (more common on Windows 7/8)
-                if (synthesizerType.Name == "__ComObject" || 
-                    synthesizerType.FullName.Contains("System.__ComObject"))
+                if (IsSapi(synthesizerType))
                 {
                     // SAPI uses Speak method with text and flags (1 = async/non-blocking)
                     // Set volume before speaking
@@ -717,8 +721,7 @@ namespace Client.MirSounds
                 {
                     skipMethod.Invoke(_synthesizer, null);
                 }
-                else if (synthesizerType.Name == "__ComObject" || 
-                         synthesizerType.FullName.Contains("System.__ComObject"))
+                else if (IsSapi(synthesizerType))
                 {
                     // SAPI uses Skip method with Percent parameter (only "Sentence" is valid)
                     try
@@ -764,7 +767,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
 
                 // Handle COM object (classic SAPI SpVoice)
-                if (synthesizerType.Name == "__ComObject" || synthesizerType.FullName.Contains("System.__ComObject"))
+                if (IsSapi(synthesizerType))
                 {
                     // For SAPI: set named property 'Volume' (0-100)
                     synthesizerType.InvokeMember("Volume", System.Reflection.BindingFlags.SetProperty, null, _synthesizer, new object[] { volume });

@@ -238,9 +238,9 @@ namespace Client.MirUtils
                     if (response.StartsWith("[[["))
                     {
                         // Use regex to match complete strings including escaped quotes
-                        // This pattern matches: ["string" with escaped quotes handled
+                        // This pattern matches: ["string" where any backslash escape, \" included, stays inside
                         var matches = System.Text.RegularExpressions.Regex.Matches(response, 
-                            @"\[""([^""]*(?:\\""[^""]*)*?)""", 
+                            @"\[""((?:[^""\\]|\\.)*)""", 
                             System.Text.RegularExpressions.RegexOptions.None);
                         
                         // Only a string that directly follows "[" is captured, which is the first
@@ -266,12 +266,12 @@ namespace Client.MirUtils
                                     .Replace("\\t", "\t")
                                     .Replace("\\TEMP_BACKSLASH\\", "\\");
                                 
-                                // Blank parts, the literal null and any part starting with "en" in
-                                // any case are skipped. The remaining parts are joined with no
-                                // separator, in response order.
+                                // Blank parts, the literal null and the detected-language code "en"
+                                // are skipped. The remaining parts are joined with no separator, in
+                                // response order.
                                 if (!string.IsNullOrWhiteSpace(extracted) && 
                                     extracted != "null" && 
-                                    !extracted.StartsWith("en", StringComparison.OrdinalIgnoreCase) &&
+                                    !extracted.Equals("en", StringComparison.OrdinalIgnoreCase) &&
                                     extracted.Length > 0)
                                 {
                                     translatedParts.Add(extracted);
@@ -287,12 +287,13 @@ namespace Client.MirUtils
                             // Store original for fallback
                             string originalResult = result;
                             
-                            // Remove hex, long digit and long alphanumeric patterns first (these are clearly garbage)
+                            // Remove hex, long digit and long letter-and-digit patterns first (these are clearly
+                            // garbage); a long word of letters only stays
                             result = System.Text.RegularExpressions.Regex.Replace(result, @"[0-9a-fA-F]{10,}", "");
                             result = System.Text.RegularExpressions.Regex.Replace(result, @"\d{15,}", "");
-                            result = System.Text.RegularExpressions.Regex.Replace(result, @"[a-zA-Z0-9]{15,}", "");
+                            result = System.Text.RegularExpressions.Regex.Replace(result, @"(?=[a-zA-Z]*[0-9])[a-zA-Z0-9]{15,}", "");
                             
-                            // Text with characters above 127 keeps those, punctuation, whitespace and digits
+                            // Text with characters above 127 keeps those, letters, punctuation, whitespace and digits
                             if (result.Any(c => c > 127))
                             {
                                 var cleanedChars = new System.Text.StringBuilder();
@@ -306,7 +307,7 @@ namespace Client.MirUtils
                                     {
                                         cleanedChars.Append(c);
                                     }
-                                    else if (char.IsDigit(c))
+                                    else if (char.IsLetterOrDigit(c))
                                     {
                                         cleanedChars.Append(c);
                                     }
@@ -317,7 +318,7 @@ namespace Client.MirUtils
                                 // Clean up any remaining patterns
                                 cleaned = System.Text.RegularExpressions.Regex.Replace(cleaned, @"[0-9a-fA-F]{10,}", "");
                                 cleaned = System.Text.RegularExpressions.Regex.Replace(cleaned, @"\d{15,}", "");
-                                cleaned = System.Text.RegularExpressions.Regex.Replace(cleaned, @"[a-zA-Z0-9]{15,}", "");
+                                cleaned = System.Text.RegularExpressions.Regex.Replace(cleaned, @"(?=[a-zA-Z]*[0-9])[a-zA-Z0-9]{15,}", "");
                                 
                                 // Clean up multiple spaces
                                 while (cleaned.Contains("  "))
@@ -340,12 +341,12 @@ namespace Client.MirUtils
                                         // Strip only obvious garbage patterns
                                         string cleaned2 = System.Text.RegularExpressions.Regex.Replace(originalResult, @"[0-9a-fA-F]{10,}", "");
                                         cleaned2 = System.Text.RegularExpressions.Regex.Replace(cleaned2, @"\d{15,}", "");
-                                        cleaned2 = System.Text.RegularExpressions.Regex.Replace(cleaned2, @"[a-zA-Z0-9]{15,}", "");
+                                        cleaned2 = System.Text.RegularExpressions.Regex.Replace(cleaned2, @"(?=[a-zA-Z]*[0-9])[a-zA-Z0-9]{15,}", "");
                                         
                                         var cleaned2Chars = new System.Text.StringBuilder();
                                         foreach (char c in cleaned2)
                                         {
-                                            if (c > 127 || char.IsPunctuation(c) || char.IsWhiteSpace(c) || char.IsDigit(c))
+                                            if (c > 127 || char.IsPunctuation(c) || char.IsWhiteSpace(c) || char.IsLetterOrDigit(c))
                                             {
                                                 cleaned2Chars.Append(c);
                                             }
@@ -355,8 +356,7 @@ namespace Client.MirUtils
                                             cleaned2Result = cleaned2Result.Replace("  ", " ");
                                         
                                         // If this also fails the length check, result stays as the
-                                        // pattern-stripped text from above, with its ASCII letters
-                                        // intact.
+                                        // pattern-stripped text from above.
                                         if (!string.IsNullOrWhiteSpace(cleaned2Result) && cleaned2Result.Length >= Math.Max(1, text.Length / 4))
                                             result = cleaned2Result;
                                     }

@@ -207,7 +207,7 @@ namespace Client.MirScenes.Dialogs
             Settings.ChatBubbleAvatar = avatarIndex;
             Settings.Save();
             Network.Enqueue(new ClientPackets.ChangeChatBubbleAvatar { AvatarIndex = avatarIndex });
-            GameScene.Scene?.ChatWindowDialog?.UpdateOwnAppearance(Settings.ChatBubbleColour, avatarIndex);
+            GameScene.Scene?.ChatDialog?.UpdateOwnAppearance(Settings.ChatBubbleColour, avatarIndex);
             AvatarSelected?.Invoke(avatarIndex);
             RefreshSelectionBorders();
             Hide();
@@ -227,7 +227,7 @@ namespace Client.MirScenes.Dialogs
             }
         }
 
-        public void Show()
+        public override void Show()
         {
             // Returns early so reopening an open dialog does not jump back to the selected
             // avatar's page.
@@ -242,10 +242,12 @@ namespace Client.MirScenes.Dialogs
                 _page = 0;
             UpdateArrowState();
             RefreshSelectionBorders();
+            // Opened from the options dialog, which a click has just brought to the front.
+            BringToFront();
             Visible = true;
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
             Visible = false;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Client.MirControls;
+using Client.MirGraphics;
 using Client.MirNetwork;
 using C = ClientPackets;
 
@@ -17,6 +18,8 @@ namespace Client.MirScenes.Dialogs
 
         public readonly List<KeyValuePair<string, ChatType>> History = new List<KeyValuePair<string, ChatType>>();
         public MirTextBox ChatTextBox;
+        public MirControl OwnBubble;
+        private int _ownAvatar;
         private readonly MirLabel[] _lines = new MirLabel[LineCount];
 
         public ChatDialog()
@@ -42,10 +45,27 @@ namespace Client.MirScenes.Dialogs
             {
                 Parent = this,
                 Location = new Point(2, LineCount * LineHeight + 2),
-                Size = new Size(Size.Width - 4, LineHeight),
+                Size = new Size(Size.Width - 6 - LineHeight, LineHeight),
                 MaxLength = 200
             };
             ChatTextBox.TextBox.KeyPress += ChatTextBox_KeyPress;
+
+            // The player's own bubble look: its colour with the avatar on it. A click opens the chat options.
+            OwnBubble = new MirControl
+            {
+                Parent = this,
+                Location = new Point(Size.Width - 2 - LineHeight, LineCount * LineHeight + 2),
+                Size = new Size(LineHeight, LineHeight),
+                DrawControlTexture = true,
+                Hint = "Chat options"
+            };
+            OwnBubble.AfterDraw += (o, e) =>
+            {
+                if (Globals.IsValidChatBubbleAvatar(_ownAvatar))
+                    Libraries.Prguse.Draw(_ownAvatar, OwnBubble.DisplayLocation, OwnBubble.Size, Color.White);
+            };
+            OwnBubble.Click += (o, e) => GameScene.Scene?.ChatOptionDialog?.Toggle();
+            UpdateOwnAppearance(Settings.ChatBubbleColour, Settings.ChatBubbleAvatar);
         }
 
         private void ChatTextBox_KeyPress(object sender, KeyPressEventArgs e)
@@ -65,6 +85,12 @@ namespace Client.MirScenes.Dialogs
         {
             History.Add(new KeyValuePair<string, ChatType>(text, type));
             Update();
+        }
+
+        public void UpdateOwnAppearance(Color colour, int avatarIndex)
+        {
+            OwnBubble.BackColour = colour;
+            _ownAvatar = avatarIndex;
         }
 
         /// <summary>
@@ -89,6 +115,30 @@ namespace Client.MirScenes.Dialogs
                     case ChatType.Hint:
                         label.ForeColour = Settings.HintForeColor;
                         label.BackColour = Settings.HintBackColor;
+                        break;
+                    case ChatType.Group:
+                        label.ForeColour = Settings.GroupForeColor;
+                        label.BackColour = Settings.GroupBackColor;
+                        break;
+                    case ChatType.WhisperIn:
+                        label.ForeColour = Settings.WhisperInForeColor;
+                        label.BackColour = Settings.WhisperInBackColor;
+                        break;
+                    case ChatType.WhisperOut:
+                        label.ForeColour = Settings.WhisperOutForeColor;
+                        label.BackColour = Settings.WhisperOutBackColor;
+                        break;
+                    case ChatType.Guild:
+                        label.ForeColour = Settings.GuildForeColor;
+                        label.BackColour = Settings.GuildBackColor;
+                        break;
+                    case ChatType.Relationship:
+                        label.ForeColour = Settings.RelationshipForeColor;
+                        label.BackColour = Settings.RelationshipBackColor;
+                        break;
+                    case ChatType.Mentor:
+                        label.ForeColour = Settings.MentorForeColor;
+                        label.BackColour = Settings.MentorBackColor;
                         break;
                     case ChatType.System:
                         label.ForeColour = Color.Red;

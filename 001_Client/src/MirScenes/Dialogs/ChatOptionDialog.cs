@@ -765,7 +765,7 @@ namespace Client.MirScenes.Dialogs
                     });
                     // The chat window's own appearance is updated with the new colour and the
                     // current avatar. The avatar is passed along unchanged.
-                    GameScene.Scene?.ChatWindowDialog?.UpdateOwnAppearance(color, Settings.ChatBubbleAvatar);
+                    GameScene.Scene?.ChatDialog?.UpdateOwnAppearance(color, Settings.ChatBubbleAvatar);
                     break;
             }
 
@@ -848,7 +848,7 @@ namespace Client.MirScenes.Dialogs
                 OwnBubbleColorPreview.ForeColour = Settings.ChatBubbleColour;
         }
 
-        public void Show()
+        public override void Show()
         {
             // The guard stops a second Show from reloading the previews while the dialog is
             // already open.
@@ -858,7 +858,7 @@ namespace Client.MirScenes.Dialogs
             RefreshColorPreviews();
         }
 
-        public void Hide()
+        public override void Hide()
         {
             // Hiding has no other side effects; any chosen colours are already saved.
             if (!Visible) return;
