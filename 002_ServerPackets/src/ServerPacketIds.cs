@@ -33,5 +33,6 @@ public enum ServerPacketIds : short
     GroupAllowed,
     LFMApplicant,
     LFMApplicantWithdrawn,
-    MyGroupPeerRatings
+    MyGroupPeerRatings,
+    ChangeQuest,
 }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
+using Client.MirSounds;
 using S = ServerPackets;
 
 namespace Client.MirScenes
@@ -37,6 +38,8 @@ namespace Client.MirScenes
         public LottoDrawLiveDialog LottoDrawLiveDialog;
         public BingoDialog BingoDialog;
         public BingoDrawLiveDialog BingoDrawLiveDialog;
+        public ChatOptionDialog ChatOptionDialog;
+        public ChatAvatarPickerDialog ChatAvatarPickerDialog;
 
         public GameScene()
         {
@@ -56,6 +59,8 @@ namespace Client.MirScenes
             LottoDrawLiveDialog = new LottoDrawLiveDialog { Parent = this };
             BingoDialog = new BingoDialog { Parent = this };
             BingoDrawLiveDialog = new BingoDrawLiveDialog { Parent = this };
+            ChatOptionDialog = new ChatOptionDialog { Parent = this, Visible = false };
+            ChatAvatarPickerDialog = new ChatAvatarPickerDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -85,6 +90,12 @@ namespace Client.MirScenes
                 case Keys.B:
                     if (BingoDialog.Visible) BingoDialog.Hide();
                     else BingoDialog.Show();
+                    break;
+                case Keys.O:
+                    ChatOptionDialog.Toggle();
+                    break;
+                case Keys.Q:
+                    QuestSpeechHelper.Repeat();
                     break;
                 default:
                     return;
@@ -169,6 +180,9 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.BingoDrawLive:
                     BingoDrawLive((S.BingoDrawLive)p);
                     break;
+                case (short)ServerPacketIds.ChangeQuest:
+                    ChangeQuest((S.ChangeQuest)p);
+                    break;
             }
         }
 
@@ -229,6 +243,11 @@ namespace Client.MirScenes
         {
             BingoDrawLiveDialog.UpdateDraw(p);
             BingoDialog.UpdateDrawnNumbers(p.DrawnNumbers);
+        }
+
+        private void ChangeQuest(S.ChangeQuest p)
+        {
+            QuestSpeechHelper.TrySpeak(p.Quest, p.NPCIndex, true);
         }
     }
 }
