@@ -6,6 +6,10 @@ public class ItemInfo
     public int Index;
     public ItemType Type;
     public byte Effect;
+    public ushort Image; // TEMP
+    public bool AllowLvlSys; // TEMP
+    public ushort[] LevelItemLooks = new ushort[10]; // TEMP
+    public byte[] LevelItemGlow = new byte[10]; // TEMP
 
     public ItemInfo() { }
 

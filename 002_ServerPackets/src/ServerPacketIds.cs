@@ -28,5 +28,9 @@ public enum ServerPacketIds : short
     LootRollUpdate,
     LootRollResult,
     LiveGroupRollRankings,
-    MapEventProgress
+    MapEventProgress,
+    UserEquipment,
+    PlayerInspect,
+    SpellToggle,
+    MagicCast
 }

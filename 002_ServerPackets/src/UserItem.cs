@@ -6,6 +6,9 @@ public class UserItem
     public ulong UniqueID;
     public int ItemIndex;
     public ushort Count;
+    public ItemInfo Info; // TEMP
+    public byte LvlSystem; // TEMP
+    public ushort Image => Info.Image; // TEMP
 
     public UserItem() { }
 

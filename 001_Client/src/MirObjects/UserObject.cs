@@ -1,12 +1,25 @@
+using System;
+using System.Collections.Generic;
+using Client.MirScenes;
+using Shared;
 using S = ServerPackets;
 
 namespace Client.MirObjects
 {
     /// <summary>
-    /// The player's own character.
+    /// The player's own character. Its stats are the record the server sends (the same one an
+    /// inspect reply carries), read through the members below.
     /// </summary>
     public class UserObject : PlayerObject
     {
+        public byte Hair, WingEffect;
+        public string GuildName, GuildRankName;
+        public bool UltimateSlotUnlocked;
+        public List<ClientMagic> Magics;
+        public ItemInfo[] WardrobeEquipment = new ItemInfo[3];
+        public InspectViewData Stats;
+        public UserItem[] Equipment = new UserItem[19]; // TEMP
+
         public UserObject(S.UserInformation info)
         {
             ObjectID = info.ObjectID;
@@ -14,6 +27,81 @@ namespace Client.MirObjects
             Level = info.Level;
             Class = info.Class;
             Gender = info.Gender;
+            Hair = info.Hair;
+            WingEffect = info.WingEffect;
+            GuildName = info.GuildName;
+            GuildRankName = info.GuildRankName;
+            UltimateSlotUnlocked = info.UltimateSlotUnlocked;
+            Magics = info.Magics;
+            Stats = info.Stats;
+        }
+
+        public uint HP => Stats.HP;
+        public uint MaxHP => Stats.MaxHP;
+        public uint MP => Stats.MP;
+        public uint MaxMP => Stats.MaxMP;
+        public ushort MinAC => Stats.MinAC;
+        public ushort MaxAC => Stats.MaxAC;
+        public ushort MinMAC => Stats.MinMAC;
+        public ushort MaxMAC => Stats.MaxMAC;
+        public ushort MinDC => Stats.MinDC;
+        public ushort MaxDC => Stats.MaxDC;
+        public ushort MinMC => Stats.MinMC;
+        public ushort MaxMC => Stats.MaxMC;
+        public ushort MinSC => Stats.MinSC;
+        public ushort MaxSC => Stats.MaxSC;
+        public byte Accuracy => Stats.Accuracy;
+        public byte Agility => Stats.Agility;
+        public byte CriticalRate => Stats.CriticalRate;
+        public byte CriticalDamage => Stats.CriticalDamage;
+        public sbyte ASpeed => Stats.ASpeed;
+        public sbyte Luck => Stats.Luck;
+        public byte MagicResist => Stats.MagicResist;
+        public byte PoisonResist => Stats.PoisonResist;
+        public byte HealthRecovery => Stats.HealthRecovery;
+        public byte SpellRecovery => Stats.SpellRecovery;
+        public byte PoisonRecovery => Stats.PoisonRecovery;
+        public byte Holy => Stats.Holy;
+        public byte Freezing => Stats.Freezing;
+        public byte PoisonAttack => Stats.PoisonAttack;
+        public byte Ice => Stats.Ice;
+        public byte Fire => Stats.Fire;
+        public byte Force => Stats.Force;
+        public byte Resilience => Stats.Resilience;
+        public byte HpDrainRate => Stats.HpDrainRate;
+        public byte Reflect => Stats.Reflect;
+        public float ExpRateOffset => Stats.ExpRateOffset;
+        public float DropRateOffset => Stats.DropRateOffset;
+        public float GoldRateOffset => Stats.GoldRateOffset;
+        public ushort CurrentBagWeight => Stats.CurrentBagWeight;
+        public ushort MaxBagWeight => Stats.MaxBagWeight;
+        public ushort CurrentWearWeight => Stats.CurrentWearWeight;
+        public ushort MaxWearWeight => Stats.MaxWearWeight;
+        public ushort CurrentHandWeight => Stats.CurrentHandWeight;
+        public ushort MaxHandWeight => Stats.MaxHandWeight;
+        public long Experience => Stats.Experience;
+        public long MaxExperience => Stats.MaxExperience;
+        public ushort AbilityLevel => Stats.AbilityLevel;
+        public long AbilityExperience => Stats.AbilityExperience;
+        public long MaxAbilityExperience => Stats.MaxAbilityExperience;
+        public ulong[] Statistics => Stats.Statistics;
+
+        public ClientMagic GetMagic(Spell spell)
+        {
+            return Magics.Find(x => x.Spell == spell);
+        }
+
+        /// <summary>
+        /// The bonus of the player's mastery ranks in one stat: ranks times the stat's value per rank,
+        /// rounded down; "+0" when none, with "%" for percent stats.
+        /// </summary>
+        public string FormatMasteryBonus(ParagonStat stat)
+        {
+            int index = (byte)stat;
+            float[] values = Settings.ParagonValue;
+            int bonus = values == null || index >= values.Length ? 0 : (int)Math.Floor(GameScene.ParagonStats.Get(stat) * values[index]);
+            if (bonus <= 0) return "+0";
+            return ParagonHelper.IsPercent(stat) ? "+" + bonus + "%" : "+" + bonus;
         }
     }
 }

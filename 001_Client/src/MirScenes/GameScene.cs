@@ -1,8 +1,13 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Client.MirControls;
+using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
+using Client.MirScenes.Dialogs.MainDialog;
+using Client.MirScenes.Dialogs.MainDialog.GameSettings;
+using C = ClientPackets;
 using S = ServerPackets;
 
 namespace Client.MirScenes
@@ -20,12 +25,27 @@ namespace Client.MirScenes
             set { MapObject.User = value; }
         }
         public static uint Gold;
+        public static uint AbilityPoints;
+        public static AbilityPoints AbilityStats = new AbilityPoints();
+        public static ParagonRanks ParagonStats = new ParagonRanks();
+        public static long InspectTime;
+        public static List<ItemInfo> ItemInfoList = new List<ItemInfo>(); // TEMP
+        public static void Bind(UserItem item) { item.Info = ItemInfoList.Find(x => x.Index == item.ItemIndex); } // TEMP
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public CharacterDialog CharacterDialog;
+        public InspectDialog InspectDialog;
+        public AutoDialog AutoDialog;
+        public MiniMapDialog MiniMapDialog;
+        public MailComposeLetterDialog MailComposeLetterDialog;
+        public List<SkillBarDialog> SkillBarDialogs = new List<SkillBarDialog>();
+        public List<MirMagicCoolDown> MagicCoolDowns = new List<MirMagicCoolDown>();
+        public AbilityPointDialog AbilityPointDialog;
+        public WardrobeDialog WardrobeDialog;
 
         public GameScene()
         {
@@ -37,6 +57,15 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            MiniMapDialog = new MiniMapDialog { Parent = this };
+            SkillBarDialogs.Add(new SkillBarDialog(0) { Parent = this });
+            SkillBarDialogs.Add(new SkillBarDialog(1) { Parent = this });
+            CharacterDialog = new CharacterDialog { Parent = this, Visible = false };
+            InspectDialog = new InspectDialog { Parent = this, Visible = false };
+            AutoDialog = new AutoDialog { Parent = this, Visible = false };
+            MailComposeLetterDialog = new MailComposeLetterDialog { Parent = this, Visible = false };
+            AbilityPointDialog = new AbilityPointDialog { Parent = this, Visible = false };
+            WardrobeDialog = new WardrobeDialog { Parent = this, Visible = false };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -49,8 +78,26 @@ namespace Client.MirScenes
                     ChatDialog.ChatTextBox.SetFocus();
                     break;
                 case Keys.F12:
+                    // Over a spell of the spell book, F12 binds the spell (MagicButton's key-up).
+                    if (MouseControl is MagicButton) return;
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
+                    break;
+                case Keys.C:
+                    if (Typing(e)) return;
+                    if (CharacterDialog.Visible) CharacterDialog.Hide();
+                    else CharacterDialog.Show();
+                    break;
+                case Keys.A:
+                    if (Typing(e)) return;
+                    if (AutoDialog.Visible) AutoDialog.Hide();
+                    else AutoDialog.Show();
+                    break;
+                case Keys.I:
+                    if (Typing(e) || User == null || CMain.Time <= InspectTime) return;
+                    // The last player picked for inspection (a ranking row), else the player himself.
+                    InspectTime = CMain.Time + 500;
+                    Network.Enqueue(new C.Inspect { ObjectID = InspectDialog.InspectID != 0 ? InspectDialog.InspectID : User.ObjectID });
                     break;
                 default:
                     return;
@@ -58,9 +105,19 @@ namespace Client.MirScenes
             e.Handled = true;
         }
 
+        // A letter with Ctrl or Alt, or one typed into a dialog's text box, is not a game key. (The chat
+        // box keeps the keyboard whenever nothing else has it, so it is not counted.)
+        private bool Typing(KeyEventArgs e)
+        {
+            return e.Control || e.Alt || Program.Form?.ActiveControl is TextBox box && box != ChatDialog.ChatTextBox.TextBox;
+        }
+
         public override void Process()
         {
             ChestDialog.Process();
+            foreach (MirMagicCoolDown coolDown in MagicCoolDowns.ToArray())
+                coolDown.Process();
+            MagicCoolDowns.RemoveAll(x => x.IsDisposed);
         }
 
         public void ProcessPacket(Packet p)
@@ -79,6 +136,18 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
                     break;
+                case (short)ServerPacketIds.UserEquipment:
+                    UserEquipment((S.UserEquipment)p);
+                    break;
+                case (short)ServerPacketIds.PlayerInspect:
+                    PlayerInspect((S.PlayerInspect)p);
+                    break;
+                case (short)ServerPacketIds.SpellToggle:
+                    CharacterDialog.ToggleAutoCast(((S.SpellToggle)p).Spell, ((S.SpellToggle)p).CanUse);
+                    break;
+                case (short)ServerPacketIds.MagicCast:
+                    MagicCast((S.MagicCast)p);
+                    break;
             }
         }
 
@@ -86,6 +155,11 @@ namespace Client.MirScenes
         {
             User = new UserObject(p);
             Gold = p.Gold;
+            AbilityPoints = p.Stats.AbilityPoints;
+            ParagonStats = p.Stats.ParagonStats;
+            AutoDialog.SetValues(p);
+            foreach (SkillBarDialog bar in SkillBarDialogs)
+                bar.Update();
         }
 
         private void MapInformation(S.MapInformation p)
@@ -105,6 +179,43 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void UserEquipment(S.UserEquipment p)
+        {
+            for (int i = 0; i < User.Equipment.Length; i++)
+            {
+                User.Equipment[i] = i < p.Equipment.Length ? p.Equipment[i] : null;
+                if (User.Equipment[i] != null) Bind(User.Equipment[i]);
+            }
+        }
+
+        private void PlayerInspect(S.PlayerInspect p)
+        {
+            InspectDialog.InspectID = p.ObjectID;
+            InspectDialog.Name = p.Name;
+            InspectDialog.GuildName = p.GuildName;
+            InspectDialog.GuildRank = p.GuildRank;
+            InspectDialog.LoverName = p.LoverName;
+            InspectDialog.Class = p.Class;
+            InspectDialog.Gender = p.Gender;
+            InspectDialog.Hair = p.Hair;
+            InspectDialog.Level = p.Level;
+            InspectDialog.AllowObserve = p.AllowObserve;
+            for (int i = 0; i < InspectDialog.Items.Length; i++)
+                InspectDialog.Items[i] = i < p.Equipment.Length ? p.Equipment[i] : null;
+            for (int i = 0; i < InspectDialog.WardrobeItems.Length; i++)
+                InspectDialog.WardrobeItems[i] = i < p.WardrobeItems.Length ? ItemInfoList.Find(x => x.Index == p.WardrobeItems[i]) : null;
+
+            InspectDialog.RefreshInferface();
+            InspectDialog.ApplyViewData(p.ViewData);
+            InspectDialog.Show();
+        }
+
+        private void MagicCast(S.MagicCast p)
+        {
+            ClientMagic magic = User?.GetMagic(p.Spell);
+            if (magic != null) MagicCoolDowns.Add(new MirMagicCoolDown(magic) { Parent = this });
         }
     }
 }

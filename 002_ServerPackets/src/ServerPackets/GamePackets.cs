@@ -15,6 +15,13 @@ namespace ServerPackets
         public MirClass Class;
         public MirGender Gender;
         public uint Gold;
+        public byte Hair, WingEffect;
+        public string GuildName = string.Empty, GuildRankName = string.Empty;
+        public bool UltimateSlotUnlocked;
+        public List<ClientMagic> Magics = new List<ClientMagic>();
+        public Shared.InspectViewData Stats = new Shared.InspectViewData();
+        public bool AutoPot, AutoMelee, AutoRt;
+        public int HpPercent, HpDelay, MpPercent, MpDelay, RtDelay;
 
         protected override void ReadPacket(BinaryReader reader)
         {
@@ -24,6 +31,23 @@ namespace ServerPackets
             Class = (MirClass)reader.ReadByte();
             Gender = (MirGender)reader.ReadByte();
             Gold = reader.ReadUInt32();
+            Hair = reader.ReadByte();
+            WingEffect = reader.ReadByte();
+            GuildName = reader.ReadString();
+            GuildRankName = reader.ReadString();
+            UltimateSlotUnlocked = reader.ReadBoolean();
+            Magics = new List<ClientMagic>();
+            for (int i = reader.ReadInt32(); i > 0; i--)
+                Magics.Add(new ClientMagic(reader));
+            Stats = new Shared.InspectViewData(reader);
+            AutoPot = reader.ReadBoolean();
+            AutoMelee = reader.ReadBoolean();
+            AutoRt = reader.ReadBoolean();
+            HpPercent = reader.ReadInt32();
+            HpDelay = reader.ReadInt32();
+            MpPercent = reader.ReadInt32();
+            MpDelay = reader.ReadInt32();
+            RtDelay = reader.ReadInt32();
         }
 
         protected override void WritePacket(BinaryWriter writer)
@@ -34,6 +58,23 @@ namespace ServerPackets
             writer.Write((byte)Class);
             writer.Write((byte)Gender);
             writer.Write(Gold);
+            writer.Write(Hair);
+            writer.Write(WingEffect);
+            writer.Write(GuildName ?? string.Empty);
+            writer.Write(GuildRankName ?? string.Empty);
+            writer.Write(UltimateSlotUnlocked);
+            writer.Write(Magics.Count);
+            foreach (ClientMagic magic in Magics)
+                magic.Save(writer);
+            Stats.Save(writer);
+            writer.Write(AutoPot);
+            writer.Write(AutoMelee);
+            writer.Write(AutoRt);
+            writer.Write(HpPercent);
+            writer.Write(HpDelay);
+            writer.Write(MpPercent);
+            writer.Write(MpDelay);
+            writer.Write(RtDelay);
         }
     }
 

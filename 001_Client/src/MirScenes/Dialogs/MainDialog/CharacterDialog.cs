@@ -37,28 +37,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// label array fills exactly one column. With 21 entries the column split becomes 11 and
         /// the left column would take the first label of MasteryLabels2.
         /// </summary>
-        private static readonly ParagonStat[] MasteryStats =
-        {
-            ParagonStat.Bag,
-            ParagonStat.WearWeight,
-            ParagonStat.HandWeight,
-            ParagonStat.MagicResist,
-            ParagonStat.PoisonResist,
-            ParagonStat.HealthRecovery,
-            ParagonStat.ManaRecovery,
-            ParagonStat.PoisonRecovery,
-            ParagonStat.CriticalRate,
-            ParagonStat.CriticalDamage,
-            ParagonStat.FreezeChance,
-            ParagonStat.PoisonAttack,
-            ParagonStat.HpDrainRate,
-            ParagonStat.NoDuraLoss,
-            ParagonStat.Reflect,
-            ParagonStat.HolyAttack,
-            ParagonStat.Resilience,
-            ParagonStat.PetEnhancer,
-            ParagonStat.SkillEnhancer
-        };
+        private static readonly ParagonStat[] MasteryStats = ParagonHelper.Stats;
         private static readonly Color StatHeaderColour = Color.FromArgb(255, 195, 165, 110);
         private static readonly Color StatValueColour = Color.FromArgb(255, 235, 225, 200);
         private static readonly Font StatHeaderFont = new Font(Settings.FontName, 8F, FontStyle.Bold);
@@ -309,7 +288,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     }
                     // wingEffect indexes WingEffectLibrary directly, so any LevelItemGlow value
                     // used here has to be a valid index into that library.
-                    Libraries.WingEffectLibrary[wingEffect].DrawBlend(wingEffectOffSet, DisplayLocation);
+                    if (wingEffect > 0) Libraries.WingEffectLibrary[wingEffect].DrawBlend(wingEffectOffSet, DisplayLocation);
                 }
 
                 if (Grid[0].Item != null)
@@ -909,7 +888,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = 16,
                 GridType = MirGridType.Equipment,
                 Parent = CharacterPage,
-                Location = new Point(363, 266)
+                Location = new Point(316, 266)
             };
             Grid[18] = new MirItemCell
             {
@@ -1928,28 +1907,19 @@ namespace Client.MirScenes.Dialogs.MainDialog
             ClientMagic magic = MapObject.User.GetMagic(button.Magic.Spell);
 
             // Removes the pressed key from every other spell, so one key belongs to at most one
-            // spell.
+            // spell, and gives the spell's own entry the binding chosen above.
             for (int i = 0; i < MapObject.User.Magics.Count; i++)
             {
                 if (MapObject.User.Magics[i].Spell != button.Magic.Spell && MapObject.User.Magics[i].Key == key)
                 {
                     MapObject.User.Magics[i].Key = 0;
                 }
-
-                if (MapObject.User.Magics[i].Spell == button.Magic.Spell && MapObject.User.Magics[i].Key == 0)
-                {
-                    MapObject.User.Magics[i].Key = (byte)key;
-                }
-                else if (MapObject.User.Magics[i].Spell == button.Magic.Spell && MapObject.User.Magics[i].Key != 0)
-                {
-                    MapObject.User.Magics[i].Key = 0;
-                }
             }
 
-            magic.Key = magic.Key == 0 ? (byte) key : (byte) 0;
+            if (magic != null) magic.Key = button.Magic.Key;
 
-            // The server is sent the spell and the pressed key code.
-            Network.Enqueue(new MagicKey { Spell = button.Magic.Spell, Key = (byte)key });
+            // The server is sent the spell and its new key code (0 when the press cleared it).
+            Network.Enqueue(new MagicKey { Spell = button.Magic.Spell, Key = button.Magic.Key });
 
             // Skill bars display these bindings, so each one is refreshed.
             foreach (SkillBarDialog bar in GameScene.Scene.SkillBarDialogs)
@@ -1972,7 +1942,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             Settings.CharDialogLocation = Location;
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
 
@@ -1982,7 +1952,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// <summary>
         /// Does nothing when already visible, so cooldowns are cleared only on a real open.
         /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Visible) return;
 
@@ -2481,7 +2451,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             HideAbilityPointButtons();
             // Points are shown against AbilityLevel - 1; at ability level 5 the label reads
             // "points/4".
-            AbilityPointsLabel.Text = string.Format("{0}/{1}", GameScene.AbilityPoints, user.AbilityLevel - 1);
+            AbilityPointsLabel.Text = string.Format("{0}/{1}", GameScene.AbilityPoints, Math.Max(0, user.AbilityLevel - 1));
             HealthLabel.Text = string.Format("{0}/{1}", user.HP, user.MaxHP);
             ManaLabel.Text = string.Format("{0}/{1}", user.MP, user.MaxMP);
             ACLabel.Text = string.Format("{0}-{1}", user.MinAC, user.MaxAC);
@@ -2494,10 +2464,10 @@ namespace Client.MirScenes.Dialogs.MainDialog
             LevelLabel.Text = string.Format("Lvl {0}", user.Level);
             // The percent format multiplies by 100 and keeps up to two decimals, so 1234 out of
             // 5000 shows "24.68%". The double cast avoids integer division, and a zero maximum
-            // gives a non-finite value rather than an exception.
-            ExpPLabel.Text = string.Format("{0:0.##%}", (double)user.Experience / user.MaxExperience);
+            // shows "0%".
+            ExpPLabel.Text = user.MaxExperience > 0 ? string.Format("{0:0.##%}", (double)user.Experience / user.MaxExperience) : "0%";
             AbilityLevelLabel.Text = string.Format("Lvl {0}", user.AbilityLevel);
-            AbilityExpPLabel.Text = string.Format("{0:0.##%}", (double)user.AbilityExperience / user.MaxAbilityExperience);
+            AbilityExpPLabel.Text = user.MaxAbilityExperience > 0 ? string.Format("{0:0.##%}", (double)user.AbilityExperience / user.MaxAbilityExperience) : "0%";
             BagWLabel.Text = string.Format("{0}/{1}", user.CurrentBagWeight, user.MaxBagWeight);
             WearWLabel.Text = string.Format("{0}/{1}", user.CurrentWearWeight, user.MaxWearWeight);
             HandWLabel.Text = string.Format("{0}/{1}", user.CurrentHandWeight, user.MaxHandWeight);
@@ -2534,7 +2504,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
         {
             if (MapObject.User == null) return;
 
-            for (int i = 0; i < StatisticsLabels.Length; i++)
+            for (int i = 0; i < StatisticsLabels.Length && i < MapObject.User.Statistics.Length; i++)
             {
                 StatisticsType statistic = (StatisticsType)i;
                 // The raw value is the default. Time played is held in milliseconds and shown as a

@@ -8,6 +8,7 @@ using Client.MirScenes.Dialogs;
 using Client.MirSounds;
 using Client.MirObjects;
 using Client.MirUtils;
+using Shared;
 using C = ClientPackets;
 
 namespace Client.MirScenes.Dialogs.MainDialog
@@ -59,28 +60,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// The order of this list fixes the on-screen order of the mastery rows and which label
         /// shows each stat. Entries 0 to 9 feed MasteryLabels1 and 10 onward feed MasteryLabels2.
         /// </summary>
-        private static readonly ParagonStat[] InspectMasteryStats =
-        {
-            ParagonStat.BonusAC,
-            ParagonStat.BonusMAC,
-            ParagonStat.BonusDC,
-            ParagonStat.BonusMC,
-            ParagonStat.BonusSC,
-            ParagonStat.BonusASpeed,
-            ParagonStat.BonusAccuracy,
-            ParagonStat.BonusAgility,
-            ParagonStat.BonusHolyTime,
-            ParagonStat.BonusFreezing,
-            ParagonStat.BonusPoisonAttack,
-            ParagonStat.BonusResilience,
-            ParagonStat.BonusReflect,
-            ParagonStat.BonusHPRegen,
-            ParagonStat.BonusHPDrainRate,
-            ParagonStat.BonusPoisonRecovery,
-            ParagonStat.BonusPoisonResist,
-            ParagonStat.BonusCriticalDamage,
-            ParagonStat.BonusCriticalRate
-        };
+        private static readonly ParagonStat[] InspectMasteryStats = ParagonHelper.Stats;
         /// <summary>
         /// Image indices in the Title library for the tab buttons, each in a normal and an active
         /// state.
@@ -238,7 +218,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                         int i;
                         // Effects 1 and 2 use frame 0 when the gender check passes. Every other
                         // case draws frame 1 of the effect library.
-                        if (effect >= 1 && effect <= 2 && MapObject.User.Gender == MirGender.Male)
+                        if (effect >= 1 && effect <= 2 && Gender == MirGender.Male)
                             i = 0;
                         else
                             i = 1;
@@ -385,11 +365,11 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 {
                     // Hair image is 441 + Hair, plus 20 for Assassin, plus 40 when not male. For
                     // example, hair 2 on a female Assassin gives 441 + 2 + 20 + 40 = 503.
-                    int hairimage = 441 + MapObject.User.Hair + (MapObject.User.Class == MirClass.Assassin ? 20 : 0) + (MapObject.User.Gender == MirGender.Male ? 0 : 40); // if male? then jump pass the female space
+                    int hairimage = 441 + Hair + (Class == MirClass.Assassin ? 20 : 0) + (Gender == MirGender.Male ? 0 : 40); // if male? then jump pass the female space
                     // The first offset is added to X and the next one to Y. Male Assassins use (0,
                     // 0), female Assassins (18, 25), and every other class (9, 17).
-                    int hairpadding = MapObject.User.Class == MirClass.Assassin ? (MapObject.User.Gender == MirGender.Male ? 0 : 18) : 9; // male or female padding
-                    int haircolor = MapObject.User.Class == MirClass.Assassin ? (MapObject.User.Gender == MirGender.Male ? 0 : 25) : 17; // male or female padding
+                    int hairpadding = Class == MirClass.Assassin ? (Gender == MirGender.Male ? 0 : 18) : 9; // male or female padding
+                    int haircolor = Class == MirClass.Assassin ? (Gender == MirGender.Male ? 0 : 25) : 17; // male or female padding
                     Libraries.Prguse.Draw(hairimage, new Point(DisplayLocation.X + hairpadding, DisplayLocation.Y + haircolor), Color.White, true);
                 }
                 //Shield
@@ -735,7 +715,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = (int)EquipmentSlot.ShoulderPads,
                 GridType = MirGridType.Inspect,
                 Parent = CharacterPage,
-                Location = new Point(363, 266)
+                Location = new Point(316, 266)
             }; 
 
             ShieldCell = new MirItemCell
@@ -786,7 +766,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             // The guild name and rank are joined with one space.
             GuildLabel.Text = GuildName + " " + GuildRank;
 
-            if (LoverName != "")
+            if (!string.IsNullOrEmpty(LoverName))
             {
                 LoverButton.Visible = true;
                 LoverButton.Hint = LoverName;
@@ -808,14 +788,14 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// <summary>
         /// Hide and Show do nothing when the dialog is already in the requested state.
         /// </summary>
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
 
             Visible = false;
         }
 
-        public void Show()
+        public override void Show()
         {
             if (Visible) return;
 
@@ -1169,7 +1149,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             ClassImage.Visible = showCharacterChrome;
             GuildLabel.Visible = showCharacterChrome;
             // The lover button needs both the Kit tab and a lover name.
-            LoverButton.Visible = showCharacterChrome && LoverName != "";
+            LoverButton.Visible = showCharacterChrome && !string.IsNullOrEmpty(LoverName);
 
             // The active tab swaps to its highlighted image, and the rest revert to normal.
             KitButton.Index = tab == InspectDialogTab.Kit ? TabEquipActive : TabEquipNormal;

@@ -206,7 +206,7 @@ namespace Client.MirScenes.Dialogs.MainDialog.GameSettings
             // FieldType value. A value out of range is clamped, so "150" in the HP percent box is
             // stored as 100. Empty or non-numeric text stores MinValue (0).
             if (int.TryParse(sender.Text, out AutoPotValues[sender.Tag]))
-                AutoPotValues[sender.Tag] = Math.Clamp(AutoPotValues[sender.Tag], sender.MinValue, sender.MaxValue);
+                AutoPotValues[sender.Tag] = Math.Min(Math.Max(AutoPotValues[sender.Tag], sender.MinValue), sender.MaxValue);
             else
                 AutoPotValues[sender.Tag] = sender.MinValue;
             // Writes the stored number back into the box, so "abc" becomes "0" and "75" in a delay
@@ -219,7 +219,7 @@ namespace Client.MirScenes.Dialogs.MainDialog.GameSettings
             var sender = RtDelayTextBox;
             
             if (int.TryParse(sender.Text, out RtDelay))
-                RtDelay = Math.Clamp(RtDelay, sender.MinValue, sender.MaxValue);
+                RtDelay = Math.Min(Math.Max(RtDelay, sender.MinValue), sender.MaxValue);
             else
                 RtDelay = sender.MinValue;
             sender.Text = RtDelay.ToString();
