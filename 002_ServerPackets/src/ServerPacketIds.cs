@@ -28,5 +28,7 @@ public enum ServerPacketIds : short
     LootRollUpdate,
     LootRollResult,
     LiveGroupRollRankings,
-    MapEventProgress
+    MapEventProgress,
+    NewItemInfo,
+    UserInventory
 }

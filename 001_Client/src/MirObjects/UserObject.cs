@@ -7,6 +7,8 @@ namespace Client.MirObjects
     /// </summary>
     public class UserObject : PlayerObject
     {
+        public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
+
         public UserObject(S.UserInformation info)
         {
             ObjectID = info.ObjectID;

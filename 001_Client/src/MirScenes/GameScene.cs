@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirObjects;
@@ -20,6 +22,10 @@ namespace Client.MirScenes
             set { MapObject.User = value; }
         }
         public static uint Gold;
+        public static List<ItemInfo> ItemInfoList = new List<ItemInfo>();
+        public static MirItemCell SelectedCell;
+        public static UserItem SelectedItem;
+        public MirLabel ItemLabel;
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
@@ -79,6 +85,12 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
                     break;
+                case (short)ServerPacketIds.NewItemInfo:
+                    NewItemInfo((S.NewItemInfo)p);
+                    break;
+                case (short)ServerPacketIds.UserInventory:
+                    UserInventory((S.UserInventory)p);
+                    break;
             }
         }
 
@@ -105,6 +117,67 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void NewItemInfo(S.NewItemInfo p)
+        {
+            ItemInfoList.RemoveAll(x => x.Index == p.Info.Index);
+            ItemInfoList.Add(p.Info);
+        }
+
+        private void UserInventory(S.UserInventory p)
+        {
+            if (User == null) return;
+            foreach (UserItem item in p.Inventory.Concat(p.Equipment))
+                if (item != null) Bind(item);
+            User.Inventory = p.Inventory;
+            User.Equipment = p.Equipment;
+        }
+
+        public static ItemInfo GetInfo(int index)
+        {
+            return ItemInfoList.FirstOrDefault(x => x.Index == index);
+        }
+
+        // Attaches the item's info (and its sockets' infos) from the item list.
+        public static void Bind(UserItem item)
+        {
+            if (item == null) return;
+            item.Info = GetInfo(item.ItemIndex);
+            foreach (UserItem slot in item.Slots)
+                Bind(slot);
+        }
+
+        // The item tooltip, shown beside the mouse until DisposeItemLabel.
+        public void CreateItemLabel(UserItem item)
+        {
+            DisposeItemLabel();
+            if (item?.Info == null) return;
+
+            string text = item.FriendlyName;
+            if (item.Info.StackSize > 1) text += $"\nCount {item.Count}/{item.Info.StackSize}";
+            if (item.Info.Durability > 0) text += $"\nDurability {item.CurrentDura}/{item.Info.Durability}";
+            text += $"\nWeight {item.Info.Weight}";
+
+            ItemLabel = new MirLabel
+            {
+                AutoSize = true,
+                BackColour = Color.FromArgb(220, 16, 16, 16),
+                Border = true,
+                BorderColour = Color.Gray,
+                NotControl = true,
+                Parent = this,
+                Text = text,
+            };
+            ItemLabel.Location = new Point(
+                System.Math.Max(0, System.Math.Min(CMain.MPoint.X + 15, Size.Width - ItemLabel.Size.Width)),
+                System.Math.Max(0, System.Math.Min(CMain.MPoint.Y + 15, Size.Height - ItemLabel.Size.Height)));
+        }
+
+        public void DisposeItemLabel()
+        {
+            ItemLabel?.Dispose();
+            ItemLabel = null;
         }
     }
 }
