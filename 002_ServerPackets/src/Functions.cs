@@ -5,7 +5,14 @@ using System.Text;
 /// </summary>
 public static class Functions
 {
-    public static ItemInfo GetRealItem(ItemInfo origin, ushort level, MirClass job, List<ItemInfo> itemList) { return origin; } // TEMP
+    /// <summary>
+    /// The variant of an item that a character of this level and class sees. The item list holds no
+    /// class or level variants (ItemInfo carries no such data), so every item is its own.
+    /// </summary>
+    public static ItemInfo GetRealItem(ItemInfo origin, ushort level, MirClass job, List<ItemInfo> itemList)
+    {
+        return origin;
+    }
 
     /// <summary>
     /// "TimePlayed" gives "Time Played". With preserveAcronyms a run of capitals stays together:

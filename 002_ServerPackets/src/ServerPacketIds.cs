@@ -29,7 +29,8 @@ public enum ServerPacketIds : short
     LootRollResult,
     LiveGroupRollRankings,
     MapEventProgress,
-    UserEquipment,
+    NewItemInfo,
+    UserInventory,
     PlayerInspect,
     SpellToggle,
     MagicCast

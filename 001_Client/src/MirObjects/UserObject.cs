@@ -18,7 +18,7 @@ namespace Client.MirObjects
         public List<ClientMagic> Magics;
         public ItemInfo[] WardrobeEquipment = new ItemInfo[3];
         public InspectViewData Stats;
-        public UserItem[] Equipment = new UserItem[19]; // TEMP
+        public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
 
         public UserObject(S.UserInformation info)
         {

@@ -4,26 +4,6 @@ using Shared;
 namespace ServerPackets
 {
     /// <summary>
-    /// The player's equipped items, one entry per EquipmentSlot (null where the slot is empty).
-    /// </summary>
-    public sealed class UserEquipment : Packet
-    {
-        public override short Index => (short)ServerPacketIds.UserEquipment;
-
-        public UserItem[] Equipment = new UserItem[0];
-
-        protected override void ReadPacket(BinaryReader reader)
-        {
-            Equipment = CharacterPacketData.ReadItems(reader);
-        }
-
-        protected override void WritePacket(BinaryWriter writer)
-        {
-            CharacterPacketData.WriteItems(writer, Equipment);
-        }
-    }
-
-    /// <summary>
     /// The server's answer to Inspect: the player's look, equipment (by EquipmentSlot), wardrobe item
     /// indexes (0 weapon, 1 armour, 2 helmet; 0 = none) and, when shared, the stats.
     /// </summary>
@@ -54,7 +34,7 @@ namespace ServerPackets
             Hair = reader.ReadByte();
             Level = reader.ReadUInt16();
             AllowObserve = reader.ReadBoolean();
-            Equipment = CharacterPacketData.ReadItems(reader);
+            Equipment = UserInventory.ReadItems(reader);
             WardrobeItems = new int[reader.ReadInt32()];
             for (int i = 0; i < WardrobeItems.Length; i++)
                 WardrobeItems[i] = reader.ReadInt32();
@@ -73,7 +53,7 @@ namespace ServerPackets
             writer.Write(Hair);
             writer.Write(Level);
             writer.Write(AllowObserve);
-            CharacterPacketData.WriteItems(writer, Equipment);
+            UserInventory.WriteItems(writer, Equipment);
             writer.Write(WardrobeItems.Length);
             foreach (int index in WardrobeItems)
                 writer.Write(index);
@@ -121,28 +101,6 @@ namespace ServerPackets
         protected override void WritePacket(BinaryWriter writer)
         {
             writer.Write((byte)Spell);
-        }
-    }
-
-    internal static class CharacterPacketData
-    {
-        // A count, then per entry a presence flag and the item.
-        public static UserItem[] ReadItems(BinaryReader reader)
-        {
-            UserItem[] items = new UserItem[reader.ReadInt32()];
-            for (int i = 0; i < items.Length; i++)
-                if (reader.ReadBoolean()) items[i] = new UserItem(reader);
-            return items;
-        }
-
-        public static void WriteItems(BinaryWriter writer, UserItem[] items)
-        {
-            writer.Write(items.Length);
-            foreach (UserItem item in items)
-            {
-                writer.Write(item != null);
-                item?.Save(writer);
-            }
         }
     }
 }
