@@ -202,7 +202,7 @@ namespace Client.MirScenes
             for (int i = 0; i < InspectDialog.Items.Length; i++)
                 InspectDialog.Items[i] = i < p.Equipment.Length ? p.Equipment[i] : null;
             for (int i = 0; i < InspectDialog.WardrobeItems.Length; i++)
-                InspectDialog.WardrobeItems[i] = i < p.WardrobeItems.Length ? ItemInfoList.Find(x => x.Index == p.WardrobeItems[i]) : null;
+                InspectDialog.WardrobeItems[i] = i < p.WardrobeItems.Length ? GetInfo(p.WardrobeItems[i]) : null;
 
             InspectDialog.RefreshInferface();
             InspectDialog.ApplyViewData(p.ViewData);

@@ -18,7 +18,7 @@ namespace Client.MirScenes.Dialogs
         {
             BarIndex = barIndex;
             Size = new Size(Cells.Length * 36, 36);
-            Location = new Point((Settings.ScreenWidth - Size.Width) / 2, Settings.ScreenHeight - 120 - barIndex * 38);
+            Location = new Point(Settings.ScreenWidth - Size.Width, Settings.ScreenHeight - 40 - barIndex * 38);
 
             for (int i = 0; i < Cells.Length; i++)
                 Cells[i] = new MirImageControl { Parent = this, Library = Libraries.MagIcon, Location = new Point(i * 36, 0), Size = new Size(34, 34), Border = true, BorderColour = Color.Gray };
