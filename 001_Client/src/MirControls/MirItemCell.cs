@@ -31,11 +31,10 @@ namespace Client.MirControls
 
         public event EventHandler ItemAccepted;
 
-        // The character and inspect windows place their cells without a size or library.
         public MirItemCell()
         {
             Size = new Size(36, 32);
-            Library = Libraries.Items;
+            Library = Libraries.Items; // the character and inspect windows set no library
         }
 
         private UserItem[] Grid
