@@ -19,6 +19,7 @@ namespace Client.MirObjects
         public ItemInfo[] WardrobeEquipment = new ItemInfo[3];
         public InspectViewData Stats;
         public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
+        public int MaxBagWeight, CurrentBagWeight;
 
         public UserObject(S.UserInformation info)
         {
@@ -34,6 +35,8 @@ namespace Client.MirObjects
             UltimateSlotUnlocked = info.UltimateSlotUnlocked;
             Magics = info.Magics;
             Stats = info.Stats;
+            MaxBagWeight = Stats.MaxBagWeight;
+            CurrentBagWeight = Stats.CurrentBagWeight;
         }
 
         public uint HP => Stats.HP;
@@ -73,8 +76,6 @@ namespace Client.MirObjects
         public float ExpRateOffset => Stats.ExpRateOffset;
         public float DropRateOffset => Stats.DropRateOffset;
         public float GoldRateOffset => Stats.GoldRateOffset;
-        public ushort CurrentBagWeight => Stats.CurrentBagWeight;
-        public ushort MaxBagWeight => Stats.MaxBagWeight;
         public ushort CurrentWearWeight => Stats.CurrentWearWeight;
         public ushort MaxWearWeight => Stats.MaxWearWeight;
         public ushort CurrentHandWeight => Stats.CurrentHandWeight;
