@@ -425,7 +425,7 @@ namespace Client.MirScenes.Dialogs
                 Listing = listing;
                 RankLabel.Text = (RankIndex).ToString();
                 // Play time points are milliseconds and are shown as a time span.
-                if (type == StatisticsType.PlayTime)
+                if (type == StatisticsType.TimePlayed)
                     PointsLabel.Text = Functions.PrintTimeSpanFromMilliSeconds(Listing.Points);
                 else
                     PointsLabel.Text = Listing.Points.ToString();
