@@ -35,4 +35,9 @@ public enum ServerPacketIds : short
     LFMApplicantWithdrawn,
     MyGroupPeerRatings,
     ChangeQuest,
+    NewItemInfo,
+    UserInventory,
+    PlayerInspect,
+    SpellToggle,
+    MagicCast,
 }

@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Client.MirControls;
+using Client.MirNetwork;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
 using Client.MirSounds;
+using Client.MirScenes.Dialogs.MainDialog;
+using Client.MirScenes.Dialogs.MainDialog.GameSettings;
+using C = ClientPackets;
 using S = ServerPackets;
 
 namespace Client.MirScenes
@@ -22,6 +28,14 @@ namespace Client.MirScenes
             set { MapObject.User = value; }
         }
         public static uint Gold;
+        public static uint AbilityPoints;
+        public static AbilityPoints AbilityStats = new AbilityPoints();
+        public static ParagonRanks ParagonStats = new ParagonRanks();
+        public static long InspectTime;
+        public static List<ItemInfo> ItemInfoList = new List<ItemInfo>();
+        public static MirItemCell SelectedCell;
+        public static UserItem SelectedItem;
+        public MirLabel ItemLabel;
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
@@ -40,6 +54,15 @@ namespace Client.MirScenes
         public BingoDrawLiveDialog BingoDrawLiveDialog;
         public ChatOptionDialog ChatOptionDialog;
         public ChatAvatarPickerDialog ChatAvatarPickerDialog;
+        public CharacterDialog CharacterDialog;
+        public InspectDialog InspectDialog;
+        public AutoDialog AutoDialog;
+        public MiniMapDialog MiniMapDialog;
+        public MailComposeLetterDialog MailComposeLetterDialog;
+        public List<SkillBarDialog> SkillBarDialogs = new List<SkillBarDialog>();
+        public List<MirMagicCoolDown> MagicCoolDowns = new List<MirMagicCoolDown>();
+        public AbilityPointDialog AbilityPointDialog;
+        public WardrobeDialog WardrobeDialog;
 
         public GameScene()
         {
@@ -61,6 +84,15 @@ namespace Client.MirScenes
             BingoDrawLiveDialog = new BingoDrawLiveDialog { Parent = this };
             ChatOptionDialog = new ChatOptionDialog { Parent = this, Visible = false };
             ChatAvatarPickerDialog = new ChatAvatarPickerDialog { Parent = this };
+            MiniMapDialog = new MiniMapDialog { Parent = this };
+            SkillBarDialogs.Add(new SkillBarDialog(0) { Parent = this });
+            SkillBarDialogs.Add(new SkillBarDialog(1) { Parent = this });
+            CharacterDialog = new CharacterDialog { Parent = this, Visible = false };
+            InspectDialog = new InspectDialog { Parent = this, Visible = false };
+            AutoDialog = new AutoDialog { Parent = this, Visible = false };
+            MailComposeLetterDialog = new MailComposeLetterDialog { Parent = this, Visible = false };
+            AbilityPointDialog = new AbilityPointDialog { Parent = this, Visible = false };
+            WardrobeDialog = new WardrobeDialog { Parent = this, Visible = false };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -76,6 +108,8 @@ namespace Client.MirScenes
                     ChatDialog.ChatTextBox.SetFocus();
                     break;
                 case Keys.F12:
+                    // Over a spell of the spell book, F12 binds the spell (MagicButton's key-up).
+                    if (MouseControl is MagicButton) return;
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
                     break;
@@ -97,6 +131,20 @@ namespace Client.MirScenes
                 case Keys.Q:
                     QuestSpeechHelper.Repeat();
                     break;
+                case Keys.C:
+                    if (CharacterDialog.Visible) CharacterDialog.Hide();
+                    else CharacterDialog.Show();
+                    break;
+                case Keys.A:
+                    if (AutoDialog.Visible) AutoDialog.Hide();
+                    else AutoDialog.Show();
+                    break;
+                case Keys.I:
+                    if (User == null || CMain.Time <= InspectTime) return;
+                    // The last player picked for inspection (a ranking row), else the player himself.
+                    InspectTime = CMain.Time + 500;
+                    Network.Enqueue(new C.Inspect { ObjectID = InspectDialog.InspectID != 0 ? InspectDialog.InspectID : User.ObjectID });
+                    break;
                 default:
                     return;
             }
@@ -107,6 +155,9 @@ namespace Client.MirScenes
         {
             ChestDialog.Process();
             LottoDrawLiveDialog.Process();
+            foreach (MirMagicCoolDown coolDown in MagicCoolDowns.ToArray())
+                coolDown.Process();
+            MagicCoolDowns.RemoveAll(x => x.IsDisposed);
         }
 
         public void ProcessPacket(Packet p)
@@ -183,6 +234,21 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChangeQuest:
                     ChangeQuest((S.ChangeQuest)p);
                     break;
+                case (short)ServerPacketIds.PlayerInspect:
+                    PlayerInspect((S.PlayerInspect)p);
+                    break;
+                case (short)ServerPacketIds.SpellToggle:
+                    CharacterDialog.ToggleAutoCast(((S.SpellToggle)p).Spell, ((S.SpellToggle)p).CanUse);
+                    break;
+                case (short)ServerPacketIds.MagicCast:
+                    MagicCast((S.MagicCast)p);
+                    break;
+                case (short)ServerPacketIds.NewItemInfo:
+                    NewItemInfo((S.NewItemInfo)p);
+                    break;
+                case (short)ServerPacketIds.UserInventory:
+                    UserInventory((S.UserInventory)p);
+                    break;
             }
         }
 
@@ -190,6 +256,11 @@ namespace Client.MirScenes
         {
             User = new UserObject(p);
             Gold = p.Gold;
+            AbilityPoints = p.Stats.AbilityPoints;
+            ParagonStats = p.Stats.ParagonStats;
+            AutoDialog.SetValues(p);
+            foreach (SkillBarDialog bar in SkillBarDialogs)
+                bar.Update();
         }
 
         private void MapInformation(S.MapInformation p)
@@ -248,6 +319,95 @@ namespace Client.MirScenes
         private void ChangeQuest(S.ChangeQuest p)
         {
             QuestSpeechHelper.TrySpeak(p.Quest, p.NPCIndex, true);
+        }
+
+        private void PlayerInspect(S.PlayerInspect p)
+        {
+            InspectDialog.InspectID = p.ObjectID;
+            InspectDialog.Name = p.Name;
+            InspectDialog.GuildName = p.GuildName;
+            InspectDialog.GuildRank = p.GuildRank;
+            InspectDialog.LoverName = p.LoverName;
+            InspectDialog.Class = p.Class;
+            InspectDialog.Gender = p.Gender;
+            InspectDialog.Hair = p.Hair;
+            InspectDialog.Level = p.Level;
+            InspectDialog.AllowObserve = p.AllowObserve;
+            for (int i = 0; i < InspectDialog.Items.Length; i++)
+                InspectDialog.Items[i] = i < p.Equipment.Length ? p.Equipment[i] : null;
+            for (int i = 0; i < InspectDialog.WardrobeItems.Length; i++)
+                InspectDialog.WardrobeItems[i] = i < p.WardrobeItems.Length ? GetInfo(p.WardrobeItems[i]) : null;
+
+            InspectDialog.RefreshInferface();
+            InspectDialog.ApplyViewData(p.ViewData);
+            InspectDialog.Show();
+        }
+
+        private void MagicCast(S.MagicCast p)
+        {
+            ClientMagic magic = User?.GetMagic(p.Spell);
+            if (magic != null) MagicCoolDowns.Add(new MirMagicCoolDown(magic) { Parent = this });
+        }
+
+        private void NewItemInfo(S.NewItemInfo p)
+        {
+            ItemInfoList.RemoveAll(x => x.Index == p.Info.Index);
+            ItemInfoList.Add(p.Info);
+        }
+
+        private void UserInventory(S.UserInventory p)
+        {
+            if (User == null) return;
+            foreach (UserItem item in p.Inventory.Concat(p.Equipment))
+                if (item != null) Bind(item);
+            User.Inventory = p.Inventory;
+            User.Equipment = p.Equipment;
+        }
+
+        public static ItemInfo GetInfo(int index)
+        {
+            return ItemInfoList.FirstOrDefault(x => x.Index == index);
+        }
+
+        // Attaches the item's info (and its sockets' infos) from the item list.
+        public static void Bind(UserItem item)
+        {
+            if (item == null) return;
+            item.Info = GetInfo(item.ItemIndex);
+            foreach (UserItem slot in item.Slots)
+                Bind(slot);
+        }
+
+        // The item tooltip, shown beside the mouse until DisposeItemLabel.
+        public void CreateItemLabel(UserItem item)
+        {
+            DisposeItemLabel();
+            if (item?.Info == null) return;
+
+            string text = item.FriendlyName;
+            if (item.Info.StackSize > 1) text += $"\nCount {item.Count}/{item.Info.StackSize}";
+            if (item.Info.Durability > 0) text += $"\nDurability {item.CurrentDura}/{item.Info.Durability}";
+            text += $"\nWeight {item.Info.Weight}";
+
+            ItemLabel = new MirLabel
+            {
+                AutoSize = true,
+                BackColour = Color.FromArgb(220, 16, 16, 16),
+                Border = true,
+                BorderColour = Color.Gray,
+                NotControl = true,
+                Parent = this,
+                Text = text,
+            };
+            ItemLabel.Location = new Point(
+                System.Math.Max(0, System.Math.Min(CMain.MPoint.X + 15, Size.Width - ItemLabel.Size.Width)),
+                System.Math.Max(0, System.Math.Min(CMain.MPoint.Y + 15, Size.Height - ItemLabel.Size.Height)));
+        }
+
+        public void DisposeItemLabel()
+        {
+            ItemLabel?.Dispose();
+            ItemLabel = null;
         }
     }
 }
