@@ -28,5 +28,6 @@ public enum ServerPacketIds : short
     LootRollUpdate,
     LootRollResult,
     LiveGroupRollRankings,
-    MapEventProgress
+    MapEventProgress,
+    SeasonPassData
 }

@@ -7,6 +7,9 @@ namespace Client.MirObjects
     /// </summary>
     public class UserObject : PlayerObject
     {
+        // Season pass level, and experience as a percentage of the next level.
+        public int SeasonLevel, SeasonExperience;
+
         public UserObject(S.UserInformation info)
         {
             ObjectID = info.ObjectID;
