@@ -396,10 +396,12 @@ namespace Client.MirScenes.Dialogs
                     Hint = "Pass"
                 };
 
-                // Either vote disables both buttons. The next Refresh builds new, enabled buttons.
+                // Either vote disables both buttons; the entry remembers it, so later rebuilds keep them disabled.
+                rollBtn.Enabled = passBtn.Enabled = !entry.Voted;
                 rollBtn.Click += (s, ev) =>
                 {
                     Network.Enqueue(new C.LootRollVote { RollId = entry.RollId, Roll = true });
+                    entry.Voted = true;
                     rollBtn.Enabled = false;
                     passBtn.Enabled = false;
                 };
@@ -407,6 +409,7 @@ namespace Client.MirScenes.Dialogs
                 passBtn.Click += (s, ev) =>
                 {
                     Network.Enqueue(new C.LootRollVote { RollId = entry.RollId, Roll = false });
+                    entry.Voted = true;
                     passBtn.Enabled = false;
                     rollBtn.Enabled = false;
                 };
@@ -426,6 +429,7 @@ namespace Client.MirScenes.Dialogs
             public int Rolled;
             public int Passed;
             public int Eligible;
+            public bool Voted;
         }
     }
 }

@@ -394,19 +394,18 @@ namespace Client.MirScenes.Dialogs
                 return;
 
             // Upsert keyed by MonsterIndex: an existing entry is replaced and an unknown one is
-            // appended. The same entry goes into both lists, so it is added to the current-map
-            // list even when the monster came from the all-mobs data.
-            void Merge(List<PityDropEntryData> list)
+            // appended to the all-mobs list; the current-map list only takes monsters it holds.
+            void Merge(List<PityDropEntryData> list, bool add)
             {
                 var index = list.FindIndex(e => e.MonsterIndex == update.Entry.MonsterIndex);
                 if (index >= 0)
                     list[index] = update.Entry;
-                else
+                else if (add)
                     list.Add(update.Entry);
             }
 
-            Merge(_data.AllEntries);
-            Merge(_data.CurrentMapEntries);
+            Merge(_data.AllEntries, true);
+            Merge(_data.CurrentMapEntries, false);
             RebuildList();
             if (update.BarJustFilled)
                 SoundManager.PlaySound(SoundList.Gold, false);

@@ -215,9 +215,7 @@ namespace Client.MirScenes.Dialogs
                 Size = new System.Drawing.Size(16, 16),
                 Sound = SoundList.ButtonA,
             };
-            // The big right step is 10 while the big left step is 12, so one big step each way
-            // does not return to the starting offset.
-            RewardBigRight.Click += (o, e) => ShiftRight(10);
+            RewardBigRight.Click += (o, e) => ShiftRight(12);
         }
 
         public void SetData(SeasonPassInfo info)
@@ -243,7 +241,7 @@ namespace Client.MirScenes.Dialogs
             // The arrays are sized by the highest level, not the item count, so a gap in the
             // levels leaves a null entry at that index; levels 1, 2 and 5 give five slots with
             // indexes 2 and 3 empty.
-            short max = info.Items.MaxBy(x => x.Level).Level;
+            short max = info.Items.Max(x => x.Level);
             RewardItems = new UserItem[max];
             PremiumRewardItems = new UserItem[max];
 
