@@ -29,5 +29,7 @@ public enum ServerPacketIds : short
     LootRollResult,
     LiveGroupRollRankings,
     MapEventProgress,
+    NewItemInfo,
+    UserInventory,
     SeasonPassData
 }

@@ -7,6 +7,7 @@ namespace Client.MirObjects
     /// </summary>
     public class UserObject : PlayerObject
     {
+        public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
         // Season pass level, and experience as a percentage of the next level.
         public int SeasonLevel, SeasonExperience;
 
