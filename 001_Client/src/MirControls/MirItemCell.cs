@@ -30,6 +30,12 @@ namespace Client.MirControls
 
         public event EventHandler ItemAccepted;
 
+        // The size of one item slot, for the grids that give none.
+        public MirItemCell()
+        {
+            Size = new Size(36, 32);
+        }
+
         private UserItem[] Grid
         {
             get
@@ -108,6 +114,13 @@ namespace Client.MirControls
             if (!Enabled) return;
             base.OnMouseClick(e);
             if (e.Button != MouseButtons.Left) return;
+
+            // A season reward cell claims the reward of its level.
+            if ((GridType == MirGridType.Season || GridType == MirGridType.SeasonPremium) && Item != null)
+            {
+                (Parent as SeasonPassDialog)?.ClaimReward(ItemSlot + 1, GridType == MirGridType.SeasonPremium);
+                return;
+            }
 
             MirItemCell selected = GameScene.SelectedCell;
             if (selected == null)

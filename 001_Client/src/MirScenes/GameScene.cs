@@ -26,12 +26,18 @@ namespace Client.MirScenes
         public static MirItemCell SelectedCell;
         public static UserItem SelectedItem;
         public MirLabel ItemLabel;
+        public static SeasonPassInfo SeasonPass;
+        public static HashSet<int> SeasonPassClaims = new HashSet<int>();
+        public static bool SeasonPassPremium;
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public PityDropDialog PityDropDialog;
+        public SeasonPassDialog SeasonPassDialog;
+        public LootRollDialog LootRollDialog;
 
         public GameScene()
         {
@@ -43,6 +49,9 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            PityDropDialog = new PityDropDialog { Parent = this };
+            SeasonPassDialog = new SeasonPassDialog { Parent = this, Visible = false };
+            LootRollDialog = new LootRollDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -58,6 +67,10 @@ namespace Client.MirScenes
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
                     break;
+                case Keys.P:
+                    if (SeasonPassDialog.Visible) SeasonPassDialog.Hide();
+                    else SeasonPassDialog.Show();
+                    break;
                 default:
                     return;
             }
@@ -67,6 +80,8 @@ namespace Client.MirScenes
         public override void Process()
         {
             ChestDialog.Process();
+            for (int i = 0; i < PityMonsterPortrait.Animations.Count; i++)
+                PityMonsterPortrait.Animations[i].ProcessAnimation();
         }
 
         public void ProcessPacket(Packet p)
@@ -90,6 +105,24 @@ namespace Client.MirScenes
                     break;
                 case (short)ServerPacketIds.UserInventory:
                     UserInventory((S.UserInventory)p);
+                    break;
+                case (short)ServerPacketIds.PityDropDialogData:
+                    PityDropDialog.UpdateData((S.PityDropDialogData)p);
+                    break;
+                case (short)ServerPacketIds.PityDropProgressUpdate:
+                    PityDropDialog.UpdateProgress((S.PityDropProgressUpdate)p);
+                    break;
+                case (short)ServerPacketIds.SeasonPassData:
+                    SeasonPassData((S.SeasonPassData)p);
+                    break;
+                case (short)ServerPacketIds.LootRollStart:
+                    LootRollDialog.OnRollStart((S.LootRollStart)p);
+                    break;
+                case (short)ServerPacketIds.LootRollUpdate:
+                    LootRollDialog.OnRollUpdate((S.LootRollUpdate)p);
+                    break;
+                case (short)ServerPacketIds.LootRollResult:
+                    LootRollDialog.OnRollResult((S.LootRollResult)p);
                     break;
             }
         }
@@ -178,6 +211,29 @@ namespace Client.MirScenes
         {
             ItemLabel?.Dispose();
             ItemLabel = null;
+        }
+
+        private void SeasonPassData(S.SeasonPassData p)
+        {
+            // The packet carries only the reward item indexes; the items come from ItemInfoList.
+            SeasonPass = p.Info;
+            if (SeasonPass != null)
+                foreach (SeasonPassItemInfo item in SeasonPass.Items)
+                {
+                    item.Item = GetInfo(item.ItemIndex);
+                    item.PremiumItem = GetInfo(item.PremiumItemIndex);
+                }
+
+            SeasonPassClaims = new HashSet<int>(p.Claims);
+            SeasonPassPremium = p.Premium;
+            if (User != null)
+            {
+                User.SeasonLevel = p.Level;
+                User.SeasonExperience = p.Experience;
+            }
+
+            SeasonPassDialog.SetData(SeasonPass);
+            if (User != null) SeasonPassDialog.LevelChanged();
         }
     }
 }
