@@ -60,6 +60,7 @@ namespace Client
         {
             _frameTimer.Stop();
             Network.Disconnect();
+            Settings.Save();
             base.OnFormClosed(e);
         }
 
