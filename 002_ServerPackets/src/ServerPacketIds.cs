@@ -40,4 +40,5 @@ public enum ServerPacketIds : short
     PlayerInspect,
     SpellToggle,
     MagicCast,
+    SeasonPassData,
 }

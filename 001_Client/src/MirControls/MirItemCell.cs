@@ -116,6 +116,13 @@ namespace Client.MirControls
             base.OnMouseClick(e);
             if (e.Button != MouseButtons.Left) return;
 
+            // A season reward cell claims the reward of its level.
+            if ((GridType == MirGridType.Season || GridType == MirGridType.SeasonPremium) && Item != null)
+            {
+                (Parent as SeasonPassDialog)?.ClaimReward(ItemSlot + 1, GridType == MirGridType.SeasonPremium);
+                return;
+            }
+
             MirItemCell selected = GameScene.SelectedCell;
             if (selected == null)
             {

@@ -20,6 +20,8 @@ namespace Client.MirObjects
         public InspectViewData Stats;
         public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
         public int MaxBagWeight, CurrentBagWeight;
+        // Season pass level, and experience as a percentage of the next level.
+        public int SeasonLevel, SeasonExperience;
 
         public UserObject(S.UserInformation info)
         {

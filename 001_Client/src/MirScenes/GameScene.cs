@@ -36,6 +36,9 @@ namespace Client.MirScenes
         public static MirItemCell SelectedCell;
         public static UserItem SelectedItem;
         public MirLabel ItemLabel;
+        public static SeasonPassInfo SeasonPass;
+        public static HashSet<int> SeasonPassClaims = new HashSet<int>();
+        public static bool SeasonPassPremium;
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
@@ -63,6 +66,9 @@ namespace Client.MirScenes
         public List<MirMagicCoolDown> MagicCoolDowns = new List<MirMagicCoolDown>();
         public AbilityPointDialog AbilityPointDialog;
         public WardrobeDialog WardrobeDialog;
+        public PityDropDialog PityDropDialog;
+        public SeasonPassDialog SeasonPassDialog;
+        public LootRollDialog LootRollDialog;
 
         public GameScene()
         {
@@ -93,6 +99,9 @@ namespace Client.MirScenes
             MailComposeLetterDialog = new MailComposeLetterDialog { Parent = this, Visible = false };
             AbilityPointDialog = new AbilityPointDialog { Parent = this, Visible = false };
             WardrobeDialog = new WardrobeDialog { Parent = this, Visible = false };
+            PityDropDialog = new PityDropDialog { Parent = this };
+            SeasonPassDialog = new SeasonPassDialog { Parent = this, Visible = false };
+            LootRollDialog = new LootRollDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -145,6 +154,10 @@ namespace Client.MirScenes
                     InspectTime = CMain.Time + 500;
                     Network.Enqueue(new C.Inspect { ObjectID = InspectDialog.InspectID != 0 ? InspectDialog.InspectID : User.ObjectID });
                     break;
+                case Keys.P:
+                    if (SeasonPassDialog.Visible) SeasonPassDialog.Hide();
+                    else SeasonPassDialog.Show();
+                    break;
                 default:
                     return;
             }
@@ -158,6 +171,8 @@ namespace Client.MirScenes
             foreach (MirMagicCoolDown coolDown in MagicCoolDowns.ToArray())
                 coolDown.Process();
             MagicCoolDowns.RemoveAll(x => x.IsDisposed);
+            for (int i = 0; i < PityMonsterPortrait.Animations.Count; i++)
+                PityMonsterPortrait.Animations[i].ProcessAnimation();
         }
 
         public void ProcessPacket(Packet p)
@@ -248,6 +263,24 @@ namespace Client.MirScenes
                     break;
                 case (short)ServerPacketIds.UserInventory:
                     UserInventory((S.UserInventory)p);
+                    break;
+                case (short)ServerPacketIds.PityDropDialogData:
+                    PityDropDialog.UpdateData((S.PityDropDialogData)p);
+                    break;
+                case (short)ServerPacketIds.PityDropProgressUpdate:
+                    PityDropDialog.UpdateProgress((S.PityDropProgressUpdate)p);
+                    break;
+                case (short)ServerPacketIds.SeasonPassData:
+                    SeasonPassData((S.SeasonPassData)p);
+                    break;
+                case (short)ServerPacketIds.LootRollStart:
+                    LootRollDialog.OnRollStart((S.LootRollStart)p);
+                    break;
+                case (short)ServerPacketIds.LootRollUpdate:
+                    LootRollDialog.OnRollUpdate((S.LootRollUpdate)p);
+                    break;
+                case (short)ServerPacketIds.LootRollResult:
+                    LootRollDialog.OnRollResult((S.LootRollResult)p);
                     break;
             }
         }
@@ -408,6 +441,29 @@ namespace Client.MirScenes
         {
             ItemLabel?.Dispose();
             ItemLabel = null;
+        }
+
+        private void SeasonPassData(S.SeasonPassData p)
+        {
+            // The packet carries only the reward item indexes; the items come from ItemInfoList.
+            SeasonPass = p.Info;
+            if (SeasonPass != null)
+                foreach (SeasonPassItemInfo item in SeasonPass.Items)
+                {
+                    item.Item = GetInfo(item.ItemIndex);
+                    item.PremiumItem = GetInfo(item.PremiumItemIndex);
+                }
+
+            SeasonPassClaims = new HashSet<int>(p.Claims);
+            SeasonPassPremium = p.Premium;
+            if (User != null)
+            {
+                User.SeasonLevel = p.Level;
+                User.SeasonExperience = p.Experience;
+            }
+
+            SeasonPassDialog.SetData(SeasonPass);
+            if (User != null) SeasonPassDialog.LevelChanged();
         }
     }
 }
