@@ -8,5 +8,6 @@ public enum MapEventType : byte
     Wave,
     Boss,
     Damage,
-    Protection
+    Protection,
+    Race
 }

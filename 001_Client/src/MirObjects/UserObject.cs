@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using S = ServerPackets;
 
 namespace Client.MirObjects
@@ -7,6 +8,15 @@ namespace Client.MirObjects
     /// </summary>
     public class UserObject : PlayerObject
     {
+        // AchievementValues[Index - 1]: progress of each achievement, -1 once claimed.
+        public List<int> AchievementValues = new List<int>();
+        public int AchievementPoints;
+        public ushort AbilityLevel;
+
+        // Owned cards and collectable set rewards; shiny ones are index + 10000.
+        public List<int> Cards = new List<int>(), CardRewards = new List<int>();
+        public int CardPoints;
+
         public UserObject(S.UserInformation info)
         {
             ObjectID = info.ObjectID;

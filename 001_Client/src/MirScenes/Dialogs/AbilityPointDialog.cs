@@ -77,6 +77,16 @@ namespace Client.MirScenes.Dialogs
                 Text = "ABILITY MASTERY",
             };
 
+            MirControl content = new MirControl
+            {
+                Parent = this,
+                Location = new Point(28, 48),
+                Size = new Size(762, 452),
+                BackColour = ContentBackColour,
+                DrawControlTexture = true,
+                NotControl = true,
+            };
+
             SafeZoneLabel = new MirLabel
             {
                 AutoSize = false,
@@ -88,16 +98,6 @@ namespace Client.MirScenes.Dialogs
                 ForeColour = Color.OrangeRed,
                 Font = new Font(Settings.FontName, 9F, FontStyle.Bold),
                 Text = "Mastery points can only be changed in a Safe Zone.",
-            };
-
-            MirControl content = new MirControl
-            {
-                Parent = this,
-                Location = new Point(28, 48),
-                Size = new Size(762, 452),
-                BackColour = ContentBackColour,
-                DrawControlTexture = true,
-                NotControl = true,
             };
 
             CreateTabButtons();
@@ -416,7 +416,7 @@ namespace Client.MirScenes.Dialogs
             CloseWithPrompt();
         }
 
-        public new void Show()
+        public override void Show()
         {
             // Copying the server-side ranks means edits only touch this working copy, and any
             // unsaved edits from an earlier session are dropped each time the dialog opens.
@@ -428,7 +428,7 @@ namespace Client.MirScenes.Dialogs
             base.Show();
         }
 
-        public new void Hide()
+        public override void Hide()
         {
             // Hiding also reloads the server ranks, so a discarded edit never shows up on the next
             // open. It also means a Save is only reflected once GameScene.ParagonStats is updated.
@@ -508,8 +508,7 @@ namespace Client.MirScenes.Dialogs
 
                 _valueLabel.Text = FormatValue(total);
                 _rankLabel.Text = current + "/" + max;
-                // A cost of 0 or 1 is both shown as "1 point".
-                _costLabel.Text = cost <= 1 ? "1 point" : cost + " points";
+                _costLabel.Text = cost == 1 ? "1 point" : cost + " points";
                 _panel.BorderColour = current > 0 ? Color.Gold : RowBorderColour;
                 _panel.BackColour = current > 0 ? RowBackActiveColour : RowBackColour;
                 // Colours changed above do not show until the cached texture is invalidated.

@@ -252,7 +252,7 @@ namespace Client.MirScenes.Dialogs
         {
             // Rebuilds one button per AchievementType value. The type buttons' Index is 100 + 2 *
             // i, which leaves room for the highlighted image at +1: type 3 uses 106 and 107 when
-            // selected.
+            // selected. The selected type keeps its highlight.
             for (int i = 0; i < TypeButtons.Count; i++)
             {
                 if (TypeButtons[i] != null && !TypeButtons[i].IsDisposed)
@@ -266,7 +266,7 @@ namespace Client.MirScenes.Dialogs
 
                 var button = new MirButton
                 {
-                    Index = 100 + (i * 2),
+                    Index = 100 + (i * 2) + (i == CurrentType ? 1 : 0),
                     Location = new Point(23, 60 + (i * 46)),
                     Library = Libraries.AchievementUI,
                     Parent = this,
@@ -308,15 +308,6 @@ namespace Client.MirScenes.Dialogs
             CurrentType = t;
 
             #region Refresh achievement list
-
-            // Every entry control is disposed and rebuilt on each selection. Without this, old
-            // rows would stay drawn under the new ones.
-            for (int i = 0; i < Entries.Count; i++)
-            {
-                if (Entries[i] != null && !Entries[i].IsDisposed)
-                    Entries[i].Dispose();
-            }
-            Entries.Clear();
 
             CurrentInfos = GameScene.Achievements.Where(x => (int)x.Type == t).ToList();
             
@@ -361,6 +352,7 @@ namespace Client.MirScenes.Dialogs
             // Offset resets to the top each time the list is rebuilt, so an old offset can never
             // point past the end of a shorter list.
             RightLineOffset = 0;
+            RightScrollBarBody.Location = new Point(779, 134);
 
             // The scroll controls work only when there are more rows than fit. With six or fewer
             // there is nothing to scroll.
@@ -394,6 +386,15 @@ namespace Client.MirScenes.Dialogs
 
             // Before any type is selected there is no list, so only the points label is updated.
             if (CurrentInfos == null) return;
+
+            // Every entry control is disposed and rebuilt on each refresh. Without this, old rows
+            // would stay drawn under the new ones.
+            for (int i = 0; i < Entries.Count; i++)
+            {
+                if (Entries[i] != null && !Entries[i].IsDisposed)
+                    Entries[i].Dispose();
+            }
+            Entries.Clear();
 
             for (int i = RightLineOffset; i < RightLineOffset + MaxRightLineCount; i++)
             {
@@ -503,7 +504,7 @@ namespace Client.MirScenes.Dialogs
         {
             // The divisor is zero when the count is exactly 6. The up and down buttons return
             // before reaching this when the count is 6 or less.
-            int offset = ScrollBarHeight /* makes it a value of 100% pos */ / (RightLineCount - MaxRightLineCount) * RightLineOffset;
+            int offset = ScrollBarHeight * RightLineOffset / (RightLineCount - MaxRightLineCount);
             RightScrollBarBody.Location = new Point(RightScrollBarBody.Location.X, 134 + offset);
         }
 
@@ -536,6 +537,32 @@ namespace Client.MirScenes.Dialogs
         {
             base.Dispose(disposing);
         }
+
+        public override void OnKeyDown(KeyEventArgs e)
+        {
+            // Escape hides the ranking dialogs as well as this window, and marks the key handled
+            // so the base handler does not see it again.
+            if (e.KeyCode == Keys.Escape && Visible) //Close Window
+            {
+                e.Handled = true;
+
+                if (GameScene.Scene != null)
+                {
+                    if (GameScene.Scene.AchievementRankingDialog != null)
+                        GameScene.Scene.AchievementRankingDialog?.Hide();
+                    if (GameScene.Scene.CardRankingDialog != null)
+                        GameScene.Scene.CardRankingDialog?.Hide();
+                    if (GameScene.Scene.StatisticsRankingDialog != null)
+                        GameScene.Scene.StatisticsRankingDialog?.Hide();
+                    if (GameScene.Scene.RankingDialog != null)
+                        GameScene.Scene.RankingDialog?.Hide();
+
+                }
+                Hide();
+                return;
+            }
+            base.OnKeyDown(e);
+        }
     }
 
     public sealed class AchievementEntry : MirControl
@@ -561,10 +588,9 @@ namespace Client.MirScenes.Dialogs
             };
             Background.AfterDraw += (o, e) =>
             {
-                // A claimed entry (-1) uses 100F, and 248 * 100 gives a section far wider than the
-                // 248-pixel bar. Otherwise the bar is value / Amount, so 30 of 120 draws 62
-                // pixels. This divides by zero when Amount is 0.
-                float progress = GameScene.User.AchievementValues[Achievement.Index - 1] == -1 ? 100F : (float)GameScene.User.AchievementValues[Achievement.Index - 1] / (float)Achievement.Amount;
+                // A claimed entry (-1) draws the full 248-pixel bar. Otherwise the bar is value /
+                // Amount, so 30 of 120 draws 62 pixels. This divides by zero when Amount is 0.
+                float progress = GameScene.User.AchievementValues[Achievement.Index - 1] == -1 ? 1F : (float)GameScene.User.AchievementValues[Achievement.Index - 1] / (float)Achievement.Amount;
                 Rectangle section = new Rectangle(0, 0, (int)(248 * progress), 14);
                 MirGraphics.Libraries.AchievementUI.Draw(10,
                                                                     section,
@@ -649,28 +675,28 @@ namespace Client.MirScenes.Dialogs
             string description = "";
             switch (info.Type)
             {
-                case AchievementType.Completion:
+                case AchievementType.Flag:
                     description = info.Description;
                     break;
-                // Killer and Consumer build a default text from Amount and Parameter when the
+                // Kill and Item build a default text from Amount and Parameter when the
                 // description is empty. A null description is not equal to the empty string, so it
                 // is used as it is.
-                case AchievementType.Killer:
+                case AchievementType.Kill:
                     if (info.Description != string.Empty)
                         description = info.Description;
                     else
                         description = $"Kill {info.Amount} {info.Parameter}'s";
                     break;
-                case AchievementType.Consumer:
+                case AchievementType.Item:
                     if (info.Description != string.Empty)
                         description = info.Description;
                     else
                         description = $"Use {info.Amount} {info.Parameter}'s";
                     break;
-                case AchievementType.Mining:
+                case AchievementType.Flag2:
                     description = info.Description;
                     break;
-                case AchievementType.Other:
+                case AchievementType.Collector:
                     description = info.Description;
                     break;
             }
@@ -697,38 +723,12 @@ namespace Client.MirScenes.Dialogs
             else
                 ProgressLabel.Text = (info.Type) switch
                 {
-                    AchievementType.Completion or AchievementType.Killer or AchievementType.Consumer or AchievementType.Mining => $"({GameScene.User.AchievementValues[info.Index - 1]}/{info.Amount})",
+                    AchievementType.Flag or AchievementType.Kill or AchievementType.Item or AchievementType.Flag2 => $"({GameScene.User.AchievementValues[info.Index - 1]}/{info.Amount})",
                     _ => ProgressLabel.Text,
                 };
             // The label is re-centred on x = 270 after the text changes, so a wider text shifts
             // further to the left.
             ProgressLabel.Location = new Point(270 - (ProgressLabel.Size.Width / 2), 38);
-        }
-
-        public override void OnKeyDown(KeyEventArgs e)
-        {
-            // Escape hides the ranking dialogs as well as this control, and marks the key handled
-            // so the base handler does not see it again.
-            if (e.KeyCode == Keys.Escape && Visible) //Close Window
-            {
-                e.Handled = true;
-
-                if (GameScene.Scene != null)
-                {
-                    if (GameScene.Scene.AchievementRankingDialog != null)
-                        GameScene.Scene.AchievementRankingDialog?.Hide();
-                    if (GameScene.Scene.CardRankingDialog != null)
-                        GameScene.Scene.CardRankingDialog?.Hide();
-                    if (GameScene.Scene.StatisticsRankingDialog != null)
-                        GameScene.Scene.StatisticsRankingDialog?.Hide();
-                    if (GameScene.Scene.RankingDialog != null)
-                        GameScene.Scene.RankingDialog?.Hide();
-
-                }
-                Hide();
-                return;
-            }
-            base.OnKeyDown(e);
         }
     }
 }

@@ -194,6 +194,17 @@ namespace Client.MirScenes.Dialogs
                 }
             }
 
+            // A collapse can leave the offset past the end of the shorter list.
+            int maxOffset = System.Math.Max(0, LineCount - MaxLineCount);
+            if (LineOffset > maxOffset)
+            {
+                LineOffset = maxOffset;
+                if (LineOffset > 0) RefreshScrollBar();
+                else ScrollBarBody.Location = new Point(215, 101);
+                RefreshList();
+                return;
+            }
+
             // Dragging is only allowed when there are more lines than fit.
             if (LineCount > MaxLineCount)
                 ScrollBarBody.Movable = true;
@@ -307,14 +318,14 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// The server reply carries the same encoded index that was sent, so it is compared against
-        /// both the plain and the +10000 shiny form of the current set.
+        /// The server reply carries the same encoded index that was sent (+10000 for a shiny
+        /// reward), so the button hides only on the view of that same variant.
         /// </summary>
         public void RewardCollected(int setIndex)
         {
             GameScene.User.CardRewards.Remove(setIndex);
 
-            if (currentSet.Set.Index == setIndex || currentSet.Set.Index == setIndex-10000)
+            if (currentSet.Set.Index + (currentSet.Shiny ? 10000 : 0) == setIndex)
                 RewardButton.Visible = false;
         }
 
@@ -372,11 +383,11 @@ namespace Client.MirScenes.Dialogs
                     int i = 0;
                     foreach (int index in collection.Sets)
                     {
-                        i++;
                         // Sets listed by the collection but unknown on the client are skipped.
                         CardSet set = GameScene.CardSets.FirstOrDefault(x => x.Index == index);
                         if (set != null)
                         {
+                            i++;
                             SetLabels.Add(new SetLabel { Set = set, Parent = this, Location = new Point(2, 14 * i), Visible = false });
                             if (!set.NoShinies)
                             {

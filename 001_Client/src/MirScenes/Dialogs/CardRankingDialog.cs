@@ -28,6 +28,7 @@ namespace Client.MirScenes.Dialogs
         public CardRankingRow[] Rows = new CardRankingRow[20];
         public List<CardRankCharacterInfo>[] RankList = new List<CardRankCharacterInfo>[3];
         public int RankCount;
+        private readonly int[] RankCounts = new int[3];
         /// <summary>
         /// Per rank type, the CMain.Time of the last request; zero means never requested.
         /// </summary>
@@ -38,8 +39,7 @@ namespace Client.MirScenes.Dialogs
 
         private int rowOffset;
         /// <summary>
-        /// Setting this also moves the thumb, GapPerRow pixels per row. It does not repaint the
-        /// rows.
+        /// Setting this also moves the thumb, GapPerRow pixels per row, and repaints the rows.
         /// </summary>
         private int RowOffset
         {
@@ -48,6 +48,7 @@ namespace Client.MirScenes.Dialogs
             {
                 rowOffset = value;
                 ScrollBar.Location = new Point(PrevButton.Location.X, (int)(PrevButton.Location.Y + 13 + (rowOffset * GapPerRow)));
+                UpdateRanks();
             }
         }
 
@@ -321,14 +322,9 @@ namespace Client.MirScenes.Dialogs
         {
             RankList[rankType].Clear();
             RankList[rankType] = Ranking;
-
-            RankCount = Count;
+            RankCounts[rankType] = Count;
 
             SelectRank(rankType);
-
-            int tempCount = Count - 20;
-
-            GapPerRow = (float)ScrollHeight / tempCount;
         }
 
         /// <summary>
@@ -338,6 +334,9 @@ namespace Client.MirScenes.Dialogs
         public void SelectRank(byte rankType)
         {
             RankType = rankType;
+            // Each type keeps its own ranking size and so its own scroll limits.
+            RankCount = RankCounts[rankType];
+            GapPerRow = RankCount > 20 ? (float)ScrollHeight / (RankCount - 20) : 0;
             for (int i = 0; i < Rows.Count(); i++)
             {
                 Rows[i].Clear();
@@ -470,9 +469,7 @@ namespace Client.MirScenes.Dialogs
                     ShinyLabel.ForeColour = Color.Gold;
                     TotalLabel.ForeColour = Color.Gold;
                 }
-
-
-                if (RankLabel.Text == "2")
+                else if (RankLabel.Text == "2")
                 {
                     RankLabel.ForeColour = Color.Silver;
                     NameLabel.ForeColour = Color.Silver;
@@ -480,8 +477,7 @@ namespace Client.MirScenes.Dialogs
                     ShinyLabel.ForeColour = Color.Silver;
                     TotalLabel.ForeColour = Color.Silver;
                 }
-
-                if (RankLabel.Text == "3")
+                else if (RankLabel.Text == "3")
                 {
                     RankLabel.ForeColour = Color.RosyBrown;
                     NameLabel.ForeColour = Color.RosyBrown;

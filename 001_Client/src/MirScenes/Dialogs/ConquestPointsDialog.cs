@@ -66,9 +66,9 @@ public sealed class ConquestPointsDialog : MirImageControl
     }
 
     /// <summary>
-    /// Hides the base Show and refreshes the labels so values set while hidden appear at once.
+    /// Shows the dialog and refreshes the labels so values set while hidden appear at once.
     /// </summary>
-    public void Show()
+    public override void Show()
     {
         Visible = true;
         RefreshInterface();

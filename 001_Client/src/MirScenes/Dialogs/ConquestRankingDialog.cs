@@ -1,5 +1,6 @@
 using Client.MirControls;
 using Client.MirGraphics;
+using Client.MirSounds;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -40,10 +41,10 @@ namespace Client.MirScenes.Dialogs
         public int TopRowOffset, BottomRowOffset;
 
         /// <summary>
-        /// Null until Show(scores) has accepted exactly two guilds. UpdateRanks and the move
-        /// handlers read Count, so both must be set before they run.
+        /// Empty until Show(scores) has accepted exactly two guilds. UpdateRanks and the move
+        /// handlers read Count.
         /// </summary>
-        public List<ConquestScorecard> TopScores, BottomScores;
+        public List<ConquestScorecard> TopScores = new List<ConquestScorecard>(), BottomScores = new List<ConquestScorecard>();
 
         #region Overrides
         public ConquestRankingDialog()
@@ -213,6 +214,9 @@ namespace Client.MirScenes.Dialogs
             if (list.Count() != 2) return;
 
             int i = 0;
+            TopRowOffset = BottomRowOffset = 0;
+            foreach (ConquestRankingRow row in TopRows.Concat(BottomRows))
+                row.Clear();
 
             // GroupBy keeps first-appearance order, so the guild of the first scorecard goes in
             // the top panel.
@@ -270,10 +274,10 @@ namespace Client.MirScenes.Dialogs
             if (y < 72)
                 y = 72;
 
-            // Example: with buttons at 56 and 168 the range is 118. With 20 scores each step spans
-            // 118 / 15 ≈ 7.9 px, so y 100 gives (100 - 62) / 7.9 → offset 4.
-            int range = TopNextButton.Location.Y - TopPrevButton.Location.Y + 6;
-            int count = (int)((y - 62) / ((float)range / (TopScores.Count - 5)));
+            // The inverse of the thumb placement in UpdateRanks: with buttons at 56 and 168 the
+            // travel is 80 px, so with 20 scores y 112 gives (112 - 72) * 13 / 80 → offset 6.
+            int range = TopNextButton.Location.Y - 32 - TopPrevButton.Location.Y;
+            int count = (y - 72) * Math.Max(0, TopScores.Count - 7) / range;
 
             // Keeps the offset on the last full page. Math.Max stops it going negative when there
             // are fewer than seven scores.
@@ -312,9 +316,8 @@ namespace Client.MirScenes.Dialogs
             if (y < 231)
                 y = 231;
 
-            int range = BottomNextButton.Location.Y - BottomPrevButton.Location.Y + 6;
-            int count = (int)((y - 62) / ((float)range / (BottomScores.Count - 5)));
-            count -= 8;
+            int range = BottomNextButton.Location.Y - 32 - BottomPrevButton.Location.Y;
+            int count = (y - 231) * Math.Max(0, BottomScores.Count - 7) / range;
 
             if (count > BottomScores.Count - 7)
                 count = Math.Max(0, BottomScores.Count - 7);

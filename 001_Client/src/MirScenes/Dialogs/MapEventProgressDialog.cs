@@ -5,6 +5,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using Font = System.Drawing.Font;
 
 namespace Client.MirScenes.Dialogs
 {
@@ -136,13 +137,12 @@ namespace Client.MirScenes.Dialogs
 
             if (progress.PreparationPhase)
             {
-                // Minutes is the 0–59 component, so an hour or more is not shown. For example,
-                // 3,725,000 ms displays as 02:05.
+                // Whole minutes, hours included: 3,725,000 ms displays as 62:05.
                 var timeRemaining = TimeSpan.FromMilliseconds(progress.PreparationTimeRemaining);
                 sb.Append("Preparation Phase");
                 sb.Append('\n');
                 sb.Append("Time Remaining: ");
-                sb.Append(timeRemaining.Minutes.ToString("D2"));
+                sb.Append(((int)timeRemaining.TotalMinutes).ToString("D2"));
                 sb.Append(':');
                 sb.Append(timeRemaining.Seconds.ToString("D2"));
                 progressLabelHeight = LineHeight * 2;
@@ -152,7 +152,7 @@ namespace Client.MirScenes.Dialogs
                 // Event types not listed here leave the text empty and the content height at 0.
                 switch (progress.EventType)
                 {
-                    case MapEventType.KillMonsters:
+                    case MapEventType.Hunt:
                     case MapEventType.Race:
                         if (progress.MonsterNames != null && progress.MonsterNames.Count > 0)
                         {
@@ -167,7 +167,7 @@ namespace Client.MirScenes.Dialogs
                         }
                         break;
 
-                    case MapEventType.WaveSurvival:
+                    case MapEventType.Wave:
                         sb.Append("Wave: ");
                         // Shown one higher than CurrentWave. A CurrentWave of 0 out of 5 reads
                         // "Wave: 1 / 5".
@@ -187,7 +187,7 @@ namespace Client.MirScenes.Dialogs
                         }
                         break;
 
-                    case MapEventType.LastStand:
+                    case MapEventType.Damage:
                         // A RequiredDamage of 0 shows 0.0% instead of dividing by zero. For
                         // example, 2,500 / 10,000 gives 25.0%.
                         var damagePercent = progress.RequiredDamage > 0 ? 
@@ -207,7 +207,7 @@ namespace Client.MirScenes.Dialogs
                         progressLabelHeight = LineHeight;
                         break;
 
-                    case MapEventType.Escort:
+                    case MapEventType.Protection:
                         sb.Append("Protect the Ally!");
                         sb.Append('\n');
                         sb.Append("Ally Status: ");
@@ -246,7 +246,7 @@ namespace Client.MirScenes.Dialogs
 
             // Check if we need to resize
             var maxLineLength = 140;
-            if (progress.EventType == MapEventType.LastStand)
+            if (progress.EventType == MapEventType.Damage)
             {
                 maxLineLength = 180;
             }
@@ -293,9 +293,9 @@ namespace Client.MirScenes.Dialogs
             // Any monster names turn the background on, even during preparation or for Survive.
             // Wave, Escort and LastStand also show it outside preparation when there is content.
             var shouldShowBackground = monstersCount > 0 || 
-                (progress.EventType == MapEventType.WaveSurvival && !progress.PreparationPhase && progressLabelHeight > 0) ||
-                (progress.EventType == MapEventType.Escort && !progress.PreparationPhase && progressLabelHeight > 0) ||
-                (progress.EventType == MapEventType.LastStand && !progress.PreparationPhase && progressLabelHeight > 0);
+                (progress.EventType == MapEventType.Wave && !progress.PreparationPhase && progressLabelHeight > 0) ||
+                (progress.EventType == MapEventType.Protection && !progress.PreparationPhase && progressLabelHeight > 0) ||
+                (progress.EventType == MapEventType.Damage && !progress.PreparationPhase && progressLabelHeight > 0);
             
             if (shouldShowBackground)
             {
@@ -337,7 +337,7 @@ namespace Client.MirScenes.Dialogs
             if (progress.HasTimeLimit && progress.TimeRemaining > 0)
             {
                 var timeRemaining = TimeSpan.FromMilliseconds(progress.TimeRemaining);
-                var timeText = $"Time: {timeRemaining.Minutes:D2}:{timeRemaining.Seconds:D2}";
+                var timeText = $"Time: {(int)timeRemaining.TotalMinutes:D2}:{timeRemaining.Seconds:D2}";
                 if (TimeLabel.Text != timeText)
                 {
                     TimeLabel.Text = timeText;
@@ -384,7 +384,7 @@ namespace Client.MirScenes.Dialogs
             }
         }
 
-        public void Hide()
+        public override void Hide()
         {
             if (!Visible) return;
             Visible = false;
@@ -394,7 +394,7 @@ namespace Client.MirScenes.Dialogs
         /// Brings the panel to the front only when it becomes visible, so repeated updates do not
         /// reorder the controls.
         /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Visible) return;
             Visible = true;

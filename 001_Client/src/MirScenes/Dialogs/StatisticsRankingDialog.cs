@@ -29,7 +29,8 @@ namespace Client.MirScenes.Dialogs
         private int rowOffset;
 
         /// <summary>
-        /// Setting the offset also moves the scroll bar to PrevButton.Y + 13 + offset * GapPerRow.
+        /// Setting the offset also moves the scroll bar to PrevButton.Y + 13 + offset * GapPerRow
+        /// and repaints the rows.
         /// </summary>
         private int RowOffset
         {
@@ -38,6 +39,7 @@ namespace Client.MirScenes.Dialogs
             {
                 rowOffset = value;
                 ScrollBar.Location = new Point(PrevButton.Location.X, (int)(PrevButton.Location.Y + 13 + rowOffset * GapPerRow));
+                UpdateRanks((int)CurrentRankType);
             }
         }
         public int RankCount = 0;
@@ -48,6 +50,7 @@ namespace Client.MirScenes.Dialogs
 
         public StatisticsType CurrentRankType;
         long[] LastRequest = new long[Enum.GetNames(typeof(StatisticsType)).Length];
+        private readonly int[] RankCounts = new int[Enum.GetNames(typeof(StatisticsType)).Length];
 
         public MirDropDownBox Ranks;
 
@@ -289,23 +292,12 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// Always shows the first StatisticsType. Data younger than 300000 ms (5 minutes) is
-        /// redrawn from the cache instead of requested again.
+        /// Always shows the first StatisticsType, and the dropdown shows it too. Data younger than
+        /// 300000 ms (5 minutes) is redrawn from the cache instead of requested again.
         /// </summary>
         public void RequestStatisticsRanks()
         {
-            var index = 0;
-
-            CurrentRankType = default(StatisticsType);
-            if (LastRequest[index] != 0 && LastRequest[index] + 300000 > CMain.Time)
-            {
-                UpdateRanks((int)CurrentRankType);
-                return;
-            }
-
-            LastRequest[index] = CMain.Time;
-
-            Network.Enqueue(new GetStatisticRanking { Type = CurrentRankType });
+            OnRankTypeSelect(0);
         }
         public void RequestStatisticsRanks(int index)
         {
@@ -318,8 +310,8 @@ namespace Client.MirScenes.Dialogs
                 {
                     Rows[k].Clear();
                 }
+                SetRankCount(RankCounts[index]);
                 RowOffset = 0;
-                UpdateRanks((int)CurrentRankType);
                 return;
             }
 
@@ -330,20 +322,28 @@ namespace Client.MirScenes.Dialogs
 
         /// <summary>
         /// Count is the server's total, which may exceed the entries received. UpdateRanks stops at
-        /// the end of the list.
+        /// the end of the list. The rows of the shown type start again from the top.
         /// </summary>
         public void RecieveRanks(List<StatisticsRankCharacterInfo> Ranking, StatisticsType Type, int Count)
         {
             int index = (int)Type;
             RankList[index].Clear();
             RankList[index] = Ranking;
-            RankCount = Count;
-            UpdateRanks(index);
+            RankCounts[index] = Count;
+            if (Type != CurrentRankType) return;
 
+            for (int k = 0; k < Rows.Count(); k++)
+                Rows[k].Clear();
+            SetRankCount(Count);
+            RowOffset = 0;
+        }
 
+        private void SetRankCount(int count)
+        {
+            RankCount = count;
             // Pixels per row of scroll. With Count 120, this is 254 / 100 = 2.54.
-            int maxPlayers = Count - 20;
-            GapPerRow = maxPlayers != 0 ? (float)ScrollHeight / maxPlayers : 0;
+            int maxPlayers = count - 20;
+            GapPerRow = maxPlayers > 0 ? (float)ScrollHeight / maxPlayers : 0;
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace Client.MirScenes.Dialogs
                 Listing = listing;
                 RankLabel.Text = (RankIndex).ToString();
                 // Play time points are milliseconds and are shown as a time span.
-                if (type == StatisticsType.PlayTime)
+                if (type == StatisticsType.TimePlayed)
                     PointsLabel.Text = Functions.PrintTimeSpanFromMilliSeconds(Listing.Points);
                 else
                     PointsLabel.Text = Listing.Points.ToString();
@@ -440,13 +440,13 @@ namespace Client.MirScenes.Dialogs
                     NameLabel.ForeColour = Color.Gold;
                     PointsLabel.ForeColour = Color.Gold;
                 }
-                if (RankLabel.Text == "2")
+                else if (RankLabel.Text == "2")
                 {
                     RankLabel.ForeColour = Color.Silver;
                     NameLabel.ForeColour = Color.Silver;
                     PointsLabel.ForeColour = Color.Silver;
                 }
-                if (RankLabel.Text == "3")
+                else if (RankLabel.Text == "3")
                 {
                     RankLabel.ForeColour = Color.RosyBrown;
                     NameLabel.ForeColour = Color.RosyBrown;
