@@ -22,6 +22,13 @@ namespace Client.MirObjects
         public int MaxBagWeight, CurrentBagWeight;
         // Season pass level, and experience as a percentage of the next level.
         public int SeasonLevel, SeasonExperience;
+        // AchievementValues[Index - 1]: progress of each achievement, -1 once claimed.
+        public List<int> AchievementValues = new List<int>();
+        public int AchievementPoints;
+
+        // Owned cards and collectable set rewards; shiny ones are index + 10000.
+        public List<int> Cards = new List<int>(), CardRewards = new List<int>();
+        public int CardPoints;
 
         public UserObject(S.UserInformation info)
         {
@@ -84,7 +91,7 @@ namespace Client.MirObjects
         public ushort MaxHandWeight => Stats.MaxHandWeight;
         public long Experience => Stats.Experience;
         public long MaxExperience => Stats.MaxExperience;
-        public ushort AbilityLevel => Stats.AbilityLevel;
+        public ushort AbilityLevel { get { return Stats.AbilityLevel; } set { Stats.AbilityLevel = value; } }
         public long AbilityExperience => Stats.AbilityExperience;
         public long MaxAbilityExperience => Stats.MaxAbilityExperience;
         public ulong[] Statistics => Stats.Statistics;
