@@ -30,5 +30,20 @@ public enum ServerPacketIds : short
     LiveGroupRollRankings,
     MapEventProgress,
     NewItemInfo,
-    UserInventory
+    UserInventory,
+    NPCResponse,
+    NPCGoods,
+    NPCUsedGoods,
+    NPCSell,
+    SellItem,
+    UserCurrencies,
+    CraftGoods,
+    RecipeInfo,
+    CraftStarted,
+    CraftComplete,
+    CraftFailed,
+    WardrobeUnlocks,
+    CodexCategories,
+    CodexInfos,
+    CodexStatus
 }

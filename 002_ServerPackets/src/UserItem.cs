@@ -51,6 +51,7 @@ public class UserItem
         Count = reader.ReadUInt32();
         CurrentDura = reader.ReadUInt16();
         Locked = reader.ReadBoolean();
+        QualityCount = reader.ReadByte();
         Slots = new UserItem[reader.ReadInt32()];
         for (int i = 0; i < Slots.Length; i++)
             if (reader.ReadBoolean()) Slots[i] = new UserItem(reader);
@@ -63,6 +64,7 @@ public class UserItem
         writer.Write(Count);
         writer.Write(CurrentDura);
         writer.Write(Locked);
+        writer.Write(QualityCount);
         writer.Write(Slots.Length);
         foreach (UserItem slot in Slots)
         {

@@ -42,6 +42,10 @@ namespace Client.MirControls
                         return GameScene.User?.Inventory;
                     case MirGridType.Equipment:
                         return GameScene.User?.Equipment;
+                    case MirGridType.Bag:
+                        return GameScene.User?.CraftBag;
+                    case MirGridType.CraftingGrid:
+                        return NewCraftDialog.Slots;
                     case MirGridType.Inspect:
                         return InspectDialog.Items;
                     case MirGridType.Season:
@@ -73,7 +77,8 @@ namespace Client.MirControls
         }
 
         // The item a slot asks for, drawn greyed while the slot is empty.
-        public virtual UserItem ShadowItem => null;
+        public UserItem ShadowItem => GridType == MirGridType.CraftingGrid && ItemSlot >= 0 && ItemSlot < NewCraftDialog.ShadowItems.Length
+            ? NewCraftDialog.ShadowItems[ItemSlot] : null;
 
         private bool CanPickUp => !DisablePickup && !Locked && Item != null &&
             (GridType == MirGridType.Inventory || GridType == MirGridType.Equipment || GridType == MirGridType.Bag);
@@ -107,7 +112,26 @@ namespace Client.MirControls
         {
             if (!Enabled) return;
             base.OnMouseClick(e);
+
+            if (e.Button == MouseButtons.Right)
+            {
+                if (Item?.Slots.Length > 0 && (GridType == MirGridType.Inventory || GridType == MirGridType.Equipment))
+                    GameScene.Scene?.SocketDialog.Show(GridType, Item);
+                return;
+            }
             if (e.Button != MouseButtons.Left) return;
+
+            // In the shop's sell view an inventory item is staged for sale, and a staged one unstaged.
+            NPCShopDialog shop = GameScene.Scene?.NPCShopDialog;
+            if (NPCShopDialog.IsShopSellCell(this))
+            {
+                if (GameScene.SelectedCell == null && Item != null) shop.RemoveSellSlot(ItemSlot);
+                return;
+            }
+            if (shop != null && shop.Visible && GridType == MirGridType.Inventory && GameScene.SelectedCell == null)
+            {
+                if (shop.TryStageFromInventory(this) || NPCShopDialog.IsShopMirrorCell(this)) return;
+            }
 
             MirItemCell selected = GameScene.SelectedCell;
             if (selected == null)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirObjects;
 using Client.MirScenes.Dialogs;
+using Client.MirScenes.Dialogs.MainDialog;
 using S = ServerPackets;
 
 namespace Client.MirScenes
@@ -26,12 +27,29 @@ namespace Client.MirScenes
         public static MirItemCell SelectedCell;
         public static UserItem SelectedItem;
         public MirLabel ItemLabel;
+        public static uint NPCID, Wood, Minerals, Herbs, Meat;
+        public static float NPCRate = 1F;
+        public static List<ClientRecipeInfo> RecipeInfoList = new List<ClientRecipeInfo>();
+        public static List<string> CraftDisplayCategories = new List<string>();
+        public static Dictionary<string, List<CodexInfo>> CodexCategoryInfoList = new Dictionary<string, List<CodexInfo>>();
+        public static List<int> WardrobeUnlocks = new List<int>();
 
         public MapControl MapControl;
         public ChatDialog ChatDialog;
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public CharacterDialog CharacterDialog;
+        public InventoryDialog InventoryDialog;
+        public BeltDialog BeltDialog;
+        public NPCDialog NPCDialog;
+        public MirImageControl NPCSubGoodsDialog;
+        public NPCShopDialog NPCShopDialog;
+        public NewCraftDialog NewCraftDialog;
+        public CraftProgressDialog CraftProgressDialog;
+        public SocketDialog SocketDialog;
+        public WardrobeDialog WardrobeDialog;
+        public CodexDialog CodexDialog;
 
         public GameScene()
         {
@@ -43,6 +61,17 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            InventoryDialog = new InventoryDialog { Parent = this, Visible = false };
+            BeltDialog = new BeltDialog { Parent = this };
+            NPCDialog = new NPCDialog { Parent = this, Visible = false };
+            // A second goods list of an NPC; nothing in the client fills it.
+            NPCSubGoodsDialog = new MirImageControl { Parent = this, Visible = false };
+            NPCShopDialog = new NPCShopDialog { Parent = this, Visible = false };
+            NewCraftDialog = new NewCraftDialog { Parent = this, Visible = false };
+            CraftProgressDialog = new CraftProgressDialog { Parent = this, Visible = false };
+            SocketDialog = new SocketDialog { Parent = this, Visible = false };
+            WardrobeDialog = new WardrobeDialog { Parent = this, Visible = false };
+            CodexDialog = new CodexDialog { Parent = this, Visible = false };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -53,6 +82,18 @@ namespace Client.MirScenes
             {
                 case Keys.Enter:
                     ChatDialog.ChatTextBox.SetFocus();
+                    break;
+                case Keys.V:
+                    if (InventoryDialog.Visible) InventoryDialog.Hide();
+                    else InventoryDialog.Show();
+                    break;
+                case Keys.K:
+                    if (NewCraftDialog.Visible) NewCraftDialog.Hide();
+                    else NewCraftDialog.Show();
+                    break;
+                case Keys.X:
+                    if (CodexDialog.Visible) CodexDialog.Hide();
+                    else CodexDialog.Show();
                     break;
                 case Keys.F12:
                     if (TestScroller.Visible) TestScroller.Hide();
@@ -90,6 +131,54 @@ namespace Client.MirScenes
                     break;
                 case (short)ServerPacketIds.UserInventory:
                     UserInventory((S.UserInventory)p);
+                    break;
+                case (short)ServerPacketIds.UserCurrencies:
+                    UserCurrencies((S.UserCurrencies)p);
+                    break;
+                case (short)ServerPacketIds.NPCResponse:
+                    NPCResponse((S.NPCResponse)p);
+                    break;
+                case (short)ServerPacketIds.NPCGoods:
+                    NPCGoods((S.NPCGoods)p);
+                    break;
+                case (short)ServerPacketIds.NPCUsedGoods:
+                    NPCShopDialog.AppendUsedGoods(BindAll(((S.NPCUsedGoods)p).List));
+                    break;
+                case (short)ServerPacketIds.NPCSell:
+                    NPCShopDialog.OnSellOpened(((S.NPCSell)p).IsSellAll, ((S.NPCSell)p).AcceptedTypes);
+                    break;
+                case (short)ServerPacketIds.SellItem:
+                    SellItem((S.SellItem)p);
+                    break;
+                case (short)ServerPacketIds.CraftGoods:
+                    CraftGoods((S.CraftGoods)p);
+                    break;
+                case (short)ServerPacketIds.RecipeInfo:
+                    RecipeInfo((S.RecipeInfo)p);
+                    break;
+                case (short)ServerPacketIds.CraftStarted:
+                    CraftStarted((S.CraftStarted)p);
+                    break;
+                case (short)ServerPacketIds.CraftComplete:
+                    CraftProgressDialog.CompleteCraft(((S.CraftComplete)p).CraftId);
+                    NewCraftDialog.OnCraftComplete(((S.CraftComplete)p).ItemIndex);
+                    break;
+                case (short)ServerPacketIds.CraftFailed:
+                    CraftProgressDialog.CompleteCraft(((S.CraftFailed)p).CraftId);
+                    NewCraftDialog.OnCraftFailed(((S.CraftFailed)p).ItemIndex);
+                    break;
+                case (short)ServerPacketIds.WardrobeUnlocks:
+                    WardrobeUnlocksChanged((S.WardrobeUnlocks)p);
+                    break;
+                case (short)ServerPacketIds.CodexCategories:
+                    CodexDialog.UpdateCategories(((S.CodexCategories)p).Categories);
+                    break;
+                case (short)ServerPacketIds.CodexInfos:
+                    CodexInfos((S.CodexInfos)p);
+                    break;
+                case (short)ServerPacketIds.CodexStatus:
+                    User.CodexValues[((S.CodexStatus)p).CodexIndex] = ((S.CodexStatus)p).Status;
+                    CodexDialog.RefreshCodexList();
                     break;
             }
         }
@@ -130,8 +219,108 @@ namespace Client.MirScenes
             if (User == null) return;
             foreach (UserItem item in p.Inventory.Concat(p.Equipment))
                 if (item != null) Bind(item);
+            foreach (UserItem item in p.CraftBag)
+                if (item != null) Bind(item);
             User.Inventory = p.Inventory;
             User.Equipment = p.Equipment;
+            User.CraftBag = p.CraftBag;
+            User.MaxBagWeight = p.MaxBagWeight;
+            User.RefreshStats();
+            NPCShopDialog.RefreshInventoryMirror();
+        }
+
+        private void UserCurrencies(S.UserCurrencies p)
+        {
+            Gold = p.Gold;
+            if (User != null) User.PearlCount = p.Pearls;
+            Wood = p.Wood;
+            Minerals = p.Minerals;
+            Herbs = p.Herbs;
+            Meat = p.Meat;
+        }
+
+        private static List<UserItem> BindAll(List<UserItem> items)
+        {
+            foreach (UserItem item in items)
+                Bind(item);
+            return items;
+        }
+
+        // A new NPC page closes the shop, unless the shop itself asked for the page.
+        private void NPCResponse(S.NPCResponse p)
+        {
+            NPCID = p.ObjectID;
+            if (!NPCShopDialog.ConsumeSuppressNpcResponseHide()) NPCShopDialog.Hide();
+            NPCDialog.NewText(p.Name, p.Page);
+        }
+
+        private void NPCGoods(S.NPCGoods p)
+        {
+            NPCRate = p.Rate;
+            NPCShopDialog.UsePearls = p.UsePearls;
+            NPCShopDialog.NewGoods(BindAll(p.List), p.ShowAllInstances, p.ShopItemCount);
+            if (!NPCShopDialog.Visible) NPCShopDialog.Show();
+        }
+
+        private void SellItem(S.SellItem p)
+        {
+            if (p.Success && User != null)
+            {
+                int slot = System.Array.FindIndex(User.Inventory, x => x?.UniqueID == p.UniqueID);
+                if (slot >= 0 && User.Inventory[slot].Count > p.Count) User.Inventory[slot].Count -= p.Count;
+                else if (slot >= 0) User.Inventory[slot] = null;
+                User.RefreshStats();
+            }
+            NPCShopDialog.OnSellItemResult(p.UniqueID, p.Success);
+        }
+
+        private void CraftGoods(S.CraftGoods p)
+        {
+            CraftDisplayCategories = p.Categories;
+            NewCraftDialog.NewGoods(BindAll(p.List));
+            NewCraftDialog.RefreshCategories();
+        }
+
+        private void RecipeInfo(S.RecipeInfo p)
+        {
+            ClientRecipeInfo info = p.Info;
+            Bind(info.Item);
+            foreach (UserItem item in info.Tools.Concat(info.Ingredients))
+                Bind(item);
+            RecipeInfoList.RemoveAll(x => x.Item?.ItemIndex == info.Item?.ItemIndex);
+            RecipeInfoList.Add(info);
+            NewCraftDialog.OnRecipeInfoUpdated(info);
+        }
+
+        private void CraftStarted(S.CraftStarted p)
+        {
+            ClientRecipeInfo info = RecipeInfoList.FirstOrDefault(x => x.Item?.ItemIndex == p.ItemIndex);
+            CraftProgressDialog.AddCraft(p.CraftId, p.DurationSeconds, p.ItemIndex, info?.Item, info?.OutputGrade ?? ItemGrade.None);
+            NewCraftDialog.OnCraftStarted(p.DurationSeconds, p.RecipeUniqueID, p.CraftId);
+        }
+
+        private void WardrobeUnlocksChanged(S.WardrobeUnlocks p)
+        {
+            WardrobeUnlocks = p.Unlocks;
+            for (int i = 0; i < User.WardrobeEquipment.Length && i < p.Equipped.Count; i++)
+                User.WardrobeEquipment[i] = GetInfo(p.Equipped[i]);
+            WardrobeDialog.RefreshItems();
+            WardrobeDialog.UpdateTickIcons();
+        }
+
+        private void CodexInfos(S.CodexInfos p)
+        {
+            foreach (CodexInfo info in p.Infos)
+            {
+                info.Requirements.ForEach(x => x.Item = GetInfo(x.Item.Index) ?? x.Item);
+                info.RewardItems = info.RewardItems.Select(x => GetInfo(x.Index) ?? x).ToList();
+            }
+            CodexCategoryInfoList[p.Category] = p.Infos;
+        }
+
+        public MirItemCell GetInventoryItem(ulong uniqueId)
+        {
+            return InventoryDialog.GetCell(uniqueId) ?? BeltDialog.GetCell(uniqueId);
         }
 
         public static ItemInfo GetInfo(int index)

@@ -23,24 +23,29 @@ namespace ServerPackets
     }
 
     /// <summary>
-    /// The player's inventory and equipment; an empty slot is null.
+    /// The player's inventory, equipment and craft bag (an empty slot is null), and the weight the bag holds.
     /// </summary>
     public sealed class UserInventory : Packet
     {
         public override short Index => (short)ServerPacketIds.UserInventory;
 
-        public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0];
+        public UserItem[] Inventory = new UserItem[0], Equipment = new UserItem[0], CraftBag = new UserItem[0];
+        public int MaxBagWeight;
 
         protected override void ReadPacket(BinaryReader reader)
         {
             Inventory = ReadItems(reader);
             Equipment = ReadItems(reader);
+            CraftBag = ReadItems(reader);
+            MaxBagWeight = reader.ReadInt32();
         }
 
         protected override void WritePacket(BinaryWriter writer)
         {
             WriteItems(writer, Inventory);
             WriteItems(writer, Equipment);
+            WriteItems(writer, CraftBag);
+            writer.Write(MaxBagWeight);
         }
 
         internal static UserItem[] ReadItems(BinaryReader reader)

@@ -164,7 +164,7 @@ namespace Client.MirScenes.Dialogs
                 Parent = this,
                 PressedIndex = 182,
                 Sound = SoundList.ButtonA,
-                Hint = "Automatically Fills Codex with Available Items".TranslateIfEnabled(Settings.TranslateOtherDialogs)
+                Hint = TranslationManager.TranslateIfEnabled("Automatically Fills Codex with Available Items", Settings.TranslateOtherDialogs)
             };
             AutoFillButton.Click += (o, e) => AutoFill();
 
@@ -740,7 +740,7 @@ namespace Client.MirScenes.Dialogs
             string name = info.Name;
 
             if (Settings.TranslateCodex)
-                name = info.Name.TranslateIfEnabled(Settings.TranslateCodex);
+                name = TranslationManager.TranslateIfEnabled(info.Name, Settings.TranslateCodex);
 
             NameLabel.Text = $"{name} ({HaveRequirements}/{requiredItems.Count})";
 

@@ -352,7 +352,7 @@ namespace Client.MirScenes.Dialogs
         /// If any edge is off screen, the dialog snaps back to its default spot, 24 px from the
         /// right edge and 120 px down.
         /// </summary>
-        public void Show()
+        public override void Show()
         {
             if (Location.X < 0 || Location.Y < 0 ||
                 Location.X + Size.Width > Settings.ScreenWidth ||

@@ -1,0 +1,7 @@
+/// <summary>
+/// The NPC panel a purchase is made from.
+/// </summary>
+public enum PanelType : byte
+{
+    Buy
+}
