@@ -30,6 +30,11 @@ namespace Client.MirControls
 
         public event EventHandler ItemAccepted;
 
+        public MirItemCell()
+        {
+            Size = new Size(36, 32);
+        }
+
         private UserItem[] Grid
         {
             get

@@ -237,8 +237,7 @@ namespace Client.MirScenes.Dialogs
 
 
         /// <summary>
-        /// Requires Categories to contain CurrentType; an index of -1 or one past the end throws
-        /// here, including via Show.
+        /// Requires Categories to contain CurrentType; RefreshCodexList skips it while none is selected.
         /// </summary>
         private void GetCurrentInfos()
         {
@@ -334,7 +333,7 @@ namespace Client.MirScenes.Dialogs
 
         public void RefreshCodexList()
         {
-            GetCurrentInfos();
+            if (CurrentType >= 0) GetCurrentInfos();
         }
 
         public void AutoFill()
@@ -537,13 +536,14 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// Replacing categories rebuilds the buttons; SelectType(0) is a no-op if type 0 was
-        /// already current, so its list is not reloaded then.
+        /// Replacing categories rebuilds the buttons and clears the selection, so SelectType(0)
+        /// highlights the new first button and reloads its list.
         /// </summary>
         public void UpdateCategories(List<string> categories)
         {
             Categories = categories;
             UpdateInterface();
+            currentType = -1;
 
             if (Categories.Count > 0)
                 SelectType(0);

@@ -24,7 +24,7 @@ namespace Client.MirScenes.Dialogs
         private MirButton _closeButton;
 
         /// <summary>
-        /// Expired rows stay in the list until pruned, so every query here filters on EndTime
+        /// Expired rows stay in the list until their craft completes, so every query here filters on EndTime
         /// itself.
         /// </summary>
         public bool IsInProgress => _rows.Any(r => r.EndTime > CMain.Time);
@@ -58,11 +58,11 @@ namespace Client.MirScenes.Dialogs
             DrawControlTexture = true;
             Visible = false;
 
-            // Expired rows are dropped and countdowns refreshed only while the dialog is visible.
+            // Countdowns are refreshed only while the dialog is visible. An expired row shows
+            // "Finishing..." until the server completes its craft, so EndCraft removes that row.
             BeforeDraw += delegate
             {
                 if (!Visible) return;
-                PruneFinished();
                 UpdateRowLabels();
             };
 
@@ -225,8 +225,8 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// A craftId of 0 or below removes the oldest row. Remaining rows are then pruned and
-        /// rebuilt so they close up without gaps, and the dialog hides once none are left.
+        /// A craftId of 0 or below removes the oldest row. Remaining rows are then rebuilt so they
+        /// close up without gaps, and the dialog hides once none are left.
         /// </summary>
         public void CompleteCraft(int craftId)
         {
@@ -240,7 +240,6 @@ namespace Client.MirScenes.Dialogs
                 _rows.Remove(row);
             }
 
-            PruneFinished();
             RebuildAllRowUi();
 
             if (_rows.Count == 0)
@@ -264,21 +263,6 @@ namespace Client.MirScenes.Dialogs
             var row = _rows.FirstOrDefault(r => r.ItemIndex == itemIndex && r.EndTime > CMain.Time);
             if (row == null) return 0;
             return row.EndTime - CMain.Time;
-        }
-
-        /// <summary>
-        /// Walks backwards so RemoveAt does not skip the row after a removed one.
-        /// </summary>
-        private void PruneFinished()
-        {
-            for (int i = _rows.Count - 1; i >= 0; i--)
-            {
-                if (_rows[i].EndTime <= CMain.Time)
-                {
-                    DisposeRowUi(_rows[i]);
-                    _rows.RemoveAt(i);
-                }
-            }
         }
 
         /// <summary>

@@ -783,6 +783,7 @@ namespace Client.MirScenes.Dialogs
         private void RequestBuyBack()
         {
             ShowingBuyBack = true;
+            _suppressNextNpcResponseHide = true;
             Network.Enqueue(new CallNPC
             {
                 ObjectID = GameScene.NPCID,
@@ -826,6 +827,7 @@ namespace Client.MirScenes.Dialogs
             if (list == null)
             {
                 BuyPageIndex = 0;
+                UpdateBuyList();
                 return;
             }
 
@@ -984,6 +986,7 @@ namespace Client.MirScenes.Dialogs
                 _sellAcceptedTypes.AddRange(acceptedTypes);
 
             UpdateSellSummary();
+            UpdateModePanels();
 
             if (Visible && _sellMode)
                 RefreshInventoryMirror();

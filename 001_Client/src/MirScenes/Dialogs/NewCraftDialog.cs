@@ -670,6 +670,16 @@ namespace Client.MirScenes.Dialogs
             return Recipe != null ? Recipe.Tools.Count + Recipe.Ingredients.Count : 0;
         }
 
+        // True while a required ring slot is empty or its item falls short, by the rules RefreshRingCells uses.
+        private bool IsRingIncomplete()
+        {
+            for (int i = 0; i < GetRequiredRingSlots() && i < RingSlotCount; i++)
+                if (RingGrid[i].Item == null ||
+                    (i < Recipe.Tools.Count ? RingGrid[i].Item.CurrentDura < 1000 : RingGrid[i].Item.Count < RingGrid[i].ShadowItem.Count))
+                    return true;
+            return false;
+        }
+
         /// <summary>
         /// A spare slot is one past the required tools and ingredients, and it only accepts
         /// boosters when the recipe allows boosting.
@@ -953,8 +963,8 @@ namespace Client.MirScenes.Dialogs
             }
 
             int requiredSlots = Recipe.Tools.Count + Recipe.Ingredients.Count;
-            // This is a count check only. RefreshRingCells is what validates each slot.
-            if (_selected.Count < requiredSlots)
+            // Boosters in spare slots count in _selected too, so each required slot is checked as well.
+            if (_selected.Count < requiredSlots || IsRingIncomplete())
             {
                 GameScene.Scene.ChatDialog.ReceiveChat("Place all required tools and ingredients in the craft ring.", ChatType.System);
                 return;
@@ -1024,7 +1034,7 @@ namespace Client.MirScenes.Dialogs
                 return;
             }
 
-            if (!IsRecipeUnlocked(Recipe))
+            if (!IsRecipeUnlocked(Recipe) || IsRingIncomplete())
             {
                 CraftButton.Enabled = false;
                 CraftButton.GrayScale = true;
