@@ -45,4 +45,15 @@ public static class Functions
         if (time.TotalMinutes >= 1) return $"{time.Minutes}m {time.Seconds}s";
         return $"{time.Seconds}s";
     }
+
+    // The item type a wardrobe category shows.
+    public static ItemType ItemTypeByWardrobeCategory(WardrobeCategory category)
+    {
+        switch (category)
+        {
+            case WardrobeCategory.Weapon: return ItemType.Weapon;
+            case WardrobeCategory.Helmet: return ItemType.Helmet;
+            default: return ItemType.Armour;
+        }
+    }
 }

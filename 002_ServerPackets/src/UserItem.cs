@@ -52,6 +52,7 @@ public class UserItem
         Count = reader.ReadUInt32();
         CurrentDura = reader.ReadUInt16();
         Locked = reader.ReadBoolean();
+        QualityCount = reader.ReadByte();
         Slots = new UserItem[reader.ReadInt32()];
         for (int i = 0; i < Slots.Length; i++)
             if (reader.ReadBoolean()) Slots[i] = new UserItem(reader);
@@ -65,6 +66,7 @@ public class UserItem
         writer.Write(Count);
         writer.Write(CurrentDura);
         writer.Write(Locked);
+        writer.Write(QualityCount);
         writer.Write(Slots.Length);
         foreach (UserItem slot in Slots)
         {

@@ -49,6 +49,10 @@ namespace Client.MirControls
                         return GameScene.User?.Inventory;
                     case MirGridType.Equipment:
                         return GameScene.User?.Equipment;
+                    case MirGridType.Bag:
+                        return GameScene.User?.CraftBag;
+                    case MirGridType.CraftingGrid:
+                        return NewCraftDialog.Slots;
                     case MirGridType.Inspect:
                         return InspectDialog.Items;
                     case MirGridType.Season:
@@ -80,7 +84,8 @@ namespace Client.MirControls
         }
 
         // The item a slot asks for, drawn greyed while the slot is empty.
-        public virtual UserItem ShadowItem => null;
+        public UserItem ShadowItem => GridType == MirGridType.CraftingGrid && ItemSlot >= 0 && ItemSlot < NewCraftDialog.ShadowItems.Length
+            ? NewCraftDialog.ShadowItems[ItemSlot] : null;
 
         private bool CanPickUp => !DisablePickup && !Locked && Item != null &&
             (GridType == MirGridType.Inventory || GridType == MirGridType.Equipment || GridType == MirGridType.Bag);
@@ -114,6 +119,13 @@ namespace Client.MirControls
         {
             if (!Enabled) return;
             base.OnMouseClick(e);
+
+            if (e.Button == MouseButtons.Right)
+            {
+                if (Item?.Slots.Length > 0 && (GridType == MirGridType.Inventory || GridType == MirGridType.Equipment))
+                    GameScene.Scene?.SocketDialog.Show(GridType, Item);
+                return;
+            }
             if (e.Button != MouseButtons.Left) return;
 
             // A season reward cell claims the reward of its level.
@@ -121,6 +133,17 @@ namespace Client.MirControls
             {
                 (Parent as SeasonPassDialog)?.ClaimReward(ItemSlot + 1, GridType == MirGridType.SeasonPremium);
                 return;
+            }
+            // In the shop's sell view an inventory item is staged for sale, and a staged one unstaged.
+            NPCShopDialog shop = GameScene.Scene?.NPCShopDialog;
+            if (NPCShopDialog.IsShopSellCell(this))
+            {
+                if (GameScene.SelectedCell == null && Item != null) shop.RemoveSellSlot(ItemSlot);
+                return;
+            }
+            if (shop != null && shop.Visible && GridType == MirGridType.Inventory && GameScene.SelectedCell == null)
+            {
+                if (shop.TryStageFromInventory(this) || NPCShopDialog.IsShopMirrorCell(this)) return;
             }
 
             MirItemCell selected = GameScene.SelectedCell;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Client.MirScenes;
 using Shared;
+using System.Linq;
 using S = ServerPackets;
 
 namespace Client.MirObjects
@@ -29,6 +30,9 @@ namespace Client.MirObjects
         // Owned cards and collectable set rewards; shiny ones are index + 10000.
         public List<int> Cards = new List<int>(), CardRewards = new List<int>();
         public int CardPoints;
+        public UserItem[] CraftBag = new UserItem[0];
+        public Dictionary<int, byte> CodexValues = new Dictionary<int, byte>();
+        public uint PearlCount;
 
         public UserObject(S.UserInformation info)
         {
@@ -112,6 +116,25 @@ namespace Client.MirObjects
             int bonus = values == null || index >= values.Length ? 0 : (int)Math.Floor(GameScene.ParagonStats.Get(stat) * values[index]);
             if (bonus <= 0) return "+0";
             return ParagonHelper.IsPercent(stat) ? "+" + bonus + "%" : "+" + bonus;
+        }
+
+        public void RefreshStats()
+        {
+            CurrentBagWeight = Inventory.Where(x => x != null).Sum(x => x.Weight * (int)x.Count);
+        }
+
+        // Lowers item.Count to what the bag can still take, by weight and by room in stacks and free slots.
+        public void GetMaxGain(UserItem item)
+        {
+            if (item.Info == null) return;
+
+            long count = item.Count;
+            if (item.Weight > 0)
+                count = Math.Min(count, Math.Max(0, MaxBagWeight - CurrentBagWeight) / item.Weight);
+
+            long room = Inventory.Sum(x => x == null ? (long)item.Info.StackSize
+                : x.ItemIndex == item.ItemIndex ? Math.Max(0, item.Info.StackSize - (long)x.Count) : 0);
+            item.Count = (uint)Math.Min(count, room);
         }
     }
 }

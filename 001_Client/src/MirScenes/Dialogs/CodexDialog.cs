@@ -164,7 +164,7 @@ namespace Client.MirScenes.Dialogs
                 Parent = this,
                 PressedIndex = 182,
                 Sound = SoundList.ButtonA,
-                Hint = "Automatically Fills Codex with Available Items".TranslateIfEnabled(Settings.TranslateOtherDialogs)
+                Hint = TranslationManager.TranslateIfEnabled("Automatically Fills Codex with Available Items", Settings.TranslateOtherDialogs)
             };
             AutoFillButton.Click += (o, e) => AutoFill();
 
@@ -237,8 +237,7 @@ namespace Client.MirScenes.Dialogs
 
 
         /// <summary>
-        /// Requires Categories to contain CurrentType; an index of -1 or one past the end throws
-        /// here, including via Show.
+        /// Requires Categories to contain CurrentType; RefreshCodexList skips it while none is selected.
         /// </summary>
         private void GetCurrentInfos()
         {
@@ -334,7 +333,7 @@ namespace Client.MirScenes.Dialogs
 
         public void RefreshCodexList()
         {
-            GetCurrentInfos();
+            if (CurrentType >= 0) GetCurrentInfos();
         }
 
         public void AutoFill()
@@ -537,13 +536,14 @@ namespace Client.MirScenes.Dialogs
         }
 
         /// <summary>
-        /// Replacing categories rebuilds the buttons; SelectType(0) is a no-op if type 0 was
-        /// already current, so its list is not reloaded then.
+        /// Replacing categories rebuilds the buttons and clears the selection, so SelectType(0)
+        /// highlights the new first button and reloads its list.
         /// </summary>
         public void UpdateCategories(List<string> categories)
         {
             Categories = categories;
             UpdateInterface();
+            currentType = -1;
 
             if (Categories.Count > 0)
                 SelectType(0);
@@ -740,7 +740,7 @@ namespace Client.MirScenes.Dialogs
             string name = info.Name;
 
             if (Settings.TranslateCodex)
-                name = info.Name.TranslateIfEnabled(Settings.TranslateCodex);
+                name = TranslationManager.TranslateIfEnabled(info.Name, Settings.TranslateCodex);
 
             NameLabel.Text = $"{name} ({HaveRequirements}/{requiredItems.Count})";
 
