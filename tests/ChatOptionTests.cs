@@ -23,16 +23,7 @@ public class ChatOptionTests : IClassFixture<ClientFixture>
         _client = client;
     }
 
-    private static void Click(MirControl control)
-    {
-        Point at = new Point(control.DisplayLocation.X + 1, control.DisplayLocation.Y + 1);
-        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-        CMain.MPoint = at;
-        GameScene.Scene.OnMouseMove(e);
-        GameScene.Scene.OnMouseDown(e);
-        GameScene.Scene.OnMouseUp(e);
-        GameScene.Scene.OnMouseClick(e);
-    }
+    private static void Click(MirControl control) => ClientFixture.Click(control);
 
     // Presses OK on the next colour dialog, which keeps the colour it was opened with.
     private static void AcceptColorDialog()

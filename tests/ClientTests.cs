@@ -49,6 +49,20 @@ public sealed class ClientFixture : IDisposable
         Assert.True(until());
     }
 
+    /// <summary>
+    /// A left click just inside the control's top-left corner, through the scene as the window hands it on.
+    /// </summary>
+    public static void Click(Client.MirControls.MirControl control)
+    {
+        Point at = new Point(control.DisplayLocation.X + 1, control.DisplayLocation.Y + 1);
+        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
+        CMain.MPoint = at;
+        GameScene.Scene.OnMouseMove(e);
+        GameScene.Scene.OnMouseDown(e);
+        GameScene.Scene.OnMouseUp(e);
+        GameScene.Scene.OnMouseClick(e);
+    }
+
     public void Send(Packet p)
     {
         byte[] bytes = p.GetPacketBytes();
@@ -122,14 +136,7 @@ public class ClientTests : IClassFixture<ClientFixture>
         GameScene.Scene.OnKeyDown(new KeyEventArgs(Keys.F12));
         Assert.True(scroller.Visible);
 
-        var close = scroller.Controls.OfType<Client.MirControls.MirButton>().Single();
-        Point at = new Point(close.DisplayLocation.X + 1, close.DisplayLocation.Y + 1);
-        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-        CMain.MPoint = at;
-        GameScene.Scene.OnMouseMove(e);
-        GameScene.Scene.OnMouseDown(e);
-        GameScene.Scene.OnMouseUp(e);
-        GameScene.Scene.OnMouseClick(e);
+        ClientFixture.Click(scroller.Controls.OfType<Client.MirControls.MirButton>().Single());
         Assert.False(scroller.Visible);
     }
 

@@ -14,16 +14,7 @@ using S = ServerPackets;
 
 internal static class Ui
 {
-    public static void Click(MirControl c)
-    {
-        Point at = new Point(c.DisplayLocation.X + 1, c.DisplayLocation.Y + 1);
-        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-        CMain.MPoint = at;
-        GameScene.Scene.OnMouseMove(e);
-        GameScene.Scene.OnMouseDown(e);
-        GameScene.Scene.OnMouseUp(e);
-        GameScene.Scene.OnMouseClick(e);
-    }
+    public static void Click(MirControl c) => ClientFixture.Click(c);
 
     public static void Choose(MirDropDownBox box, int row)
     {

@@ -22,16 +22,7 @@ public class ProgressRewardTests : IClassFixture<ClientFixture>
         GameScene.Scene.ProcessPacket(new S.UserInformation { ObjectID = 1, Name = "Tester" });
     }
 
-    private static void Click(MirControl control)
-    {
-        Point at = new Point(control.DisplayLocation.X + 1, control.DisplayLocation.Y + 1);
-        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-        CMain.MPoint = at;
-        GameScene.Scene.OnMouseMove(e);
-        GameScene.Scene.OnMouseDown(e);
-        GameScene.Scene.OnMouseUp(e);
-        GameScene.Scene.OnMouseClick(e);
-    }
+    private static void Click(MirControl control) => ClientFixture.Click(control);
 
     private static IEnumerable<MirControl> All(MirControl control)
     {

@@ -40,16 +40,7 @@ public class SocialTests : IClassFixture<ClientFixture>
         CMain.Frame();
     }
 
-    private static void Click(MirControl c)
-    {
-        Point at = new Point(c.DisplayLocation.X + 1, c.DisplayLocation.Y + 1);
-        var e = new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0);
-        CMain.MPoint = at;
-        GameScene.Scene.OnMouseMove(e);
-        GameScene.Scene.OnMouseDown(e);
-        GameScene.Scene.OnMouseUp(e);
-        GameScene.Scene.OnMouseClick(e);
-    }
+    private static void Click(MirControl c) => ClientFixture.Click(c);
 
     private static MirButton Button(MirControl parent, string hint)
     {
