@@ -26,6 +26,7 @@ namespace Client.MirScenes
         public MapNameDisplay MapNameDisplay;
         public ChestDialog ChestDialog;
         public TestScroller TestScroller;
+        public RouletteDialog RouletteDialog;
 
         public GameScene()
         {
@@ -37,6 +38,7 @@ namespace Client.MirScenes
             MapNameDisplay = new MapNameDisplay { Parent = this, Visible = false };
             ChestDialog = new ChestDialog { Parent = this, Visible = false };
             TestScroller = new TestScroller { Visible = false };
+            RouletteDialog = new RouletteDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -51,6 +53,10 @@ namespace Client.MirScenes
                 case Keys.F12:
                     if (TestScroller.Visible) TestScroller.Hide();
                     else TestScroller.Show();
+                    break;
+                case Keys.R:
+                    if (RouletteDialog.Visible) RouletteDialog.Hide();
+                    else RouletteDialog.Show();
                     break;
                 default:
                     return;
@@ -79,6 +85,12 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.ChestOpening:
                     ChestOpening((S.ChestOpening)p);
                     break;
+                case (short)ServerPacketIds.RouletteDialogData:
+                    RouletteDialogData((S.RouletteDialogData)p);
+                    break;
+                case (short)ServerPacketIds.RouletteSpinResult:
+                    RouletteDialog.UpdateSpinResult((S.RouletteSpinResult)p);
+                    break;
             }
         }
 
@@ -105,6 +117,13 @@ namespace Client.MirScenes
         private void ChestOpening(S.ChestOpening p)
         {
             ChestDialog.Show(p.Time, p.ChestID);
+        }
+
+        private void RouletteDialogData(S.RouletteDialogData p)
+        {
+            if (p.ShowDialog && !RouletteDialog.Visible) RouletteDialog.Show();
+            RouletteDialog.UpdateData(p);
+            if (p.CloseDialog) RouletteDialog.Hide();
         }
     }
 }

@@ -364,7 +364,7 @@ namespace Client.MirScenes.Dialogs
             json.Append($"\"bank\":{playerBank},");
             json.Append($"\"currentBet\":{playerBet},");
             json.Append($"\"totalPot\":{data.TotalPot},");
-            json.Append($"\"status\":\"{(data.WheelSpinning ? "Spinning" : "Open for bets")}\",");
+            json.Append($"\"wheelSpinning\":{data.WheelSpinning.ToString().ToLower()},");
             json.Append($"\"minBet\":{data.MinBet},");
             json.Append($"\"maxBet\":{data.MaxBet},");
             json.Append($"\"currentGameType\":{data.CurrentGameType},");
@@ -479,7 +479,7 @@ namespace Client.MirScenes.Dialogs
             json.Append("{");
             json.Append("\"type\":\"spinResult\",");
             json.Append($"\"spinning\":{result.Spinning.ToString().ToLower()},");
-            json.Append($"\"winningNumber\":{result.WinningNumber},");
+            json.Append($"\"winningNumber\":{(result.WinningNumber.HasValue ? result.WinningNumber.ToString() : "null")},");
             json.Append($"\"totalPot\":{result.TotalPot},");
             json.Append($"\"durationSeconds\":{result.DurationSeconds},");
             json.Append("\"winners\":[");
@@ -496,11 +496,7 @@ namespace Client.MirScenes.Dialogs
             return json.ToString();
         }
 
-        /// <summary>
-        /// This hides the base Show rather than overriding it. A call through a
-        /// MirImageControl-typed reference runs only base.Show, and the web window stays hidden.
-        /// </summary>
-        public new void Show()
+        public override void Show()
         {
             base.Show();
             // Initialize WebView2 when dialog is shown if not already initialized
@@ -527,11 +523,7 @@ namespace Client.MirScenes.Dialogs
             }
         }
 
-        /// <summary>
-        /// Like Show, this hides rather than overrides the base method. Only calls on a
-        /// RouletteDialog-typed reference also hide the web window.
-        /// </summary>
-        public new void Hide()
+        public override void Hide()
         {
             base.Hide();
             // Hide WebView2 window instead of disposing (keeps it alive for next show)

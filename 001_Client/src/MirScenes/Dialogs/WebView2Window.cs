@@ -450,7 +450,7 @@ namespace Client.MirScenes.Dialogs
                     
                 // This runs the initializer on the UI thread and awaits the Task it returns, so
                 // the caller sees completion and exceptions.
-                await Invoke(new Func<Task>(async () =>
+                await (Task)Invoke(new Func<Task>(async () =>
                 {
                     if (!IsDisposed)
                         await InitializeAsync();
@@ -970,12 +970,10 @@ namespace Client.MirScenes.Dialogs
             // Map JS bet type to server bet type
             string serverBetType = MapBetTypeToServer(jsBetType, numbers);
 
-            // The bet type is mapped as for placement, but the numbers go out as received, without
-            // the range expansion used when placing.
             ClientPackets.RemoveRouletteBet packet = new ClientPackets.RemoveRouletteBet
             {
                 BetType = serverBetType,
-                Numbers = numbers,
+                Numbers = FormatNumbersForServer(serverBetType, numbers),
                 Amount = amount
             };
 
@@ -1279,9 +1277,15 @@ namespace Client.MirScenes.Dialogs
         try {
             console.log('[Roulette] renderBetsFromServer called with', betsFromServer.length, 'bets');
 
+            // The server echoes a bet under its own type name, with low/high expanded (MapBetTypeToServer,
+            // FormatNumbersForServer), so a position is matched by its numbers alone.
             function normBetKey(type, nums) {
-                var n = (nums || '').replace(/\s+/g, '').split(',').map(function(x) { return x.trim(); }).filter(function(x) { return x.length; }).sort().join(',');
-                return (type || '').toLowerCase() + '|' + n;
+                var n = (nums || '').replace(/\s+/g, '');
+                if (n === '1-18' || n === '19-36') {
+                    var low = n === '1-18' ? 1 : 19;
+                    n = Array.from({ length: 18 }, function(x, i) { return low + i; }).join(',');
+                }
+                return n.split(',').filter(function(x) { return x.length; }).sort().join(',');
             }
 
             // Group server bets by position (type + numbers) to stack chips
