@@ -115,7 +115,7 @@ public class RouletteTests : IClassFixture<ClientFixture>
     }
 
     [Fact]
-    public void KeyClosesTheTableAndTheBaseShowAndHideMoveThePageWindow()
+    public void KeyServerAndBaseShowAndHideMoveThePageWindow()
     {
         Form page = PageWindow;
         GameScene.Scene.OnKeyDown(new KeyEventArgs(Keys.R));
@@ -127,6 +127,12 @@ public class RouletteTests : IClassFixture<ClientFixture>
         Assert.True(page.Visible);
         control.Hide();
         Assert.False(page.Visible);
+
+        // The server opens and closes the table with its state.
+        GameScene.Scene.ProcessPacket(new RouletteDialogData { ShowDialog = true });
+        Assert.True(_dialog.Visible && page.Visible);
+        GameScene.Scene.ProcessPacket(new RouletteDialogData { CloseDialog = true });
+        Assert.False(_dialog.Visible || page.Visible);
         control.Show();
     }
 
