@@ -1288,7 +1288,7 @@ namespace Client.MirScenes.Dialogs
                 return n.split(',').filter(function(x) { return x.length; }).sort().join(',');
             }
 
-            // Group server bets by position (type + numbers) to stack chips
+            // Group server bets by position to stack chips
             var betStacks = {};
 
             betsFromServer.forEach(function(serverBet) {
