@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirScenes;
@@ -24,6 +25,8 @@ public class RouletteTests : IClassFixture<ClientFixture>
     {
         _client = client;
         Environment.SetEnvironmentVariable("WEBVIEW2_STANDIN_MESSAGES", PageMessages);
+        // As under Application.Run, the page window's awaits come back to the UI thread.
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         GameScene.Scene.ProcessPacket(new UserInformation { Name = "Tester", Gold = 12345 });
         if (!_dialog.Visible) GameScene.Scene.OnKeyDown(new KeyEventArgs(Keys.R));
         FieldInfo ready = typeof(RouletteDialog).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance);

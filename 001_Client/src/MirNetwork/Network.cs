@@ -57,7 +57,7 @@ namespace Client.MirNetwork
         {
             try
             {
-                _client.Client.BeginReceive(RawBytes, 0, RawBytes.Length, SocketFlags.None, ReceiveData, null);
+                _client.Client.BeginReceive(RawBytes, 0, RawBytes.Length, SocketFlags.None, ReceiveData, _client);
             }
             catch (Exception)
             {
@@ -67,6 +67,9 @@ namespace Client.MirNetwork
 
         private static void ReceiveData(IAsyncResult result)
         {
+            // The last receive of a connection already closed must not close the one that followed it.
+            if (result.AsyncState != _client) return;
+
             int dataRead;
             try
             {
