@@ -28,22 +28,29 @@ public class RouletteTests : IClassFixture<ClientFixture>
         // As under Application.Run, the page window's awaits come back to the UI thread.
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         GameScene.Scene.ProcessPacket(new UserInformation { Name = "Tester", Gold = 12345 });
-        if (!_dialog.Visible) GameScene.Scene.OnKeyDown(new KeyEventArgs(Keys.R));
-        FieldInfo ready = typeof(RouletteDialog).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
-        ClientFixture.Frames(() => (bool)ready.GetValue(_dialog));
+        if (_dialog.Visible) return;
+
+        // The key opens the table; the page gets the state once it has loaded.
+        GameScene.Scene.ProcessPacket(Table());
+        Posted(() =>
+        {
+            GameScene.Scene.OnKeyDown(new KeyEventArgs(Keys.R));
+            ClientFixture.Frames(() => Output.ToString().Contains("gameState"));
+        });
     }
 
     private Form PageWindow => Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "WebView2Window");
 
     // What the client posts to the page: the stand-in prints each message.
+    private static StringWriter Output;
+
     private static string Posted(Action action)
     {
         TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
+        Console.SetOut(Output = new StringWriter());
         try { action(); }
         finally { Console.SetOut(console); }
-        string line = output.ToString().Split('\n').Last(l => l.Contains("{"));
+        string line = Output.ToString().Split('\n').Last(l => l.Contains("{"));
         return line.Substring(line.IndexOf('{'));
     }
 
