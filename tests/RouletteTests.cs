@@ -109,7 +109,9 @@ public class RouletteTests : IClassFixture<ClientFixture>
         string lowNumbers = string.Join(",", Enumerable.Range(1, 18));
         File.AppendAllText(PageMessages, "placeBet|low|1-18|1000\nplaceBet|red|" + Red + "|5000\nplaceBet|Dozen2|13,14,15,16,17,18,19,20,21,22,23,24|1000\n"
             + "placeBet|17|17|1000\nremoveBet|low|1-18|1000\nclearBets|\nrepeatBets|\njoinTournament|\njoinGroupBuyIn|\n");
-        ClientFixture.Frames(() => _client.Server.DataAvailable);
+        // The stand-in reads the file on a 100 ms timer.
+        int frames = 0;
+        ClientFixture.Frames(() => ++frames > 30 && _client.Server.DataAvailable);
 
         var bets = Enumerable.Range(0, 4).Select(i => _client.Receive<ClientPackets.PlaceRouletteBet>()).ToList();
         Assert.Equal(new[] { "outside_low", "outside_red", "outside_dozen2", "inside_whole" }, bets.Select(b => b.BetType));
