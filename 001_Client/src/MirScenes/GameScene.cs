@@ -101,6 +101,7 @@ namespace Client.MirScenes
         public CraftProgressDialog CraftProgressDialog;
         public SocketDialog SocketDialog;
         public CodexDialog CodexDialog;
+        public RouletteDialog RouletteDialog;
 
         public GameScene()
         {
@@ -154,6 +155,7 @@ namespace Client.MirScenes
             CraftProgressDialog = new CraftProgressDialog { Parent = this, Visible = false };
             SocketDialog = new SocketDialog { Parent = this, Visible = false };
             CodexDialog = new CodexDialog { Parent = this, Visible = false };
+            RouletteDialog = new RouletteDialog { Parent = this };
 
             KeyDown += GameScene_KeyDown;
         }
@@ -246,6 +248,10 @@ namespace Client.MirScenes
                 case Keys.Y:
                     if (RankingDialog.Visible) RankingDialog.Hide();
                     else RankingDialog.Show();
+                    break;
+                case Keys.R:
+                    if (RouletteDialog.Visible) RouletteDialog.Hide();
+                    else RouletteDialog.Show();
                     break;
                 default:
                     return;
@@ -469,6 +475,12 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.CodexStatus:
                     User.CodexValues[((S.CodexStatus)p).CodexIndex] = ((S.CodexStatus)p).Status;
                     CodexDialog.RefreshCodexList();
+                    break;
+                case (short)ServerPacketIds.RouletteDialogData:
+                    RouletteDialogData((S.RouletteDialogData)p);
+                    break;
+                case (short)ServerPacketIds.RouletteSpinResult:
+                    RouletteDialog.UpdateSpinResult((S.RouletteSpinResult)p);
                     break;
             }
         }
@@ -797,6 +809,13 @@ namespace Client.MirScenes
             ConquestPointsDialog.Name2 = p.Name2;
             ConquestPointsDialog.Points2 = p.Points2;
             ConquestPointsDialog.Show();
+        }
+
+        private void RouletteDialogData(S.RouletteDialogData p)
+        {
+            if (p.ShowDialog && !RouletteDialog.Visible) RouletteDialog.Show();
+            RouletteDialog.UpdateData(p);
+            if (p.CloseDialog) RouletteDialog.Hide();
         }
     }
 }
