@@ -21,6 +21,7 @@ public static class Globals
     {
         return index >= ChatBubbleAvatarStart && index < ChatBubbleAvatarStart + ChatBubbleAvatarCount;
     }
+
     // The wardrobe's category buttons, in order.
     public static readonly WardrobeCategory[] WardrobeCategories = { WardrobeCategory.Armour, WardrobeCategory.Weapon, WardrobeCategory.Helmet };
 }
