@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Client.MirControls;
 using Client.MirGraphics;
@@ -9,15 +11,15 @@ using Client.MirSounds;
 namespace Client.MirScenes.Dialogs
 {
     /// <summary>
-    /// Level leaderboard: asks for the ranks when shown, lists each rank the server sends on its own
-    /// row, and switches to the card, achievement and statistics rankings like its siblings.
+    /// The leaderboard window that the level and achievement rankings share: a close button, Esc to
+    /// close, and one row a rank, the player's own in green.
     /// </summary>
-    public sealed class RankingDialog : MirImageControl
+    public abstract class RankListDialog : MirImageControl
     {
-        public MirButton CloseButton, CardRankButton, AchievementRankButton, StatisticsRankButton;
+        public MirButton CloseButton;
         public readonly List<MirLabel> Rows = new List<MirLabel>();
 
-        public RankingDialog()
+        protected RankListDialog()
         {
             Index = 13;
             Library = Libraries.AchievementUI;
@@ -35,7 +37,45 @@ namespace Client.MirScenes.Dialogs
                 Sound = SoundList.ButtonA,
             };
             CloseButton.Click += (o, e) => Hide();
+        }
 
+        protected void SetRows(IList<string> names, Func<int, string> text)
+        {
+            foreach (MirLabel row in Rows)
+                row.Dispose();
+            Rows.Clear();
+
+            for (int i = 0; i < names.Count; i++)
+                Rows.Add(new MirLabel
+                {
+                    Parent = this,
+                    Location = new Point(191, 67 + i * 16),
+                    Size = new Size(508, 16),
+                    NotControl = true,
+                    ForeColour = names[i] == GameScene.User?.Name ? Color.Green : Color.White,
+                    Text = text(i),
+                });
+        }
+
+        public override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (e.Handled || e.KeyCode != Keys.Escape || !Visible) return;
+            e.Handled = true;
+            Hide();
+        }
+    }
+
+    /// <summary>
+    /// Level leaderboard: asks for the ranks when shown, lists each rank the server sends on its own
+    /// row, and switches to the card, achievement and statistics rankings like its siblings.
+    /// </summary>
+    public sealed class RankingDialog : RankListDialog
+    {
+        public MirButton CardRankButton, AchievementRankButton, StatisticsRankButton;
+
+        public RankingDialog()
+        {
             AchievementRankButton = new MirButton { Index = 900, HoverIndex = 898, Library = Libraries.Title, Hint = "Achievement Ranking", Location = new Point(11, 165), Parent = this, Sound = SoundList.ButtonA };
             AchievementRankButton.Click += (o, e) => { Hide(); GameScene.Scene.AchievementRankingDialog.Show(); };
 
@@ -55,28 +95,8 @@ namespace Client.MirScenes.Dialogs
 
         public void ReceiveRanks(List<RankCharacterInfo> ranks)
         {
-            foreach (MirLabel row in Rows)
-                row.Dispose();
-            Rows.Clear();
-
-            for (int i = 0; i < ranks.Count; i++)
-                Rows.Add(new MirLabel
-                {
-                    Parent = this,
-                    Location = new Point(191, 67 + i * 16),
-                    Size = new Size(508, 16),
-                    NotControl = true,
-                    ForeColour = ranks[i].Name == GameScene.User?.Name ? Color.Green : Color.White,
-                    Text = $"{i + 1,4}   {ranks[i].Name,-20} {ranks[i].Class,-10} Lv {ranks[i].level} ({ranks[i].ExperiencePercent}%)",
-                });
-        }
-
-        public override void OnKeyDown(KeyEventArgs e)
-        {
-            base.OnKeyDown(e);
-            if (e.Handled || e.KeyCode != Keys.Escape || !Visible) return;
-            e.Handled = true;
-            Hide();
+            SetRows(ranks.Select(x => x.Name).ToList(),
+                i => $"{i + 1,4}   {ranks[i].Name,-20} {ranks[i].Class,-10} Lv {ranks[i].level} ({ranks[i].ExperiencePercent}%)");
         }
     }
 }
