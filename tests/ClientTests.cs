@@ -157,6 +157,37 @@ public class ClientTests : IClassFixture<ClientFixture>
         GameScene.Scene.ProcessPacket(new ServerPackets.ChestOpening { Time = 0, ChestID = 9 });
         Assert.False(chest.Visible);
     }
+
+    [Fact]
+    public void TextBoxHiddenWithTheKeysGivesThemBackToTheGame()
+    {
+        var scene = GameScene.Scene;
+        scene.ProcessPacket(new ServerPackets.UserInformation { ObjectID = 3, Name = "Tester", AutoPot = true });
+        var box = scene.AutoDialog.HpDelayTextBox;
+        scene.OnKeyDown(new KeyEventArgs(Keys.A));
+        box.SetFocus();
+        ClientFixture.Frames(() => box.TextBox.Focused);
+
+        ClientFixture.Click(scene.AutoDialog.CloseButton);
+        scene.OnKeyDown(new KeyEventArgs(Keys.F12));
+        Assert.True(scene.TestScroller.Visible);
+        scene.TestScroller.Hide();
+    }
+
+    [Fact]
+    public void WindowShownFromAnotherComesToTheFront()
+    {
+        var scene = GameScene.Scene;
+        scene.ProcessPacket(new ServerPackets.UserInformation { ObjectID = 3, Name = "Tester" });
+        scene.CharacterDialog.Show();
+        ClientFixture.Click(scene.CharacterDialog.StatusButton2);
+        ClientFixture.Click(scene.CharacterDialog.ResetAbilityButton);
+
+        Assert.True(scene.AbilityPointDialog.Visible);
+        Assert.Same(scene.AbilityPointDialog, scene.Controls.Last());
+        scene.AbilityPointDialog.Hide();
+        scene.CharacterDialog.Hide();
+    }
 }
 
 public class SettingsTests

@@ -64,6 +64,20 @@ namespace Client
             base.OnFormClosed(e);
         }
 
+        // The arrows are game keys: they reach the scene instead of moving the focus between boxes.
+        protected override bool IsInputKey(Keys keyData)
+        {
+            switch (keyData & Keys.KeyCode)
+            {
+                case Keys.Left:
+                case Keys.Right:
+                case Keys.Up:
+                case Keys.Down:
+                    return true;
+            }
+            return base.IsInputKey(keyData);
+        }
+
         private static void UpdateKeys(KeyEventArgs e)
         {
             Shift = e.Shift;

@@ -30,7 +30,7 @@ namespace Client.MirControls
         public bool Movable { get; set; }
         public bool Sort { get; set; }
         public bool Modal { get; set; }
-        public bool Enabled { get; set; } = true;
+        public virtual bool Enabled { get; set; } = true;
         public float Opacity { get; set; } = 1F;
 
         public event EventHandler Click, DoubleClick, BeforeDraw, AfterDraw, VisibleChanged, LocationChanged, Disposing;
@@ -123,6 +123,8 @@ namespace Client.MirControls
 
         protected virtual void OnVisibleChanged()
         {
+            // A Sort window that is shown comes to the front, as a press brings it.
+            if (Visible && Sort) TrySort();
             VisibleChanged?.Invoke(this, EventArgs.Empty);
             UpdateHost();
         }

@@ -17,6 +17,16 @@ namespace Client.MirControls
         public int MaxLength { get { return TextBox.MaxLength; } set { TextBox.MaxLength = value; } }
         public Font Font { get { return TextBox.Font; } set { TextBox.Font = value; } }
 
+        public override bool Enabled
+        {
+            get { return base.Enabled; }
+            set
+            {
+                base.Enabled = value;
+                UpdateHost();
+            }
+        }
+
         public override Color ForeColour
         {
             get { return base.ForeColour; }
@@ -70,9 +80,25 @@ namespace Client.MirControls
             if (TextBox.Parent == null && Program.Form != null)
                 TextBox.Parent = Program.Form;
 
+            bool hadKeys = TextBox.Focused;
             TextBox.Bounds = HostBounds;
+            TextBox.Enabled = Enabled;
             TextBox.Visible = IsShown();
+            // A box hidden or disabled while it has the keys gives them back to the game window.
+            if (hadKeys && !(TextBox.Visible && TextBox.Enabled)) ReleaseKeys();
             base.UpdateHost();
+        }
+
+        // Hands the keys to the game window; Mono moves the focus off a box only while it is hidden.
+        public void ReleaseKeys()
+        {
+            if (Program.Form == null) return;
+
+            bool visible = TextBox.Visible;
+            TextBox.Visible = false;
+            Program.Form.ActiveControl = null;
+            Program.Form.Focus();
+            TextBox.Visible = visible;
         }
 
         public override void Draw()

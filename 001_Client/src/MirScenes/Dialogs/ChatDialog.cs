@@ -78,14 +78,7 @@ namespace Client.MirScenes.Dialogs
             if (text.Length > 0)
                 Network.Enqueue(new C.Chat { Message = text });
 
-            // Hands the keys back to the game window; Mono moves the focus off a box only while it is hidden.
-            if (Program.Form != null)
-            {
-                ChatTextBox.TextBox.Visible = false;
-                Program.Form.ActiveControl = null;
-                Program.Form.Focus();
-                ChatTextBox.TextBox.Visible = true;
-            }
+            ChatTextBox.ReleaseKeys();
         }
 
         public void ReceiveChat(string text, ChatType type)

@@ -75,7 +75,8 @@ namespace Client.MirScenes.Dialogs
         public BeltDialog()
         {
             Size = new Size(BeltSize * 36, 32);
-            Location = new Point((Settings.ScreenWidth - Size.Width) / 2, Settings.ScreenHeight - Size.Height - 4);
+            // Bottom centre, just above the chat box, so it covers none of the box's controls.
+            Location = new Point((Settings.ScreenWidth - Size.Width) / 2, GameScene.Scene.ChatDialog.Location.Y - Size.Height - 4);
 
             for (int i = 0; i < Grid.Length; i++)
                 Grid[i] = new MirItemCell
