@@ -90,6 +90,24 @@ public class SocialTests : IClassFixture<ClientFixture>
     }
 
     [Fact]
+    public void FriendListShowsChosenListAndRemovesSelectedRow()
+    {
+        _client.Receive<C.RefreshFriends>();
+        GameScene.Scene.ProcessPacket(new S.FriendList { Friends = new List<S.FriendEntry> { new S.FriendEntry { Name = "Mira", Online = true }, new S.FriendEntry { Name = "Borin" }, new S.FriendEntry { Name = "Grim", Blocked = true } } });
+        var friends = GameScene.Scene.FriendDialog;
+        string Shown() => string.Join(",", friends.Rows.Where(r => r.Visible).Select(r => r.Text));
+        Assert.Equal("Mira,Borin", Shown());
+        Assert.NotEqual(friends.Rows[0].ForeColour, friends.Rows[1].ForeColour);
+
+        Click(Get<MirControl>(Social, "_blacklistTabHit"));
+        Assert.Equal("Grim", Shown());
+        Click(Get<MirControl>(Social, "_friendTabHit"));
+        Click(friends.Rows[1]);
+        Click(friends.RemoveButton);
+        Assert.Equal("Borin", _client.Receive<C.RemoveFriend>().Name);
+    }
+
+    [Fact]
     public void GroupPacketsFillRosterAndSummaryOptionsChangeIt()
     {
         Group("Tester", "Mira", "Dell");

@@ -34,6 +34,7 @@ public enum ServerPacketIds : short
     LFMApplicant,
     LFMApplicantWithdrawn,
     MyGroupPeerRatings,
+    FriendList,
     ChangeQuest,
     NewItemInfo,
     UserInventory,

@@ -310,6 +310,10 @@ namespace Client.MirScenes
                 case (short)ServerPacketIds.MyGroupPeerRatings:
                     SocialDialog.ReceiveMyGroupPeerRatings((S.MyGroupPeerRatings)p);
                     break;
+                case (short)ServerPacketIds.FriendList:
+                    FriendDialog.Friends = ((S.FriendList)p).Friends;
+                    FriendDialog.Update(true);
+                    break;
                 case (short)ServerPacketIds.LFMApplicant:
                     LfmApplicantDialog.Push((S.LFMApplicant)p);
                     break;

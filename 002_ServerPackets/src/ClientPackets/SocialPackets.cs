@@ -40,4 +40,27 @@ namespace ClientPackets
         protected override void ReadPacket(BinaryReader reader) { Name = reader.ReadString(); }
         protected override void WritePacket(BinaryWriter writer) { writer.Write(Name ?? ""); }
     }
+
+    /// <summary>
+    /// Removes a player from the friend list or the blacklist.
+    /// </summary>
+    public sealed class RemoveFriend : Packet
+    {
+        public override short Index => (short)ClientPacketIds.RemoveFriend;
+
+        public string Name = "";
+
+        protected override void ReadPacket(BinaryReader reader) { Name = reader.ReadString(); }
+        protected override void WritePacket(BinaryWriter writer) { writer.Write(Name ?? ""); }
+    }
+
+    /// <summary>
+    /// Asks for the friend list (answered with FriendList).
+    /// </summary>
+    public sealed class RefreshFriends : Packet
+    {
+        public override short Index => (short)ClientPacketIds.RefreshFriends;
+        protected override void ReadPacket(BinaryReader reader) { }
+        protected override void WritePacket(BinaryWriter writer) { }
+    }
 }

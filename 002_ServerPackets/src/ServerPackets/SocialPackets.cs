@@ -131,4 +131,41 @@ namespace ServerPackets
         public string Note = "";
         public long RatedTimeTicks;
     }
+
+    /// <summary>
+    /// The player's friends and blocked players, sent in answer to RefreshFriends, AddFriend and RemoveFriend.
+    /// </summary>
+    public sealed class FriendList : Packet
+    {
+        public override short Index => (short)ServerPacketIds.FriendList;
+
+        public List<FriendEntry> Friends = new List<FriendEntry>();
+
+        protected override void ReadPacket(BinaryReader reader)
+        {
+            Friends = Enumerable.Range(0, reader.ReadInt32()).Select(i => new FriendEntry
+            {
+                Name = reader.ReadString(),
+                Blocked = reader.ReadBoolean(),
+                Online = reader.ReadBoolean()
+            }).ToList();
+        }
+
+        protected override void WritePacket(BinaryWriter writer)
+        {
+            writer.Write(Friends.Count);
+            foreach (FriendEntry f in Friends)
+            {
+                writer.Write(f.Name ?? "");
+                writer.Write(f.Blocked);
+                writer.Write(f.Online);
+            }
+        }
+    }
+
+    public class FriendEntry
+    {
+        public string Name = "";
+        public bool Blocked, Online;
+    }
 }

@@ -652,6 +652,7 @@ namespace Client.MirScenes.Dialogs
             // The shared friend dialog is re-parented into this window while it is open. Hide must
             // call DetachFriendsDialog to give it back its standalone look.
             AttachFriendsDialog();
+            Network.Enqueue(new ClientPackets.RefreshFriends());
             BringToFront();
             GameScene.Scene?.LfmApplicantDialog?.RefreshQueue();
             // Resetting the timer lets the next periodic rankings request go out right away,
