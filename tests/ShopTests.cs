@@ -121,6 +121,8 @@ public class ShopTests : IClassFixture<ClientFixture>
     [Fact]
     public void CraftSendsTheRingsSourceSlotsOnlyWhenEveryRequiredSlotIsFilled()
     {
+        // The recipe comes after the goods, and its category replaces the item type's.
+        Scene.ProcessPacket(new S.CraftGoods { List = new List<UserItem> { new UserItem { UniqueID = 700, ItemIndex = 1, Count = 1 } }, Categories = new List<string> { "Weapons" } });
         Scene.ProcessPacket(new S.RecipeInfo
         {
             Info = new ClientRecipeInfo
@@ -129,14 +131,14 @@ public class ShopTests : IClassFixture<ClientFixture>
                 Tools = new List<UserItem> { new UserItem { ItemIndex = 4, Count = 1 } },
                 Ingredients = new List<UserItem> { new UserItem { ItemIndex = 3, Count = 5 } },
                 AllowBoost = true,
-                Category = "Weapon",
+                Category = "Weapons",
             }
         });
-        Scene.ProcessPacket(new S.CraftGoods { List = new List<UserItem> { new UserItem { UniqueID = 700, ItemIndex = 1, Count = 1 } }, Categories = new List<string> { "Weapon" } });
         var craft = Scene.NewCraftDialog;
         craft.Show();
         craft.Location = new Point(0, 0);
         Scene.InventoryDialog.Location = new Point(700, 420);
+        Click(craft.Controls.OfType<MirLabel>().Single(x => x.Text == "Weapons"));
         Click(craft.ProductGrid[0]);
 
         Click(Scene.InventoryDialog.Grid[3]);
@@ -154,6 +156,13 @@ public class ShopTests : IClassFixture<ClientFixture>
         Assert.Equal((700ul, 1), (packet.UniqueID, packet.ItemIndex));
         Assert.Equal(new[] { 9, 8 }, packet.Slots);
         Scene.ProcessPacket(new S.CraftComplete { CraftId = 5 });
+
+        // A recipe of more parts than ring slots: auto-fill fills the eight slots, the ninth part has none.
+        Scene.ProcessPacket(new S.UserInventory { Inventory = Enumerable.Range(0, 46).Select(i => new UserItem { UniqueID = 800 + (ulong)i, ItemIndex = 3, Count = 5 }).ToArray(), CraftBag = new UserItem[16], MaxBagWeight = 500 });
+        Scene.ProcessPacket(new S.RecipeInfo { Info = new ClientRecipeInfo { Item = new UserItem { UniqueID = 700, ItemIndex = 1, Count = 1 }, Ingredients = Enumerable.Repeat(new UserItem { ItemIndex = 3, Count = 1 }, 9).ToList(), Category = "Weapons" } });
+        Click(craft.ProductGrid[0]);
+        Click(craft.AutoFillButton);
+        Assert.All(craft.RingGrid, cell => Assert.NotNull(cell.Item));
     }
 
     [Fact]

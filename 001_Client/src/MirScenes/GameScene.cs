@@ -574,6 +574,7 @@ namespace Client.MirScenes
             InspectDialog.RefreshInferface();
             InspectDialog.ApplyViewData(p.ViewData);
             InspectDialog.Show();
+            InspectDialog.BringToFront();
         }
 
         private void MagicCast(S.MagicCast p)

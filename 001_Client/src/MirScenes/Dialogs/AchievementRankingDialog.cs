@@ -19,7 +19,7 @@ namespace Client.MirScenes.Dialogs
 
         public void ReceiveRanks(List<AchievementRankCharacterInfo> ranks)
         {
-            SetRows(ranks.Select(x => x.Name).ToList(), i => $"{i + 1,4}   {ranks[i].Name,-20} {ranks[i].Points}");
+            SetRows(ranks.Select((x, i) => (x.PlayerId, x.Name, $"{i + 1,4}   {x.Name,-20} {x.Points}")).ToList());
         }
     }
 }

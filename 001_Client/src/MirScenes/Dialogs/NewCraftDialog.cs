@@ -845,7 +845,7 @@ namespace Client.MirScenes.Dialogs
             int requiredSlots = GetRequiredRingSlots();
             // Every required slot must be filled and sufficient, using the same tool-durability
             // and stack-count rules as placement. If any is not, the craft button is disabled.
-            for (int i = 0; i < requiredSlots; i++)
+            for (int i = 0; i < requiredSlots && i < RingSlotCount; i++)
             {
                 if (RingGrid[i].Item == null ||
                     (i < Recipe.Tools.Count ? RingGrid[i].Item.CurrentDura < 1000 : RingGrid[i].Item.Count < RingGrid[i].ShadowItem.Count))
@@ -864,15 +864,15 @@ namespace Client.MirScenes.Dialogs
         private void AutoFill()
         {
             // The current placements are cleared but the recipe is kept. Each tool and ingredient
-            // then takes the first eligible unlocked inventory item, and selectedIndexes stops one
-            // inventory slot from filling two ring slots.
+            // with a ring slot then takes the first eligible unlocked inventory item, and
+            // selectedIndexes stops one inventory slot from filling two ring slots.
             ResetCells(clearRecipe: false);
             if (Recipe == null)
                 return;
 
             List<int> selectedIndexes = new List<int>();
             int index = 0;
-            foreach (UserItem tool in Recipe.Tools)
+            foreach (UserItem tool in Recipe.Tools.Take(RingSlotCount))
             {
                 for (int i = 0; i < MapObject.User.Inventory.Length; i++)
                 {
@@ -893,7 +893,7 @@ namespace Client.MirScenes.Dialogs
                 // with their shadow slots.
                 index++;
             }
-            foreach (UserItem material in Recipe.Ingredients)
+            foreach (UserItem material in Recipe.Ingredients.Take(RingSlotCount - index))
             {
                 bool found = false;
                 for (int i = 0; i < MapObject.User.Inventory.Length; i++)
@@ -1100,10 +1100,9 @@ namespace Client.MirScenes.Dialogs
             if (info?.Item == null)
                 return;
 
-            // Always refresh the product grid when the recipe cache updates
+            // Always refresh the categories and the product grid when the recipe cache updates
             // (category, lock state, or availability changed server-side)
-            if (Visible)
-                UpdateProductGrid();
+            RefreshCategories();
 
             if (RecipeItem == null || info.Item.ItemIndex != RecipeItem.ItemIndex)
                 return;
