@@ -169,6 +169,7 @@ public class ClientTests : IClassFixture<ClientFixture>
         ClientFixture.Frames(() => box.TextBox.Focused);
 
         ClientFixture.Click(scene.AutoDialog.CloseButton);
+        _client.Receive<ClientPackets.SaveAutoOptions>();
         scene.OnKeyDown(new KeyEventArgs(Keys.F12));
         Assert.True(scene.TestScroller.Visible);
         scene.TestScroller.Hide();

@@ -578,7 +578,6 @@ namespace Client.MirScenes
             InspectDialog.RefreshInferface();
             InspectDialog.ApplyViewData(p.ViewData);
             InspectDialog.Show();
-            InspectDialog.BringToFront();
         }
 
         private void MagicCast(S.MagicCast p)
