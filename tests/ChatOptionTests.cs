@@ -11,7 +11,6 @@ using Client;
 using Client.MirControls;
 using Client.MirScenes;
 using Client.MirScenes.Dialogs;
-using Client.MirSounds;
 using Xunit;
 
 public class ChatOptionTests : IClassFixture<ClientFixture>
@@ -160,11 +159,15 @@ public class ChatOptionTests : IClassFixture<ClientFixture>
             Assert.Equal("[speech] stop", lines[1]);
             Assert.EndsWith("Bandits: 2/5\" volume 40 voice \"Stand-in German (Germany)\"", lines[2]);
 
-            // Quest speech outlasts a closing dialog unless the setting says otherwise.
-            TextToSpeechManager.StopIfAllowed();
+            // Quest speech outlasts the NPC page's closing unless the setting says otherwise.
+            var page = new ServerPackets.NPCResponse { ObjectID = 50, Name = "Guard", Page = { "Go on." } };
+            GameScene.Scene.ProcessPacket(page);
+            Click(GameScene.Scene.NPCDialog.CloseButton);
+            Assert.False(GameScene.Scene.NPCDialog.Visible);
             Assert.Equal(3, output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Length);
             Settings.QuestStopSpeechOnClose = true;
-            TextToSpeechManager.StopIfAllowed();
+            GameScene.Scene.ProcessPacket(page);
+            Click(GameScene.Scene.NPCDialog.CloseButton);
             Assert.EndsWith("[speech] stop" + Environment.NewLine, output.ToString());
         }
         finally

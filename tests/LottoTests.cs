@@ -326,15 +326,12 @@ public class BingoTests : IClassFixture<ClientFixture>
     }
 
     [Fact]
-    public void WinPopupFadesOnNewNumbersAlsoInTheNextGame()
+    public void WinPopupShowsAfterTheWinningDraw()
     {
-        Assert.NotNull(Ui.Get<MirLabel>(TicketControl(0), "_winPopupLabel"));
-        GameScene.Scene.ProcessPacket(Live(1, 2, 3));
-        Assert.Null(Ui.Get<MirLabel>(TicketControl(0), "_winPopupLabel"));
-
-        GameScene.Scene.ProcessPacket(Data(Ticket(11, "SingleLine")));
-        Assert.NotNull(Ui.Get<MirLabel>(TicketControl(0), "_winPopupLabel"));
+        // The second draw adds a number whatever an earlier test drew.
         GameScene.Scene.ProcessPacket(Live(9));
-        Assert.Null(Ui.Get<MirLabel>(TicketControl(0), "_winPopupLabel"));
+        GameScene.Scene.ProcessPacket(Live(9, 1));
+        Assert.Equal("You Won 1 Line!", Ui.Get<MirLabel>(TicketControl(0), "_winPopupLabel").Text);
+        Assert.Null(Ui.Get<MirLabel>(TicketControl(1), "_winPopupLabel"));
     }
 }

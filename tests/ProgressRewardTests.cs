@@ -105,7 +105,8 @@ public class ProgressRewardTests : IClassFixture<ClientFixture>
         Assert.False(Button(997).Enabled);
         Assert.False(Button(994).Enabled);
 
-        GameScene.Scene.ProcessPacket(new S.LootRollResult { RollId = 7 });
+        GameScene.Scene.ProcessPacket(new S.LootRollResult { RollId = 7, Message = "Tester won Roll Ring (77)." });
         Assert.False(roll.Visible);
+        Assert.Equal("Tester won Roll Ring (77).", GameScene.Scene.ChatDialog.History.Last().Key);
     }
 }

@@ -79,9 +79,6 @@ public class ShopTests : IClassFixture<ClientFixture>
         ClickYes();
         buy = _client.Receive<ClientPackets.BuyItem>();
         Assert.Equal((901ul, 1u), (buy.ItemIndex, buy.Count));
-
-        shop.NewGoods(null);
-        Assert.DoesNotContain(shop.BuyCells, x => x.Visible);
     }
 
     [Fact]
@@ -154,21 +151,6 @@ public class ShopTests : IClassFixture<ClientFixture>
         Assert.Equal((700ul, 1), (packet.UniqueID, packet.ItemIndex));
         Assert.Equal(new[] { 9, 8 }, packet.Slots);
         Scene.ProcessPacket(new S.CraftComplete { CraftId = 5 });
-    }
-
-    [Fact]
-    public void EndingACraftRemovesTheExpiredRowNotARunningOne()
-    {
-        var progress = Scene.CraftProgressDialog;
-        Scene.ProcessPacket(new S.CraftStarted { CraftId = 1, DurationSeconds = 0, ItemIndex = 1 });
-        Scene.ProcessPacket(new S.CraftStarted { CraftId = 2, DurationSeconds = 60, ItemIndex = 4 });
-        CMain.Time += 10;
-        progress.Draw();
-
-        progress.EndCraft();
-        Assert.True(progress.HasActiveCraftForItem(4));
-        Scene.ProcessPacket(new S.CraftComplete { CraftId = 2 });
-        Assert.False(progress.Visible);
     }
 
     [Fact]

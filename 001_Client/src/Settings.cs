@@ -63,7 +63,7 @@ namespace Client
         public static QuestSpeechContentMode QuestSpeechContent = QuestSpeechContentMode.All;
 
         //Translation
-        public static string TranslationUrl = "http://127.0.0.1:7080/";
+        public static string TranslationUrl = "https://translate.googleapis.com/";
         public static bool TranslateMapNames = false, TranslateOtherDialogs = false, TranslateAchievements = false, TranslateCodex = false;
         public static bool TranslateLotto = false, TranslateWardrobe = false, TranslateQuests = false;
 

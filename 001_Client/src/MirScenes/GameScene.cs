@@ -32,6 +32,7 @@ namespace Client.MirScenes
         public static AbilityPoints AbilityStats = new AbilityPoints();
         public static ParagonRanks ParagonStats = new ParagonRanks();
         public static long InspectTime;
+        public static HashSet<Spell> AutoCastSpells = new HashSet<Spell>();
         public static List<ItemInfo> ItemInfoList = new List<ItemInfo>();
         public static MirItemCell SelectedCell;
         public static UserItem SelectedItem;
@@ -348,7 +349,11 @@ namespace Client.MirScenes
                     PlayerInspect((S.PlayerInspect)p);
                     break;
                 case (short)ServerPacketIds.SpellToggle:
-                    CharacterDialog.ToggleAutoCast(((S.SpellToggle)p).Spell, ((S.SpellToggle)p).CanUse);
+                    S.SpellToggle spellToggle = (S.SpellToggle)p;
+                    // Kept per spell, so a button that gets the spell later shows the mark.
+                    if (spellToggle.CanUse) AutoCastSpells.Add(spellToggle.Spell);
+                    else AutoCastSpells.Remove(spellToggle.Spell);
+                    CharacterDialog.ToggleAutoCast(spellToggle.Spell, spellToggle.CanUse);
                     break;
                 case (short)ServerPacketIds.MagicCast:
                     MagicCast((S.MagicCast)p);
@@ -376,6 +381,7 @@ namespace Client.MirScenes
                     break;
                 case (short)ServerPacketIds.LootRollResult:
                     LootRollDialog.OnRollResult((S.LootRollResult)p);
+                    ChatDialog.ReceiveChat(((S.LootRollResult)p).Message, ChatType.System);
                     break;
                 case (short)ServerPacketIds.AchievementInfos:
                     AchievementInfos((S.AchievementInfos)p);

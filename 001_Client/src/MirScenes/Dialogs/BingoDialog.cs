@@ -513,6 +513,13 @@ namespace Client.MirScenes.Dialogs
                 {
                     foreach (var control in _ticketControls)
                     {
+                        // Clear popup for ALL tickets that should fade when new numbers are added
+                        // This is essential because the server's GameInProgress might not be set yet
+                        if (newNumbersAdded)
+                        {
+                            control.ClearWinPopup();
+                        }
+
                         // With auto mark off, the server's marks stay.
                         if (_autoMark && control.TicketData != null && newDrawnNumbers != null)
                         {
@@ -524,14 +531,6 @@ namespace Client.MirScenes.Dialogs
 
                         // Update the display to show all changes (auto marks, fade effects, etc.)
                         control.UpdateDisplay();
-
-                        // Clear popup for ALL tickets that should fade when new numbers are added
-                        // (after UpdateDisplay, which shows it again for a winning ticket).
-                        // This is essential because the server's GameInProgress might not be set yet
-                        if (newNumbersAdded)
-                        {
-                            control.ClearWinPopup();
-                        }
                     }
                 }
             }

@@ -35,7 +35,7 @@ namespace Client.MirScenes.Dialogs
         public void Update(ClientMagic magic)
         {
             // The autocast marker belongs to the spell, not to the slot.
-            if (Magic != magic) AutoCastLabel.Visible = false;
+            AutoCastLabel.Visible = GameScene.AutoCastSpells.Contains(magic.Spell);
             Magic = magic;
             if (CoolDown.IsDisposed) CoolDown = new MirImageControl { Parent = this, NotControl = true };
 

@@ -42,7 +42,11 @@ namespace Client.MirScenes.Dialogs
                 Location = new Point(Size.Width - 26, 4),
                 Sound = SoundList.ButtonA,
             };
-            CloseButton.Click += (o, e) => Hide();
+            CloseButton.Click += (o, e) =>
+            {
+                Hide();
+                TextToSpeechManager.StopIfAllowed();
+            };
         }
 
         public void NewText(string name, List<string> page)
