@@ -18,6 +18,7 @@ namespace Client.MirScenes.Dialogs
     {
         private WebView2Window _webViewWindow;
         private bool _isInitialized = false;
+        private bool _createFailed = false;
         private RouletteDialogData _currentData;
 
         public RouletteDialog()
@@ -75,8 +76,8 @@ namespace Client.MirScenes.Dialogs
         private void RouletteDialog_BeforeDraw(object sender, EventArgs e)
         {
             // Creates the web window lazily on the first draw while visible. Once a window exists,
-            // later draws do nothing.
-            if (_webViewWindow == null && Visible)
+            // later draws do nothing; after a failed attempt only the next Show tries again.
+            if (_webViewWindow == null && Visible && !_createFailed)
             {
                 InitializeWebView();
             }
@@ -137,6 +138,7 @@ namespace Client.MirScenes.Dialogs
                 // false, so all messages to the page are dropped.
                 MessageBox.Show($"Failed to create WebView2 window: {ex.Message}\n\nMake sure WebView2 Runtime is installed.");
                 _isInitialized = false;
+                _createFailed = true;
                 // Clean up on error
                 if (_webViewWindow != null && !_webViewWindow.IsDisposed)
                 {
