@@ -503,6 +503,8 @@ namespace Client.MirScenes.Dialogs
 
             // The table is rebuilt from scratch on every refresh, so clearing the old header and
             // row controls first stops them piling up under the new ones.
+            foreach (var old in _peerTablePanel.Controls.ToList())
+                old.Dispose();
             _peerTablePanel.Controls.Clear();
             var pw = _peerTablePanel.Size.Width;
             var y = 0;
