@@ -139,7 +139,7 @@ namespace Client.MirScenes.Dialogs
                 // Parsing the range uses TryParse.
                 ushort minL = 1, maxL = 999;
                 ushort.TryParse(minBox.Text, out minL);
-                ushort.TryParse(maxBox.Text, out maxL);
+                if (!ushort.TryParse(maxBox.Text, out maxL)) maxL = 999;
                 byte maxMem = 8;
                 byte.TryParse(maxMemBox.Text, out maxMem);
                 // An empty or unparsable member count parses to 0 and is raised to 1.
