@@ -171,6 +171,13 @@ public class ShopTests : IClassFixture<ClientFixture>
         ClickYes();
         var equip = _client.Receive<ClientPackets.EquipWardrobe>();
         Assert.Equal((WardrobeCategory.Armour, 6), (equip.Slot, equip.ItemIndex));
+
+        // Appearances beyond the window's 119 slots are left out.
+        for (int i = 0; i < 120; i++)
+            Scene.ProcessPacket(new S.NewItemInfo { Info = new ItemInfo { Index = 1000 + i, Name = "Robe", Type = ItemType.Armour, Wardrobe = true } });
+        try { Scene.WardrobeDialog.RefreshItems(); }
+        finally { GameScene.ItemInfoList.RemoveAll(x => x.Index >= 1000); }
+        Assert.Equal(118, Scene.WardrobeDialog.Controls.Count(x => x.Visible && x.Tag >= 1000));
     }
 
     [Fact]

@@ -337,7 +337,7 @@ namespace Client.MirScenes.Dialogs
                 ItemImages[i].Tag = -1;
                 ItemImages[i].Hint = "";
             }
-            for (int i = 0; i < items.Count; i++)
+            for (int i = 0; i < items.Count && i + 1 < ItemImages.Length; i++)
             {
                 int capture = i + 1;
                 ItemImages[capture].Index = items[i].Image;
