@@ -94,7 +94,8 @@ namespace Client.MirSounds
                         lines.Add(questName);
                     AddDescriptionLines(lines, quest, showCompletion);
                     AddAcquiredLines(lines, quest);
-                    AddTaskLines(lines, quest, showCompletion, includeProgress);
+                    if (!showCompletion)
+                        AddTaskLines(lines, quest, showCompletion, includeProgress);
                     break;
             }
 
