@@ -249,9 +249,9 @@ namespace Client.MirSounds
                                         string voiceId = "";
                                         try
                                         {
-                                            var idProp = voiceType.GetProperty("Id");
-                                            if (idProp != null)
-                                                voiceId = idProp.GetValue(voice)?.ToString() ?? "";
+                                            voiceId = voiceType.InvokeMember("Id",
+                                                System.Reflection.BindingFlags.GetProperty,
+                                                null, voice, null)?.ToString() ?? "";
                                         }
                                         catch { }
                                         
@@ -436,9 +436,11 @@ namespace Client.MirSounds
                         if (voices != null)
                         {
                             Type voicesType = voices.GetType();
-                            // Count here comes only from reflection. When no such property is
-                            // found it is 0 and nothing is changed.
-                            int voiceCount = (int)(voicesType.GetProperty("Count")?.GetValue(voices) ?? 0);
+                            // Count is read late-bound. When it comes back null it is 0 and
+                            // nothing is changed.
+                            int voiceCount = Convert.ToInt32(voicesType.InvokeMember("Count",
+                                System.Reflection.BindingFlags.GetProperty,
+                                null, voices, null) ?? 0);
                             
                             var cultureInfo = new CultureInfo(languageCode);
                             var twoLetterName = cultureInfo.TwoLetterISOLanguageName;
@@ -451,19 +453,23 @@ namespace Client.MirSounds
                             {
                                 try
                                 {
-                                    var voice = voicesType.GetProperty("Item", new Type[] { typeof(int) })?.GetValue(voices, new object[] { i });
+                                    var voice = voicesType.InvokeMember("Item",
+                                        System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.GetProperty,
+                                        null, voices, new object[] { i });
                                     if (voice != null)
                                     {
                                         Type voiceType = voice.GetType();
-                                        string voiceId = voiceType.GetProperty("Id")?.GetValue(voice)?.ToString() ?? "";
+                                        string voiceId = voiceType.InvokeMember("Id",
+                                            System.Reflection.BindingFlags.GetProperty,
+                                            null, voice, null)?.ToString() ?? "";
                                         
                                         // Try to get Language attribute from SAPI voice
                                         string voiceLang = "";
                                         try
                                         {
-                                            var getAttrMethod = voiceType.GetMethod("GetAttribute", new Type[] { typeof(string) });
-                                            if (getAttrMethod != null)
-                                                voiceLang = getAttrMethod.Invoke(voice, new object[] { "Language" })?.ToString() ?? "";
+                                            voiceLang = voiceType.InvokeMember("GetAttribute",
+                                                System.Reflection.BindingFlags.InvokeMethod,
+                                                null, voice, new object[] { "Language" })?.ToString() ?? "";
                                         }
                                         catch { }
                                         
@@ -549,16 +555,22 @@ namespace Client.MirSounds
                         if (voicesResult != null)
                         {
                             Type voicesType = voicesResult.GetType();
-                            int count = (int)(voicesType.GetProperty("Count")?.GetValue(voicesResult) ?? 0);
+                            int count = Convert.ToInt32(voicesType.InvokeMember("Count",
+                                System.Reflection.BindingFlags.GetProperty,
+                                null, voicesResult, null) ?? 0);
                             
                             for (int i = 0; i < count; i++)
                             {
                                 try
                                 {
-                                    var voice = voicesType.GetProperty("Item", new Type[] { typeof(int) })?.GetValue(voicesResult, new object[] { i });
+                                    var voice = voicesType.InvokeMember("Item",
+                                        System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.GetProperty,
+                                        null, voicesResult, new object[] { i });
                                     if (voice != null)
                                     {
-                                        string voiceId = voice.GetType().GetProperty("Id")?.GetValue(voice)?.ToString() ?? "";
+                                        string voiceId = voice.GetType().InvokeMember("Id",
+                                            System.Reflection.BindingFlags.GetProperty,
+                                            null, voice, null)?.ToString() ?? "";
                                         if (!string.IsNullOrEmpty(voiceId))
                                         {
                                             voices.Add(voiceId);
