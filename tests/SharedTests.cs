@@ -100,9 +100,10 @@ public class SharedTests
     public void MonsterCacheSavesAndLoads()
     {
         string path = Path.GetTempFileName();
-        CacheLoader.SaveCache(path, new List<MonsterCacheItem> { new MonsterCacheItem { Index = 1, Name = "Hen", Level = 3 }, new MonsterCacheItem { Index = 2, Name = "Deer", ViewRange = 9 } });
+        CacheLoader.SaveCache(path, new List<MonsterCacheItem> { new MonsterCacheItem { Index = 1, Name = "Hen", Level = 3 }, new MonsterCacheItem { Index = 2, Name = "Deer", ViewRange = 9 }, new MonsterCacheItem { Index = 3, Name = null } });
         var items = CacheLoader.LoadCache<MonsterCacheItem>(path);
-        Assert.Equal(2, items.Count);
+        Assert.Equal(3, items.Count);
+        Assert.Equal("", items[2].Name);
         Assert.Equal("Hen", items[0].Name);
         Assert.Equal(3, items[0].Level);
         Assert.Equal(9, items[1].ViewRange);

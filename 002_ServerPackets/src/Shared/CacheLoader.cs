@@ -32,7 +32,7 @@ public static class CacheLoader
 
     private static readonly Dictionary<Type, Action<BinaryWriter, object>> Writes = new Dictionary<Type, Action<BinaryWriter, object>>
     {
-        {typeof(string), (writer, o) => writer.Write((string)o)},
+        {typeof(string), (writer, o) => writer.Write((string)o ?? string.Empty)},
         {typeof(Guid), (writer, o) => writer.Write(((Guid)o).ToString())},
         {typeof(Monster), (writer, o) => writer.Write((ushort)o)},
         {typeof(ItemType), (writer, o) => writer.Write((byte)o)},
