@@ -165,6 +165,15 @@ public class SharedTests
         Assert.False(UltimateTalentHelper.IsTierUnlocked(progress, UltimatePath.Protection, 2));
         Assert.False(UltimateTalentHelper.IsTierUnlocked(progress, UltimatePath.Rampage, UltimateTalentHelper.TiersPerPath));
         Assert.False(UltimateTalentHelper.IsValidPath(UltimatePath.None));
+
+        // A save in the layout before version 203 reads back with that version.
+        progress.CustomPulseColourArgb = 5;
+        var stream = new MemoryStream();
+        progress.Save(new BinaryWriter(stream), 202);
+        stream.Position = 0;
+        var back = new UltimateTalentProgress(new BinaryReader(stream), 202);
+        Assert.True(UltimateTalentHelper.IsTierUnlocked(back, UltimatePath.Rampage, 2));
+        Assert.Equal(5, back.CustomPulseColourArgb);
     }
 
     [Fact]

@@ -278,9 +278,17 @@ public sealed class UltimateTalentProgress
 
         writer.Write((byte)ActivePath);
 
-        WriteTierArray(writer, ProtectionTiers);
-        WriteTierArray(writer, RampageTiers);
-        WriteTierArray(writer, ComingSoonTiers);
+        if (version >= 203)
+        {
+            WriteTierArray(writer, ProtectionTiers);
+            WriteTierArray(writer, RampageTiers);
+            WriteTierArray(writer, ComingSoonTiers);
+        }
+        else
+        {
+            WriteLegacyRanks(writer, ProtectionTiers);
+            WriteLegacyRanks(writer, RampageTiers);
+        }
 
         writer.Write(LastPathChangeTime.ToBinary());
         writer.Write(LastFreePathChangeWeek.ToBinary());
@@ -296,6 +304,20 @@ public sealed class UltimateTalentProgress
         {
             writer.Write(p);
         }
+    }
+
+    private static void WriteLegacyRanks(BinaryWriter writer, byte[] tiers)
+    {
+        // Each tier goes to the first legacy rank that folds into it, so MigrateLegacyRanks
+        // restores the same four tiers.
+        writer.Write(7);
+        writer.Write(tiers[0]);
+        writer.Write(tiers[1]);
+        writer.Write((byte)0);
+        writer.Write(tiers[2]);
+        writer.Write((byte)0);
+        writer.Write(tiers[3]);
+        writer.Write((byte)0);
     }
 
     private static void WriteTierArray(BinaryWriter writer, byte[] tiers)
