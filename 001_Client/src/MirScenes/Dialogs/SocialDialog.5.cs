@@ -46,7 +46,9 @@ namespace Client.MirScenes.Dialogs
             if (GroupHistoryListPanel == null) return;
 
             // The whole list is rebuilt on each refresh. Old row controls and their Click closures
-            // are removed before new ones are added.
+            // are disposed and removed before new ones are added.
+            foreach (var old in GroupHistoryListPanel.Controls.ToList())
+                old.Dispose();
             GroupHistoryListPanel.Controls.Clear();
             int panelWidth = GroupHistoryListPanel.Size.Width;
             int y = 0;
