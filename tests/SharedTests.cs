@@ -100,9 +100,10 @@ public class SharedTests
     public void MonsterCacheSavesAndLoads()
     {
         string path = Path.GetTempFileName();
-        CacheLoader.SaveCache(path, new List<MonsterCacheItem> { new MonsterCacheItem { Index = 1, Name = "Hen", Level = 3 }, new MonsterCacheItem { Index = 2, Name = "Deer", ViewRange = 9 } });
+        CacheLoader.SaveCache(path, new List<MonsterCacheItem> { new MonsterCacheItem { Index = 1, Name = "Hen", Level = 3 }, new MonsterCacheItem { Index = 2, Name = "Deer", ViewRange = 9 }, new MonsterCacheItem { Index = 3, Name = null } });
         var items = CacheLoader.LoadCache<MonsterCacheItem>(path);
-        Assert.Equal(2, items.Count);
+        Assert.Equal(3, items.Count);
+        Assert.Equal("", items[2].Name);
         Assert.Equal("Hen", items[0].Name);
         Assert.Equal(3, items[0].Level);
         Assert.Equal(9, items[1].ViewRange);
@@ -164,6 +165,15 @@ public class SharedTests
         Assert.False(UltimateTalentHelper.IsTierUnlocked(progress, UltimatePath.Protection, 2));
         Assert.False(UltimateTalentHelper.IsTierUnlocked(progress, UltimatePath.Rampage, UltimateTalentHelper.TiersPerPath));
         Assert.False(UltimateTalentHelper.IsValidPath(UltimatePath.None));
+
+        // A save in the layout before version 203 reads back with that version.
+        progress.CustomPulseColourArgb = 5;
+        var stream = new MemoryStream();
+        progress.Save(new BinaryWriter(stream), 202);
+        stream.Position = 0;
+        var back = new UltimateTalentProgress(new BinaryReader(stream), 202);
+        Assert.True(UltimateTalentHelper.IsTierUnlocked(back, UltimatePath.Rampage, 2));
+        Assert.Equal(5, back.CustomPulseColourArgb);
     }
 
     [Fact]
