@@ -101,7 +101,7 @@ namespace Client.MirScenes.Dialogs
             var closeBtn = new MirButton
             {
                 Index = 360, HoverIndex = 361, PressedIndex = 362,
-                Location = new Point(dlg.Size.Width - GroupHistoryRowHeight, 6),
+                Location = new Point(dlg.Size.Width - 24, 6),
                 Library = Libraries.Prguse2, Parent = dlg, Sound = SoundList.ButtonA,
             };
             closeBtn.Click += (o, e) => dlg.Dispose();
@@ -116,7 +116,7 @@ namespace Client.MirScenes.Dialogs
             int inputY = 52;
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Group name", ForeColour = muted, NotControl = true
             };
             var nameBox = new MirTextBox
@@ -134,7 +134,7 @@ namespace Client.MirScenes.Dialogs
             // Activity type
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Activity", ForeColour = muted, NotControl = true
             };
             var activityDropDown = new MirDropDownBox
@@ -151,7 +151,7 @@ namespace Client.MirScenes.Dialogs
             // Drop type
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Drop type", ForeColour = muted, NotControl = true
             };
             var lootDropDown = new MirDropDownBox
@@ -166,7 +166,7 @@ namespace Client.MirScenes.Dialogs
             // Gold mode
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Gold", ForeColour = muted, NotControl = true
             };
             var goldDropDown = new MirDropDownBox
@@ -183,7 +183,7 @@ namespace Client.MirScenes.Dialogs
             // Class slots
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Class slots", ForeColour = muted, NotControl = true
             };
             var slotOpts = new List<string> { "Any", "0" };
@@ -227,7 +227,7 @@ namespace Client.MirScenes.Dialogs
             // Description multiline
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Description", ForeColour = muted, NotControl = true
             };
             var descBox = new MirTextBox
@@ -246,7 +246,7 @@ namespace Client.MirScenes.Dialogs
             // Level range
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Level range", ForeColour = muted, NotControl = true
             };
             var minBox = new MirTextBox
@@ -269,7 +269,7 @@ namespace Client.MirScenes.Dialogs
             // Max members
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Max members", ForeColour = muted, NotControl = true
             };
             var maxMemBox = new MirTextBox
@@ -285,7 +285,7 @@ namespace Client.MirScenes.Dialogs
             // Duration
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Duration (min)", ForeColour = muted, NotControl = true
             };
             var durBox = new MirTextBox
@@ -295,7 +295,7 @@ namespace Client.MirScenes.Dialogs
             };
             new MirLabel
             {
-                Parent = dlg, Location = new Point(236, inputY + 4), Size = new Size(MeetingPointDialogW, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(236, inputY + 4), Size = new Size(220, 18), AutoSize = false,
                 Text = "(0 = no limit)", ForeColour = sub, NotControl = true
             };
             inputY += 26;
@@ -303,7 +303,7 @@ namespace Client.MirScenes.Dialogs
             // Password
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Password (optional)", ForeColour = muted, NotControl = true
             };
             pwdBox = new MirTextBox
@@ -329,12 +329,12 @@ namespace Client.MirScenes.Dialogs
             // Meeting point visibility
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Share meeting point", ForeColour = muted, NotControl = true
             };
             var meetingVisDropDown = new MirDropDownBox
             {
-                Parent = dlg, Location = new Point(164, inputY), Size = new Size(MeetingPointDialogW, 20), Enabled = true,
+                Parent = dlg, Location = new Point(164, inputY), Size = new Size(220, 20), Enabled = true,
             };
             meetingVisDropDown.Items = new List<string> { "Hidden", "Group only", "Everyone on selected map" };
             // The range 0..2 matches the three visibility items. New listings default to "Group
@@ -346,14 +346,14 @@ namespace Client.MirScenes.Dialogs
             // Meeting map
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Meeting point", ForeColour = muted, NotControl = true
             };
             meetingMapDropDown = new MirDropDownBox
             {
                 Parent = dlg,
                 Location = new Point(164, inputY),
-                Size = new Size(MeetingPointDialogW, 20),
+                Size = new Size(220, 20),
                 Enabled = true
             };
             FixDropDownDrawOrder(meetingMapDropDown, dlg);
@@ -381,7 +381,7 @@ namespace Client.MirScenes.Dialogs
 
             new MirLabel
             {
-                Parent = dlg, Location = new Point(GroupHistoryRowHeight, inputY + 4), Size = new Size(140, 18), AutoSize = false,
+                Parent = dlg, Location = new Point(24, inputY + 4), Size = new Size(140, 18), AutoSize = false,
                 Text = "Coordinates", ForeColour = muted, NotControl = true
             };
             meetingXBox = new MirTextBox
@@ -532,7 +532,7 @@ namespace Client.MirScenes.Dialogs
                 Library = Libraries.Title,
                 Parent = dlg,
                 Location = new Point(84, btnY - 2),
-                Size = new Size(120, GroupHistoryRowHeight),
+                Size = new Size(120, 24),
                 Sound = SoundList.ButtonA
             };
 
@@ -542,7 +542,7 @@ namespace Client.MirScenes.Dialogs
                 Library = Libraries.Title,
                 Parent = dlg,
                 Location = new Point(264, btnY - 2),
-                Size = new Size(120, GroupHistoryRowHeight),
+                Size = new Size(120, 24),
                 Sound = SoundList.ButtonA
             };
             cancelBtn.Click += (o, e) => dlg.Dispose();

@@ -232,9 +232,9 @@ namespace Client.MirScenes.Dialogs
             if (_findGroupsScrollDown != null) _findGroupsScrollDown.Visible = LFMListingsCache.Count > _findGroupsVisibleRows;
             int panelW = Math.Max(200, FindGroupsListPanel.Size.Width - 4);
             int joinBtnW = 76;
-            // PeerVisibleRows is subtracted here as a width in pixels, beside the button width.
-            // The text columns are kept to at least 120 pixels wide.
-            int labelW = Math.Max(120, panelW - joinBtnW - PeerVisibleRows);
+            // A further 12 pixels are kept free beside the button width. The text columns are
+            // kept to at least 120 pixels wide.
+            int labelW = Math.Max(120, panelW - joinBtnW - 12);
             for (int i = 0; i < _findGroupsVisibleRows; i++)
             {
                 int listing_idx = _findGroupsScrollOffset + i;

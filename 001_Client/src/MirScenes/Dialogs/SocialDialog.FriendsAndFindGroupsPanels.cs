@@ -54,7 +54,7 @@ namespace Client.MirScenes.Dialogs
                 Parent = FriendsContainer,
                 Library = Libraries.AchievementUI,
                 Index = 120,
-                Location = PanelPoint(GroupRunDetailTextTop, 98),
+                Location = PanelPoint(45, 98),
                 Visible = true,
                 NotControl = true
             };
@@ -74,8 +74,8 @@ namespace Client.MirScenes.Dialogs
             _friendTabHit = new MirControl
             {
                 Parent = FriendsContainer,
-                Location = PanelPoint(GroupRunDetailTextTop, 98),
-                Size = new Size(NearbyPlayersBoxHeight, 32),
+                Location = PanelPoint(45, 98),
+                Size = new Size(105, 32),
                 Hint = "Friends list",
                 Visible = true,
                 Sound = SoundList.ButtonA
@@ -92,7 +92,7 @@ namespace Client.MirScenes.Dialogs
             {
                 Parent = FriendsContainer,
                 Location = PanelPoint(150, 99),
-                Size = new Size(NearbyPlayersBoxHeight, 32),
+                Size = new Size(105, 32),
                 Hint = "Blacklist",
                 Visible = true,
                 Sound = SoundList.ButtonA
@@ -211,7 +211,7 @@ namespace Client.MirScenes.Dialogs
             _groupMembersTitle = new MirLabel
             {
                 Parent = FriendsAndGroupPanel,
-                Location = GroupMembersPanelPoint(GroupMembersAreaDialogX, MeetingPointClearDialogY),
+                Location = GroupMembersPanelPoint(GroupMembersAreaDialogX, 127),
                 Size = new Size(GroupMembersAreaW, 18),
                 AutoSize = false,
                 Text = "Group Members",
@@ -250,7 +250,7 @@ namespace Client.MirScenes.Dialogs
             {
                 HoverIndex = 115,
                 Index = 114,
-                Location = PanelPoint(757, GroupMembersAreaDialogY),
+                Location = PanelPoint(757, 147),
                 Library = Libraries.Prguse,
                 Parent = FriendsAndGroupPanel,
                 PressedIndex = 116,
@@ -277,7 +277,7 @@ namespace Client.MirScenes.Dialogs
             DelButton = new MirButton
             {
                 HoverIndex = 106,
-                Index = NearbyPlayersBoxHeight,
+                Index = 105,
                 Location = PanelPoint(638, 361),
                 Library = Libraries.GUIGame,
                 Parent = FriendsAndGroupPanel,
@@ -684,7 +684,7 @@ namespace Client.MirScenes.Dialogs
 
             new MirLabel { Parent = FindGroupsPanel, Location = new Point(pad + 32, filterRowY + 2), Size = new Size(42, 18), AutoSize = false, Text = "Activity:", ForeColour = Color.White, NotControl = true };
             new MirLabel { Parent = FindGroupsPanel, Location = new Point(pad + 162, filterRowY + 2), Size = new Size(35, 18), AutoSize = false, Text = "Class:", ForeColour = Color.White, NotControl = true };
-            new MirLabel { Parent = FindGroupsPanel, Location = new Point(pad + 284, filterRowY + 2), Size = new Size(GroupRunDetailTextTop, 18), AutoSize = false, Text = "Min Lvl:", ForeColour = Color.White, NotControl = true };
+            new MirLabel { Parent = FindGroupsPanel, Location = new Point(pad + 284, filterRowY + 2), Size = new Size(45, 18), AutoSize = false, Text = "Min Lvl:", ForeColour = Color.White, NotControl = true };
             new MirLabel { Parent = FindGroupsPanel, Location = new Point(pad + 374, filterRowY + 2), Size = new Size(48, 18), AutoSize = false, Text = "Max Lvl:", ForeColour = Color.White, NotControl = true };
 
             int listLabelY = 36;
@@ -692,7 +692,7 @@ namespace Client.MirScenes.Dialogs
             // The nearby-players block is pinned to the bottom of the panel, 8 pixels above the
             // edge, but never higher than the list's minimum space allows. For example, innerH 600
             // and a box height of 200 give y 392, unless the lower bound is larger.
-            int findGroupsBlockY = Math.Max(listLabelY + 180 + 16 + PeerVisibleRows, innerH - NearbyPlayersBoxHeight - 8);
+            int findGroupsBlockY = Math.Max(listLabelY + 180 + 16 + 12, innerH - NearbyPlayersBoxHeight - 8);
             // The tip line is 16 pixels tall and sits 6 pixels above the nearby block.
             int listTipY = findGroupsBlockY - 16 - 6;
             // The list is given at least 180 pixels, even on small dialogs.
@@ -717,7 +717,7 @@ namespace Client.MirScenes.Dialogs
                 PressedIndex = 199,
                 Library = Libraries.Prguse2,
                 Parent = FindGroupsPanel,
-                Location = new Point(pad + innerW2 - GroupHistoryRowHeight, listLabelY),
+                Location = new Point(pad + innerW2 - 24, listLabelY),
                 Size = new Size(16, 16),
                 Sound = SoundList.ButtonA
             };
@@ -730,7 +730,7 @@ namespace Client.MirScenes.Dialogs
                 PressedIndex = 209,
                 Library = Libraries.Prguse2,
                 Parent = FindGroupsPanel,
-                Location = new Point(pad + innerW2 - GroupHistoryRowHeight, listLabelY + listH - 20),
+                Location = new Point(pad + innerW2 - 24, listLabelY + listH - 20),
                 Size = new Size(16, 16),
                 Sound = SoundList.ButtonA
             };
@@ -780,7 +780,7 @@ namespace Client.MirScenes.Dialogs
                 Parent = FindGroupsPanel,
                 Location = new Point(pad, nearbyBlockY),
                 Size = new Size(innerW2, NearbyPlayersBoxHeight),
-                BackColour = Color.FromArgb(GroupRunDetailTextTop, GroupRunDetailTextTop, GroupRunDetailTextTop),
+                BackColour = Color.FromArgb(45, 45, 45),
                 Border = true,
                 BorderColour = Color.Gray
             };
@@ -813,7 +813,7 @@ namespace Client.MirScenes.Dialogs
             NearbyPlayersListPanel = new MirControl
             {
                 Parent = findGroupsNearbyChrome,
-                Location = new Point(10, GroupHistoryRowHeight),
+                Location = new Point(10, 24),
                 Size = new Size(innerW2 - 28, 120),
                 BackColour = Color.FromArgb(35, 35, 35)
             };
@@ -825,7 +825,7 @@ namespace Client.MirScenes.Dialogs
                 PressedIndex = 199,
                 Library = Libraries.Prguse2,
                 Parent = findGroupsNearbyChrome,
-                Location = new Point(innerW2 - 16, GroupHistoryRowHeight),
+                Location = new Point(innerW2 - 16, 24),
                 Size = new Size(14, 14),
                 Sound = SoundList.ButtonA
             };

@@ -74,9 +74,7 @@ namespace Client.MirScenes.Dialogs
                 leaderW = Math.Max(90, (int)(leaderW * scale));
                 durationW = Math.Max(50, (int)(durationW * scale));
                 killsW = Math.Max(70, (int)(killsW * scale));
-                // Gold's minimum width comes from GroupRunDetailTextTop, not a literal like the
-                // other columns.
-                goldW = Math.Max(GroupRunDetailTextTop, (int)(goldW * scale));
+                goldW = Math.Max(45, (int)(goldW * scale));
                 itemsW = Math.Max(90, (int)(itemsW * scale));
                 mapW = Math.Max(90, (int)(mapW * scale));
                 endW = Math.Max(80, (int)(endW * scale));

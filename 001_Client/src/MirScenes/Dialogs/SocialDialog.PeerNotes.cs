@@ -130,7 +130,7 @@ namespace Client.MirScenes.Dialogs
                 Index = 197,
                 HoverIndex = 198,
                 PressedIndex = 199,
-                Location = new Point(pw - GroupRunDetailTextTop, headerTop),
+                Location = new Point(pw - 45, headerTop),
                 Sound = SoundList.ButtonA,
             };
             // Page up by a whole page, stopping at the top. The page size is worked out the same
@@ -150,7 +150,7 @@ namespace Client.MirScenes.Dialogs
                 Index = 200,
                 HoverIndex = 201,
                 PressedIndex = 202,
-                Location = new Point(pw - GroupRunDetailTextTop, headerTop + _peerTablePanel.Size.Height - 18),
+                Location = new Point(pw - 45, headerTop + _peerTablePanel.Size.Height - 18),
                 Sound = SoundList.ButtonA,
             };
             _peerScrollDown.Click += (_, _) =>
@@ -550,7 +550,7 @@ namespace Client.MirScenes.Dialogs
                     Location = new Point(0, y),
                     Size = new Size(pw, 20),
                     DrawControlTexture = true,
-                    BackColour = (i - startIdx) % 2 == 0 ? Color.FromArgb(255, 40, 28, GroupHistoryRowHeight) : Color.FromArgb(255, 32, 22, 18),
+                    BackColour = (i - startIdx) % 2 == 0 ? Color.FromArgb(255, 40, 28, 24) : Color.FromArgb(255, 32, 22, 18),
                     Border = true,
                     BorderColour = Color.FromArgb(180, 95, 72, 52),
                 };

@@ -471,7 +471,7 @@ namespace Client.MirScenes.Dialogs
             _historySortDropDown = new MirDropDownBox
             {
                 Parent = GroupHistoryPanel,
-                Location = new Point(panelW - 180, GroupRunDetailTextTop),
+                Location = new Point(panelW - 180, 45),
                 Size = new Size(170, 18),
                 Enabled = true
             };

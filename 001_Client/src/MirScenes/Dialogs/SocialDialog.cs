@@ -456,17 +456,14 @@ namespace Client.MirScenes.Dialogs
                     // plus a 2 px gap back, but is clamped so it never goes past the area's left
                     // padding. Member checkboxes start at the cell's left edge instead.
                     int cbx = i == 0
-                        ? Math.Max(ax + GroupMembersPadLeft, cellLoc.X - (PeerVisibleRows + 2))
+                        ? Math.Max(ax + GroupMembersPadLeft, cellLoc.X - (12 + 2))
                         : cellLoc.X;
                     // Centres the checkbox vertically in its row. For the leader the row is 18 px
                     // high, so with 12 px boxes the offset is (18 - 12) / 2 = 3. The Math.Max
                     // keeps the offset from going negative when a cell is shorter than the box.
-                    int cby = cellLoc.Y + Math.Max(0, ((i == 0 ? leaderNameBoxH : memberCellH) - PeerVisibleRows) / 2);
+                    int cby = cellLoc.Y + Math.Max(0, ((i == 0 ? leaderNameBoxH : memberCellH) - 12) / 2);
                     _groupSummaryHideChecks[i].Location = new Point(cbx, cby);
-                    // PeerVisibleRows (12) is used here as the checkbox side length, and again
-                    // below as the label indent. Changing the peer table's row count would also
-                    // resize and shift these roster controls.
-                    _groupSummaryHideChecks[i].Size = new Size(PeerVisibleRows, PeerVisibleRows);
+                    _groupSummaryHideChecks[i].Size = new Size(12, 12);
                     _groupSummaryHideChecks[i].BringToFront();
                 }
 
@@ -479,7 +476,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     // Member names start one checkbox width plus 2 px to the right of the cell, so
                     // the text does not sit under the hide checkbox.
-                    GroupMembers[i].Location = new Point(cellLoc.X + PeerVisibleRows + 2, cellLoc.Y);
+                    GroupMembers[i].Location = new Point(cellLoc.X + 12 + 2, cellLoc.Y);
                     // The 14 px trimmed from the member label width is the 12 px checkbox plus the
                     // 2 px gap. The result never falls below 10 px.
                     GroupMembers[i].Size = new Size(Math.Max(10, labelW - 14), memberCellH);
