@@ -164,17 +164,16 @@ namespace Client.MirScenes.Dialogs
                     child.Dispose();
             }
 
-            const int rows = 6;
             // The offset is clamped to the list size so that a shrinking list never leaves the
             // first visible row past its end. For example, 8 players with 6 rows allow a maximum
             // offset of 2.
-            int maxScroll = Math.Max(0, NearbyPlayersCache.Count - rows);
+            int maxScroll = Math.Max(0, NearbyPlayersCache.Count - NearbyPlayersVisibleRows);
             if (_nearbyPlayersScrollOffset > maxScroll)
                 _nearbyPlayersScrollOffset = maxScroll;
             if (_nearbyScrollUp != null)
-                _nearbyScrollUp.Visible = NearbyPlayersCache.Count > rows;
+                _nearbyScrollUp.Visible = NearbyPlayersCache.Count > NearbyPlayersVisibleRows;
             if (_nearbyScrollDown != null)
-                _nearbyScrollDown.Visible = NearbyPlayersCache.Count > rows;
+                _nearbyScrollDown.Visible = NearbyPlayersCache.Count > NearbyPlayersVisibleRows;
 
             if (NearbyPlayersCache.Count == 0)
             {
@@ -189,7 +188,7 @@ namespace Client.MirScenes.Dialogs
                 return;
             }
 
-            for (int i = 0; i < rows; i++)
+            for (int i = 0; i < NearbyPlayersVisibleRows; i++)
             {
                 int idx = _nearbyPlayersScrollOffset + i;
                 if (idx >= NearbyPlayersCache.Count) break;
@@ -197,7 +196,7 @@ namespace Client.MirScenes.Dialogs
                 var rowContainer = new MirControl
                 {
                     Parent = NearbyPlayersListPanel,
-                    Location = new Point(0, i * 20),
+                    Location = new Point(0, i * NearbyPlayersRowHeight),
                     Size = new Size(NearbyPlayersListPanel.Size.Width - 2, 18),
                     BackColour = Color.FromArgb(255, 45, 45, 45)
                 };

@@ -22,7 +22,7 @@ namespace Client.MirScenes.Dialogs
             // Converts a point in whole-dialog coordinates to coordinates inside
             // FriendsAndGroupPanel, which sits at (15, FriendsPanelOriginY). For example, dialog x
             // 616 becomes panel x 601, and the y origin moves up by FriendsPanelOriginY.
-            Point PanelPoint(int x, int y) => new Point(x - 15, y - FriendsPanelOriginY);
+            Point PanelPoint(int x, int y) => new Point(x - FriendsPanelOriginX, y - FriendsPanelOriginY);
             int innerW = Size.Width - 30;
             int innerH = Size.Height - 100;
             // The friends column is at least 200 pixels tall, even when the dialog leaves less
@@ -36,7 +36,7 @@ namespace Client.MirScenes.Dialogs
             FriendsAndGroupPanel = new MirControl
             {
                 Parent = this,
-                Location = new Point(15, FriendsPanelOriginY),
+                Location = new Point(FriendsPanelOriginX, FriendsPanelOriginY),
                 Size = new Size(innerW, innerH),
                 Visible = true,
             };
@@ -561,7 +561,7 @@ namespace Client.MirScenes.Dialogs
             FindGroupsPanel = new MirControl
             {
                 Parent = this,
-                Location = new Point(15, FriendsPanelOriginY),
+                Location = new Point(FriendsPanelOriginX, FriendsPanelOriginY),
                 Size = new Size(innerW, innerH),
                 Visible = false,
             };
@@ -849,7 +849,7 @@ namespace Client.MirScenes.Dialogs
             {
                 // The nearby list scrolls against a fixed 6 visible rows, unlike the find-groups
                 // list, which uses the computed _findGroupsVisibleRows.
-                _nearbyPlayersScrollOffset = Math.Min(Math.Max(0, NearbyPlayersCache.Count - 6), _nearbyPlayersScrollOffset + 1);
+                _nearbyPlayersScrollOffset = Math.Min(Math.Max(0, NearbyPlayersCache.Count - NearbyPlayersVisibleRows), _nearbyPlayersScrollOffset + 1);
                 RefreshNearbyPlayersList();
             };
 

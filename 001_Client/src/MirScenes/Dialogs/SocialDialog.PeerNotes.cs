@@ -46,7 +46,7 @@ namespace Client.MirScenes.Dialogs
             PeerNotesPanel = new MirControl
             {
                 Parent = this,
-                Location = new Point(15, FriendsPanelOriginY),
+                Location = new Point(FriendsPanelOriginX, FriendsPanelOriginY),
                 Size = new Size(pw, ph),
                 Visible = false,
                 DrawControlTexture = true,
@@ -139,7 +139,7 @@ namespace Client.MirScenes.Dialogs
             {
                 if (_peerTableOffset <= 0)
                     return;
-                var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / 20);
+                var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / PeerRowHeight);
                 _peerTableOffset = Math.Max(0, _peerTableOffset - pageSize);
                 RefreshPeerRatingsTable();
             };
@@ -157,7 +157,7 @@ namespace Client.MirScenes.Dialogs
             {
                 // Paging down past the end is allowed here; RefreshPeerRatingsTable pulls the
                 // offset back to the last full page.
-                var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / 20);
+                var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / PeerRowHeight);
                 _peerTableOffset = Math.Max(0, _peerTableOffset + pageSize);
                 RefreshPeerRatingsTable();
             };
@@ -490,7 +490,7 @@ namespace Client.MirScenes.Dialogs
             // Rows and header are both 20 pixels tall, so one row height is taken off for the
             // header. With the 240-pixel table panel this gives (240 - 20) / 20 = 11 rows per
             // page; Math.Max keeps at least one row if the panel is ever smaller than 40 pixels.
-            var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / 20);
+            var pageSize = Math.Max(1, (_peerTablePanel.Size.Height - 20) / PeerRowHeight);
             var maxOffset = Math.Max(0, totalRows - pageSize);
             // Clamp the offset here because the scroll-down handler only adds a page and never
             // checks the end. For example, 15 rows with 11 per page gives a largest offset of 4,
@@ -548,7 +548,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     Parent = _peerTablePanel,
                     Location = new Point(0, y),
-                    Size = new Size(pw, 20),
+                    Size = new Size(pw, PeerRowHeight),
                     DrawControlTexture = true,
                     BackColour = (i - startIdx) % 2 == 0 ? Color.FromArgb(255, 40, 28, 24) : Color.FromArgb(255, 32, 22, 18),
                     Border = true,
@@ -651,7 +651,7 @@ namespace Client.MirScenes.Dialogs
                     ForeColour = fg,
                     NotControl = true
                 };
-                y += 20;
+                y += PeerRowHeight;
             }
 
             MirLabel PeerRatingsHeaderMakeClickable(string caption, int width, PeerSortMode mode)

@@ -402,7 +402,7 @@ namespace Client.MirScenes.Dialogs
         {
             int panelW = Size.Width - 30;
             int panelH = Size.Height - 100;
-            _groupHistoryVisibleRows = 15;
+            _groupHistoryVisibleRows = GroupHistoryVisibleRows;
             // One row more than the visible count, for example 16 rows of GroupHistoryRowHeight
             // when 15 are visible.
             int listH = (1 + _groupHistoryVisibleRows) * GroupHistoryRowHeight;
@@ -410,7 +410,7 @@ namespace Client.MirScenes.Dialogs
             GroupHistoryPanel = new MirControl
             {
                 Parent = this,
-                Location = new Point(15, FriendsPanelOriginY),
+                Location = new Point(FriendsPanelOriginX, FriendsPanelOriginY),
                 Size = new Size(panelW, panelH),
                 Visible = false,
                 DrawControlTexture = true,
@@ -694,7 +694,7 @@ namespace Client.MirScenes.Dialogs
             _groupRunDetailDown.Click += (o, e) =>
             {
                 // Stops when the last 10 lines are already on screen.
-                if (_groupRunDetailScrollIndex + 10 >= _groupRunDetailLines.Count)
+                if (_groupRunDetailScrollIndex + GroupRunDetailVisibleLines >= _groupRunDetailLines.Count)
                     return;
                 _groupRunDetailScrollIndex++;
                 RefreshGroupRunDetailDialog();
@@ -736,7 +736,7 @@ namespace Client.MirScenes.Dialogs
             if (_groupRunDetailDialog == null || !_groupRunDetailDialog.Visible)
                 return;
             // With 10 or fewer lines everything fits, so the wheel does nothing.
-            if (_groupRunDetailLines.Count <= 10)
+            if (_groupRunDetailLines.Count <= GroupRunDetailVisibleLines)
                 return;
 
             int rows = e.Delta / SystemInformation.MouseWheelScrollDelta;
@@ -744,11 +744,11 @@ namespace Client.MirScenes.Dialogs
             // them cover overshoot from multi-notch deltas.
             if (_groupRunDetailScrollIndex == 0 && rows >= 0)
                 return;
-            if (_groupRunDetailScrollIndex >= _groupRunDetailLines.Count - 10 && rows <= 0)
+            if (_groupRunDetailScrollIndex >= _groupRunDetailLines.Count - GroupRunDetailVisibleLines && rows <= 0)
                 return;
 
             _groupRunDetailScrollIndex -= rows;
-            int maxScroll = Math.Max(0, _groupRunDetailLines.Count - 10);
+            int maxScroll = Math.Max(0, _groupRunDetailLines.Count - GroupRunDetailVisibleLines);
             if (_groupRunDetailScrollIndex < 0)
                 _groupRunDetailScrollIndex = 0;
             if (_groupRunDetailScrollIndex > maxScroll)
@@ -763,7 +763,7 @@ namespace Client.MirScenes.Dialogs
         /// </summary>
         private void GroupRunDetailPositionBar_OnMoving(object sender, MouseEventArgs e)
         {
-            if (_groupRunDetailLines.Count <= 10)
+            if (_groupRunDetailLines.Count <= GroupRunDetailVisibleLines)
                 return;
 
             int my = _groupRunDetailPositionBar.Location.Y;
@@ -773,7 +773,7 @@ namespace Client.MirScenes.Dialogs
                 my = 53;
 
             int travel = my - 53;
-            int maxScroll = Math.Max(1, _groupRunDetailLines.Count - 10);
+            int maxScroll = Math.Max(1, _groupRunDetailLines.Count - GroupRunDetailVisibleLines);
             int step = Math.Max(1, 108 / maxScroll);
             _groupRunDetailScrollIndex = Math.Max(0, Math.Min(maxScroll, (int)Math.Floor(travel / (double)step)));
             RefreshGroupRunDetailDialog();
@@ -786,12 +786,12 @@ namespace Client.MirScenes.Dialogs
 
         private void UpdateGroupRunDetailPositionBar()
         {
-            if (_groupRunDetailPositionBar == null || _groupRunDetailLines.Count <= 10)
+            if (_groupRunDetailPositionBar == null || _groupRunDetailLines.Count <= GroupRunDetailVisibleLines)
                 return;
 
             // Reverse of the drag mapping. Index 5 with a step of 5 places the bar at y = 53 + 25
             // = 78, clamped to 163.
-            int maxScroll = Math.Max(1, _groupRunDetailLines.Count - 10);
+            int maxScroll = Math.Max(1, _groupRunDetailLines.Count - GroupRunDetailVisibleLines);
             int step = Math.Max(1, 108 / maxScroll);
             int y = 53 + _groupRunDetailScrollIndex * step;
             if (y >= 163)
@@ -806,7 +806,7 @@ namespace Client.MirScenes.Dialogs
             if (_groupRunDetailDialog == null)
                 return;
 
-            bool canScroll = _groupRunDetailLines.Count > 10;
+            bool canScroll = _groupRunDetailLines.Count > GroupRunDetailVisibleLines;
             if (_groupRunDetailUp != null)
                 _groupRunDetailUp.Visible = canScroll;
             if (_groupRunDetailDown != null)
@@ -820,7 +820,7 @@ namespace Client.MirScenes.Dialogs
                 if (lbl == null)
                     continue;
                 // Only the first 10 labels are used. Any extra labels are kept blank and hidden.
-                if (i < 10)
+                if (i < GroupRunDetailVisibleLines)
                 {
                     int lineIdx = _groupRunDetailScrollIndex + i;
                     if (lineIdx < _groupRunDetailLines.Count)

@@ -60,7 +60,7 @@ namespace Client.MirScenes.Dialogs
 
         private const int GroupHistoryVisibleRows = 15;
         private const int GroupHistoryRowHeight = 24;
-        private int _groupHistoryVisibleRows = 15;
+        private int _groupHistoryVisibleRows = GroupHistoryVisibleRows;
         private int _groupHistoryScrollOffset;
         private MirControl GroupHistoryListPanel;
         private MirControl FindGroupsListPanel, NearbyPlayersListPanel;
@@ -92,7 +92,7 @@ namespace Client.MirScenes.Dialogs
         private MirControl _rollRankingsPanel;
         private MirLabel _rollRankingsBody;
         private MirButton _removeMeetingPointBtn;
-        private int _findGroupsVisibleRows = 5;
+        private int _findGroupsVisibleRows = FindGroupsVisibleRowsDefault;
         private long _nextLiveRollRankingsRequest;
         private MirLabel _groupMembersTitle;
         private MirControl _groupMembersArea;
