@@ -21,7 +21,7 @@ namespace Client.MirScenes.Dialogs
             /// then shown again by the current tab: 0 for friends, 1 for find groups, 3 for peer
             /// notes.
             /// </summary>
-            internal void OnCreateGroupDialogDisposed(object o, EventArgs e) { if (ReferenceEquals(cgx._activeCreateGroupDialog, dlg)) { cgx._activeCreateGroupDialog = null; } if (meetingReloadHandler != null && ReferenceEquals(cgx._refreshCreateGroupMeetingMaps, meetingReloadHandler)) { cgx._refreshCreateGroupMeetingMaps = null; } if (cgx.FindGroupsPanel != null && !cgx.FindGroupsPanel.IsDisposed) { cgx.FindGroupsPanel.Visible = cgx._currentTab == 1; } if (cgx.FriendsAndGroupPanel != null && !cgx.FriendsAndGroupPanel.IsDisposed) { cgx.FriendsAndGroupPanel.Visible = cgx._currentTab == 0; } if (cgx.PeerNotesPanel != null && !cgx.PeerNotesPanel.IsDisposed) { cgx.PeerNotesPanel.Visible = cgx._currentTab == 3; } }
+            internal void OnCreateGroupDialogDisposed(object o, EventArgs e) { if (ReferenceEquals(owner._activeCreateGroupDialog, dlg)) { owner._activeCreateGroupDialog = null; } if (meetingReloadHandler != null && ReferenceEquals(owner._refreshCreateGroupMeetingMaps, meetingReloadHandler)) { owner._refreshCreateGroupMeetingMaps = null; } if (owner.FindGroupsPanel != null && !owner.FindGroupsPanel.IsDisposed) { owner.FindGroupsPanel.Visible = owner._currentTab == 1; } if (owner.FriendsAndGroupPanel != null && !owner.FriendsAndGroupPanel.IsDisposed) { owner.FriendsAndGroupPanel.Visible = owner._currentTab == 0; } if (owner.PeerNotesPanel != null && !owner.PeerNotesPanel.IsDisposed) { owner.PeerNotesPanel.Visible = owner._currentTab == 3; } }
             /// <summary>
             /// Disposing raises OnCreateGroupDialogDisposed, which restores the tab panels.
             /// </summary>
@@ -239,7 +239,7 @@ namespace Client.MirScenes.Dialogs
                 }
                 // The refreshed list is requested before disposing, and disposing then restores
                 // the tab panels.
-                cgx.RequestLFMListWithFilters();
+                owner.RequestLFMListWithFilters();
                 dlg.Dispose();
             }
         }
