@@ -774,11 +774,10 @@ namespace Client.MirScenes.Dialogs
                 NotControl = true
             };
 
-            int nearbyBlockY = findGroupsBlockY;
             var findGroupsNearbyChrome = new MirControl
             {
                 Parent = FindGroupsPanel,
-                Location = new Point(pad, nearbyBlockY),
+                Location = new Point(pad, findGroupsBlockY),
                 Size = new Size(innerW2, NearbyPlayersBoxHeight),
                 BackColour = Color.FromArgb(45, 45, 45),
                 Border = true,

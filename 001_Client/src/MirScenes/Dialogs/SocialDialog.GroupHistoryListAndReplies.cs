@@ -289,9 +289,8 @@ namespace Client.MirScenes.Dialogs
 
             if (_historyStatusLabel != null)
             {
-                int visibleRows = visible;
                 int firstRow = list.Count == 0 ? 0 : _groupHistoryScrollOffset + 1;
-                int lastRow = list.Count == 0 ? 0 : _groupHistoryScrollOffset + visibleRows;
+                int lastRow = list.Count == 0 ? 0 : _groupHistoryScrollOffset + visible;
                 string rangeText;
                 // A total count of zero or less always shows "No history yet.", even if filtered
                 // rows are present.
