@@ -212,15 +212,15 @@ namespace Client.MirScenes.Dialogs
             new MirLabel { Parent = dlg, Location = new Point(264, inputY - 14), Size = new Size(90, 14), AutoSize = false, Text = "Wiz", ForeColour = sub, NotControl = true };
             new MirLabel { Parent = dlg, Location = new Point(364, inputY - 14), Size = new Size(90, 14), AutoSize = false, Text = "Tao", ForeColour = sub, NotControl = true };
 
-            int selW = existing != null ? existing.WarriorSlots : 0;
-            int selP = existing != null ? existing.WizardSlots : 0;
-            int selD = existing != null ? existing.TaoistSlots : 0;
+            int selWar = existing != null ? existing.WarriorSlots : 0;
+            int selWiz = existing != null ? existing.WizardSlots : 0;
+            int selTao = existing != null ? existing.TaoistSlots : 0;
             // Slot byte mapping to dropdown rows: 0 selects "Any" (row 0), 255 selects "0" (row
             // 1), and 1..15 select rows 2..16. Values above 15 clamp to row 16, so a stored 20
             // shows as "15".
-            warSlots.SelectedIndex = selW == 255 ? 1 : (selW == 0 ? 0 : Math.Min(15, selW) + 1);
-            wizSlots.SelectedIndex = selP == 255 ? 1 : (selP == 0 ? 0 : Math.Min(15, selP) + 1);
-            taoSlots.SelectedIndex = selD == 255 ? 1 : (selD == 0 ? 0 : Math.Min(15, selD) + 1);
+            warSlots.SelectedIndex = selWar == 255 ? 1 : (selWar == 0 ? 0 : Math.Min(15, selWar) + 1);
+            wizSlots.SelectedIndex = selWiz == 255 ? 1 : (selWiz == 0 ? 0 : Math.Min(15, selWiz) + 1);
+            taoSlots.SelectedIndex = selTao == 255 ? 1 : (selTao == 0 ? 0 : Math.Min(15, selTao) + 1);
 
             inputY += 30;
 
@@ -422,13 +422,13 @@ namespace Client.MirScenes.Dialogs
                 {
                     meetingMapNames.Clear();
                     meetingMapIndices.Clear();
-                    foreach (var rect in LFMMapListCache)
+                    foreach (var mapEntry in LFMMapListCache)
                     {
-                        string name = rect.Title ?? "";
+                        string name = mapEntry.Title ?? "";
                         if (string.IsNullOrWhiteSpace(name))
-                            name = $"Map #{rect.MapIndex}";
-                        meetingMapNames.Add($"{name} (Map #{rect.MapIndex})");
-                        meetingMapIndices.Add(rect.MapIndex);
+                            name = $"Map #{mapEntry.MapIndex}";
+                        meetingMapNames.Add($"{name} (Map #{mapEntry.MapIndex})");
+                        meetingMapIndices.Add(mapEntry.MapIndex);
                     }
                     meetingMapDropDown.Items = meetingMapNames;
                     // Pick order: first the map in MapMeetingPointsMapIndex, then desiredMapId,

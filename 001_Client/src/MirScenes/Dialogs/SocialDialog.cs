@@ -526,14 +526,14 @@ namespace Client.MirScenes.Dialogs
 
             try
             {
-                GroupMember w = GroupDialog.GroupList?.FirstOrDefault(
+                GroupMember member = GroupDialog.GroupList?.FirstOrDefault(
                     m => string.Equals(m.PlayerName, name, StringComparison.OrdinalIgnoreCase));
-                if (w != null)
+                if (member != null)
                 {
-                    if (w.Level > 0) level = w.Level;
+                    if (member.Level > 0) level = member.Level;
                     // Class value 0 is treated as unknown here, so a zero falls through to the
                     // nearby-object lookup below.
-                    if (w.Class != 0) cclass = (MirClass)w.Class;
+                    if (member.Class != 0) cclass = (MirClass)member.Class;
                 }
             }
             catch { /* ignore */ }
