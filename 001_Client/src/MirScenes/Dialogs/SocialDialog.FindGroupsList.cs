@@ -348,7 +348,7 @@ namespace Client.MirScenes.Dialogs
                     PressedIndex = 993,
                     Library = Libraries.Title,
                     Parent = rowContainer,
-                    Location = new Point(joinX + -12, 0),
+                    Location = new Point(joinX - 12, 0),
                     Size = new Size(joinBtnW, 22),
                     Sound = SoundList.ButtonA,
                     Hint = isLeader ? "Edit your listing" : "Request to join this group"
