@@ -48,19 +48,9 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// </summary>
         private const int StatRowHeight = 18;
         private const int StatPageX = 65;
-        /// <summary>
-        /// This value of 42 is also the spell book Back button's x.
-        /// </summary>
         private const int StatPageY = 42;
         private const int StatPageWidth = 400;
-        /// <summary>
-        /// This value of 30 is also the guild label's height.
-        /// </summary>
         private const int StatContentTop = 30;
-        /// <summary>
-        /// This value of 24 also sizes the mastery button to 120 by 24 and sets the blue channel of
-        /// its back colour. Moving the column therefore changes that button too.
-        /// </summary>
         private const int StatCol1HeaderX = 24;
         /// <summary>
         /// Column 1 values start at 24 + 98 = 122 and end at 122 + 76 = 198.
@@ -73,11 +63,6 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// </summary>
         private const int StatCol2ValueX = StatCol2HeaderX + 90;
         private const int StatCol2ValueWidth = 76;
-        /// <summary>
-        /// Besides placing the statistics headers, this value of 40 sets other things. It is the
-        /// tab buttons' height, the equipment page's y, and the y of the top equipment cells. It
-        /// also gives the statistics page's x as 40 + 23 = 63. Changing it moves all of these.
-        /// </summary>
         private const int StatisticHeaderX = 40;
         private const int StatisticValueX = 210;
         private const int StatisticValueWidth = 150;
@@ -167,7 +152,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = 340,
                 Parent = this,
                 Library = Libraries.Prguse,
-                Location = new Point(62, StatisticHeaderX)
+                Location = new Point(62, 40)
             };
             // Draws the paper-doll over the equipment page in this order: weapon, armour, helmet
             // or hair, then slot 18. Each later layer covers the earlier ones. DisplayLocation
@@ -601,7 +586,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = 506,
                 Parent = this,
                 Library = Libraries.Title,
-                Location = new Point(StatisticHeaderX + 23, StatPageY),
+                Location = new Point(63, StatPageY),
                 Visible = false
             };
             // Statistics are read again on every draw of this page.
@@ -629,7 +614,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Parent = this,
                 HoverIndex = TabEquipNormal,
                 PressedIndex = TabEquipActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Equipment", Settings.TranslateOtherDialogs)
             };
@@ -649,7 +634,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabWardrobeNormal,
                 HoverIndex = TabWardrobeNormal,
                 PressedIndex = TabWardrobeActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Opens the Wardrobe Window", Settings.TranslateOtherDialogs)
             };
@@ -671,14 +656,14 @@ namespace Client.MirScenes.Dialogs.MainDialog
             {
                 Location = new Point(140, 393),
                 Parent = StatusPage2,
-                Size = new Size(StatCol1HeaderX + 96, StatCol1HeaderX),
+                Size = new Size(120, 24),
                 Sound = SoundList.ButtonA,
                 Text = "Open Mastery",
                 DrawImage = false,
                 DrawControlTexture = true,
                 Border = true,
                 BorderColour = Color.FromArgb(255, 160, 120, 75),
-                BackColour = Color.FromArgb(255, 48, 38, StatCol1HeaderX),
+                BackColour = Color.FromArgb(255, 48, 38, 24),
                 CenterText = true,
                 FontColour = StatHeaderColour,
                 Hint = "Open Ability Mastery"
@@ -696,7 +681,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabSkillNormal,
                 HoverIndex = TabSkillNormal,
                 PressedIndex = TabSkillActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Spell Book", Settings.TranslateOtherDialogs)
             };
@@ -735,7 +720,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 DrawFormat = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter,
                 Parent = this,
                 Location = new Point(142, 450),
-                Size = new Size(264, StatContentTop),
+                Size = new Size(264, 30),
                 NotControl = true              
             };
             ClassImage = new MirImageControl
@@ -761,7 +746,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = 0,
                 GridType = MirGridType.Equipment,
                 Parent = CharacterPage,
-                Location = new Point(28, StatisticHeaderX),
+                Location = new Point(28, 40),
                 Visible = true,
             };
 
@@ -778,7 +763,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = 2,
                 GridType = MirGridType.Equipment,
                 Parent = CharacterPage,
-                Location = new Point(363, StatisticHeaderX)
+                Location = new Point(363, 40)
             };
 
             Grid[ 3] = new MirItemCell
@@ -1635,7 +1620,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             BackButton = new MirButton
             {
                 Index = 398,
-                Location = new Point(StatPageY, 390),
+                Location = new Point(42, 390),
                 Library = Libraries.Prguse,
                 Parent = SkillPage,
                 PressedIndex = 399,
@@ -2150,7 +2135,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabScrollNormal,
                 HoverIndex = TabScrollNormal,
                 PressedIndex = TabScrollActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled(hint, Settings.TranslateOtherDialogs)
             };
