@@ -154,7 +154,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Library = Libraries.Prguse,
                 Location = new Point(62, 40)
             };
-            // Draws the paper-doll over the equipment page in this order: weapon, armour, helmet
+            // Draws the paper-doll over the equipment page in this order: armour, weapon, helmet
             // or hair, then slot 18. Each later layer covers the earlier ones. DisplayLocation
             // here is the dialog's own, because the lambda runs in the dialog's scope. So every
             // sprite is placed relative to the dialog's corner, not CharacterPage's.
@@ -169,7 +169,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 {
                     int wingEffect = GameScene.User.WingEffect;
                     realItem = Functions.GetRealItem(Grid[1].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
-                    ushort weapon = Grid[1].Item.Image;
+                    ushort armour = Grid[1].Item.Image;
 
                     // Level system values 1 to 10 pick LevelItemLooks[n - 1] and LevelItemGlow[n -
                     // 1]. A look of 0 keeps the item's own image, and a glow of 0 keeps the user's
@@ -183,75 +183,75 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[0];
+                                    armour = (ushort)realItem.LevelItemLooks[0];
                                 }
                                 wingEffect = realItem.LevelItemGlow[0] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[0];
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[1];
+                                    armour = (ushort)realItem.LevelItemLooks[1];
                                 }
                                 wingEffect = realItem.LevelItemGlow[1] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[1];
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[2];
+                                    armour = (ushort)realItem.LevelItemLooks[2];
                                 }
                                 wingEffect = realItem.LevelItemGlow[2] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[2];
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[3];
+                                    armour = (ushort)realItem.LevelItemLooks[3];
                                 }
                                 wingEffect = realItem.LevelItemGlow[3] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[3];
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[4];
+                                    armour = (ushort)realItem.LevelItemLooks[4];
                                 }
                                 wingEffect = realItem.LevelItemGlow[4] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[4];
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[5];
+                                    armour = (ushort)realItem.LevelItemLooks[5];
                                 }
                                 wingEffect = realItem.LevelItemGlow[5] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[5];
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[6];
+                                    armour = (ushort)realItem.LevelItemLooks[6];
                                 }
                                 wingEffect = realItem.LevelItemGlow[6] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[6];
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[7];
+                                    armour = (ushort)realItem.LevelItemLooks[7];
                                 }
                                 wingEffect = realItem.LevelItemGlow[7] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[7];
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[8];
+                                    armour = (ushort)realItem.LevelItemLooks[8];
                                 }
                                 wingEffect = realItem.LevelItemGlow[8] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[8];
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[9];
+                                    armour = (ushort)realItem.LevelItemLooks[9];
                                 }
                                 wingEffect = realItem.LevelItemGlow[9] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                weapon = (ushort)realItem.Image;
+                                armour = (ushort)realItem.Image;
                                 wingEffect = GameScene.User.WingEffect;
                                 break;
                         }
@@ -260,9 +260,9 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     // The wardrobe piece replaces the image after the level-system pick, but
                     // leaves the wing effect chosen above unchanged.
                     if (MapObject.User.WardrobeEquipment[1] != null)
-                        weapon = MapObject.User.WardrobeEquipment[1].Image;
+                        armour = MapObject.User.WardrobeEquipment[1].Image;
 
-                    Libraries.StateItems.Draw(weapon, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(armour, DisplayLocation, Color.White, true);
 
                     // The offset is 0 only for a male user whose wing effect lies within the
                     // Hellbringer range; every other case uses 1.
@@ -279,10 +279,10 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 if (Grid[0].Item != null)
                 {
                     realItem = Functions.GetRealItem(Grid[0].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
-                    int armour = Grid[0].Item.Image;
+                    int weapon = Grid[0].Item.Image;
                     int weaponEffect = realItem.Effect;
-                    // Same 1 to 10 mapping as the weapon, except that a glow of 0 falls back to
-                    // the armour's own Effect rather than the wing effect. weaponEffect here holds
+                    // Same 1 to 10 mapping as the armour, except that a glow of 0 falls back to
+                    // the weapon's own Effect rather than the wing effect. weaponEffect here holds
                     // the effect of the item in slot 0.
                     if (realItem.AllowLvlSys)
                     {
@@ -291,86 +291,86 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[0];
+                                    weapon = (short)realItem.LevelItemLooks[0];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[0] == 0 ? realItem.Effect : realItem.LevelItemGlow[0];
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[1];
+                                    weapon = (short)realItem.LevelItemLooks[1];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[1] == 0 ? realItem.Effect : realItem.LevelItemGlow[1];
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[2];
+                                    weapon = (short)realItem.LevelItemLooks[2];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[2] == 0 ? realItem.Effect : realItem.LevelItemGlow[2];
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[3];
+                                    weapon = (short)realItem.LevelItemLooks[3];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[3] == 0 ? realItem.Effect : realItem.LevelItemGlow[3];
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[4];
+                                    weapon = (short)realItem.LevelItemLooks[4];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[4] == 0 ? realItem.Effect : realItem.LevelItemGlow[4];
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[5];
+                                    weapon = (short)realItem.LevelItemLooks[5];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[5] == 0 ? realItem.Effect : realItem.LevelItemGlow[5];
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[6];
+                                    weapon = (short)realItem.LevelItemLooks[6];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[6] == 0 ? realItem.Effect : realItem.LevelItemGlow[6];
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[7];
+                                    weapon = (short)realItem.LevelItemLooks[7];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[7] == 0 ? realItem.Effect : realItem.LevelItemGlow[7];
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[8];
+                                    weapon = (short)realItem.LevelItemLooks[8];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[8] == 0 ? realItem.Effect : realItem.LevelItemGlow[8];
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[9];
+                                    weapon = (short)realItem.LevelItemLooks[9];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[9] == 0 ? realItem.Effect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                armour = (ushort)realItem.Image;
+                                weapon = (ushort)realItem.Image;
                                 weaponEffect = realItem.Effect;
                                 break;
                         }
                     }
 
-                    // The wardrobe replaces only the armour image; weaponEffect stays as chosen
+                    // The wardrobe replaces only the weapon image; weaponEffect stays as chosen
                     // above.
                     if (MapObject.User.WardrobeEquipment[0] != null)
-                        armour = MapObject.User.WardrobeEquipment[0].Image;
+                        weapon = MapObject.User.WardrobeEquipment[0].Image;
                     
-                    Libraries.StateItems.Draw(armour, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(weapon, DisplayLocation, Color.White, true);
 
                     // An effect of 0 means no glow layer is drawn.
                     if (weaponEffect > 0)
@@ -491,7 +491,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 {
                     realItem = Functions.GetRealItem(Grid[18].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
                     int effect = realItem.Effect;
-                    ushort stoneIndex = Grid[18].Item.Image;
+                    ushort shield = Grid[18].Item.Image;
 
                     if (realItem.AllowLvlSys)
                     {
@@ -500,70 +500,70 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[0];
+                                    shield = (ushort)realItem.LevelItemLooks[0];
                                 }
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[1];
+                                    shield = (ushort)realItem.LevelItemLooks[1];
                                 }
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[2];
+                                    shield = (ushort)realItem.LevelItemLooks[2];
                                 }
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[3];
+                                    shield = (ushort)realItem.LevelItemLooks[3];
                                 }
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[4];
+                                    shield = (ushort)realItem.LevelItemLooks[4];
                                 }
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[5];
+                                    shield = (ushort)realItem.LevelItemLooks[5];
                                 }
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[6];
+                                    shield = (ushort)realItem.LevelItemLooks[6];
                                 }
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[7];
+                                    shield = (ushort)realItem.LevelItemLooks[7];
                                 }
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[8];
+                                    shield = (ushort)realItem.LevelItemLooks[8];
                                 }
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[9];
+                                    shield = (ushort)realItem.LevelItemLooks[9];
                                 }
                                 break;
                             default:
-                                stoneIndex = (ushort)realItem.Image;
+                                shield = (ushort)realItem.Image;
                                 break;
                         }
                     }
                     
-                    Libraries.StateItems.Draw(stoneIndex, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(shield, DisplayLocation, Color.White, true);
                 }
             };
 
