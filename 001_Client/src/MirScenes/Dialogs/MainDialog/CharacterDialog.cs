@@ -183,75 +183,75 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[0];
+                                    armour = realItem.LevelItemLooks[0];
                                 }
                                 wingEffect = realItem.LevelItemGlow[0] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[0];
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[1];
+                                    armour = realItem.LevelItemLooks[1];
                                 }
                                 wingEffect = realItem.LevelItemGlow[1] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[1];
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[2];
+                                    armour = realItem.LevelItemLooks[2];
                                 }
                                 wingEffect = realItem.LevelItemGlow[2] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[2];
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[3];
+                                    armour = realItem.LevelItemLooks[3];
                                 }
                                 wingEffect = realItem.LevelItemGlow[3] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[3];
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[4];
+                                    armour = realItem.LevelItemLooks[4];
                                 }
                                 wingEffect = realItem.LevelItemGlow[4] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[4];
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[5];
+                                    armour = realItem.LevelItemLooks[5];
                                 }
                                 wingEffect = realItem.LevelItemGlow[5] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[5];
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[6];
+                                    armour = realItem.LevelItemLooks[6];
                                 }
                                 wingEffect = realItem.LevelItemGlow[6] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[6];
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[7];
+                                    armour = realItem.LevelItemLooks[7];
                                 }
                                 wingEffect = realItem.LevelItemGlow[7] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[7];
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[8];
+                                    armour = realItem.LevelItemLooks[8];
                                 }
                                 wingEffect = realItem.LevelItemGlow[8] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[8];
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    armour = (ushort)realItem.LevelItemLooks[9];
+                                    armour = realItem.LevelItemLooks[9];
                                 }
                                 wingEffect = realItem.LevelItemGlow[9] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                armour = (ushort)realItem.Image;
+                                armour = realItem.Image;
                                 wingEffect = GameScene.User.WingEffect;
                                 break;
                         }
@@ -359,7 +359,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                                 weaponEffect = realItem.LevelItemGlow[9] == 0 ? realItem.Effect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                weapon = (ushort)realItem.Image;
+                                weapon = realItem.Image;
                                 weaponEffect = realItem.Effect;
                                 break;
                         }
@@ -404,65 +404,65 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[0];
+                                    helm = realItem.LevelItemLooks[0];
                                 }
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[1];
+                                    helm = realItem.LevelItemLooks[1];
                                 }
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[2];
+                                    helm = realItem.LevelItemLooks[2];
                                 }
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[3];
+                                    helm = realItem.LevelItemLooks[3];
                                 }
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[4];
+                                    helm = realItem.LevelItemLooks[4];
                                 }
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[5];
+                                    helm = realItem.LevelItemLooks[5];
                                 }
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[6];
+                                    helm = realItem.LevelItemLooks[6];
                                 }
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[7];
+                                    helm = realItem.LevelItemLooks[7];
                                 }
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[8];
+                                    helm = realItem.LevelItemLooks[8];
                                 }
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[9];
+                                    helm = realItem.LevelItemLooks[9];
                                 }
                                 break;
                             default:
-                                helm = (ushort)realItem.Image;
+                                helm = realItem.Image;
                                 break;
                         }
                     }
@@ -500,65 +500,65 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[0];
+                                    shield = realItem.LevelItemLooks[0];
                                 }
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[1];
+                                    shield = realItem.LevelItemLooks[1];
                                 }
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[2];
+                                    shield = realItem.LevelItemLooks[2];
                                 }
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[3];
+                                    shield = realItem.LevelItemLooks[3];
                                 }
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[4];
+                                    shield = realItem.LevelItemLooks[4];
                                 }
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[5];
+                                    shield = realItem.LevelItemLooks[5];
                                 }
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[6];
+                                    shield = realItem.LevelItemLooks[6];
                                 }
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[7];
+                                    shield = realItem.LevelItemLooks[7];
                                 }
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[8];
+                                    shield = realItem.LevelItemLooks[8];
                                 }
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    shield = (ushort)realItem.LevelItemLooks[9];
+                                    shield = realItem.LevelItemLooks[9];
                                 }
                                 break;
                             default:
-                                shield = (ushort)realItem.Image;
+                                shield = realItem.Image;
                                 break;
                         }
                     }
