@@ -2396,8 +2396,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
 
         private MirLabel CreateMasteryLabel(MirControl parent, ParagonStat stat, Point location)
         {
-            MirLabel label = CreateStatValueLabel(parent, location);
-            return label;
+            return CreateStatValueLabel(parent, location);
         }
 
         /// <summary>
