@@ -1562,7 +1562,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     Parent = StatisticsPage,
                     Location = Point.Empty,
                     NotControl = true,
-                    ForeColour = Color.FromArgb(255, 235, 225, 200),
+                    ForeColour = StatValueColour,
                     Font = new Font(Settings.FontName, 8F)
                 };
 
