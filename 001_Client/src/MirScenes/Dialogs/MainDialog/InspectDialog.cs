@@ -369,8 +369,8 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     // The first offset is added to X and the next one to Y. Male Assassins use (0,
                     // 0), female Assassins (18, 25), and every other class (9, 17).
                     int hairpadding = Class == MirClass.Assassin ? (Gender == MirGender.Male ? 0 : 18) : 9; // male or female padding
-                    int haircolor = Class == MirClass.Assassin ? (Gender == MirGender.Male ? 0 : 25) : 17; // male or female padding
-                    Libraries.Prguse.Draw(hairimage, new Point(DisplayLocation.X + hairpadding, DisplayLocation.Y + haircolor), Color.White, true);
+                    int hairpaddingY = Class == MirClass.Assassin ? (Gender == MirGender.Male ? 0 : 25) : 17; // male or female padding
+                    Libraries.Prguse.Draw(hairimage, new Point(DisplayLocation.X + hairpadding, DisplayLocation.Y + hairpaddingY), Color.White, true);
                 }
                 //Shield
                 if (ShieldCell.Item != null)
@@ -1020,7 +1020,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
 
             int statsY = StatContentTop;
             // Second column cursor for the stats page, starting level with the first column.
-            int bagY = StatContentTop;
+            int statsCol2Y = StatContentTop;
 
             PlaceInspectRow(StatsPage, StatCol1HeaderX, StatCol1ValueX, StatCol1ValueWidth, ref statsY, "HEALTH", HealthLabel);
             PlaceInspectRow(StatsPage, StatCol1HeaderX, StatCol1ValueX, StatCol1ValueWidth, ref statsY, "MANA", ManaLabel);
@@ -1041,23 +1041,23 @@ namespace Client.MirScenes.Dialogs.MainDialog
             PlaceInspectRow(StatsPage, StatCol1HeaderX, StatCol1ValueX, StatCol1ValueWidth, ref statsY, "ICE", IceLabel);
             PlaceInspectRow(StatsPage, StatCol1HeaderX, StatCol1ValueX, StatCol1ValueWidth, ref statsY, "FIRE", FireLabel);
 
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "FORCE", ForceLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "RESILIENCE", ResilienceLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "HP DRAIN", HpDrainLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "REFLECT", ReflectLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "LEVEL", LevelLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "EXP", ExpPLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "BAG WEIGHT", BagWLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "ARMOUR WT", WearWLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "HAND WT", HandWLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "MAGIC RES", MagicRLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "POISON RES", PoisonResLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "HP RECOVERY", HealthRLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "MP RECOVERY", ManaRLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "POISON REC", PoisonRecLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "EXP BONUS", ExpBonusLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "DROP BONUS", DropBonusLabel);
-            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref bagY, "GOLD BONUS", GoldBonusLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "FORCE", ForceLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "RESILIENCE", ResilienceLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "HP DRAIN", HpDrainLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "REFLECT", ReflectLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "LEVEL", LevelLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "EXP", ExpPLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "BAG WEIGHT", BagWLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "ARMOUR WT", WearWLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "HAND WT", HandWLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "MAGIC RES", MagicRLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "POISON RES", PoisonResLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "HP RECOVERY", HealthRLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "MP RECOVERY", ManaRLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "POISON REC", PoisonRecLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "EXP BONUS", ExpBonusLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "DROP BONUS", DropBonusLabel);
+            PlaceInspectRow(StatsPage, StatCol2HeaderX, StatCol2ValueX, StatCol2ValueWidth, ref statsCol2Y, "GOLD BONUS", GoldBonusLabel);
 
             int masteryY = StatContentTop;
             int masteryCol2Y = StatContentTop;
