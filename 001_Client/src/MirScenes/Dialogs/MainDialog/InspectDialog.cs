@@ -889,7 +889,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             {
                 Parent = page,
                 Location = new Point(0, 10),
-                Size = new Size(StatPageWidth, 18),
+                Size = new Size(StatPageWidth, StatRowHeight),
                 NotControl = true,
                 DrawFormat = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter,
                 ForeColour = StatHeaderColour,
@@ -908,7 +908,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             {
                 Parent = parent,
                 Location = Point.Empty,
-                Size = new Size(76, 16),
+                Size = new Size(StatCol1ValueWidth, 16),
                 AutoSize = false,
                 NotControl = true,
                 ForeColour = StatValueColour,
