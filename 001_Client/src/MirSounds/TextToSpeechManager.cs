@@ -148,10 +148,8 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check for SAPI first (more common on Windows 7/8)
-                bool isSAPI = IsSapi(synthesizerType);
-                
                 // IsSapi is the only thing that separates the SAPI engine from the WinRT one here.
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
@@ -422,9 +420,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // SAPI doesn't support language selection directly, voices are already language-specific
-                bool isSAPI = IsSapi(synthesizerType);
-                
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
@@ -541,9 +537,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check if it's SAPI
-                bool isSAPI = IsSapi(synthesizerType);
-                
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
