@@ -180,11 +180,11 @@ namespace Client.MirSounds
                             {
                                 // Count is read late-bound first, then through reflection. If both
                                 // fail it stays 0 and no voice is examined.
-                                var countMethod = voicesType.InvokeMember("Count",
+                                var countResult = voicesType.InvokeMember("Count",
                                     System.Reflection.BindingFlags.GetProperty,
                                     null, voices, null);
-                                if (countMethod != null)
-                                    voiceCount = Convert.ToInt32(countMethod);
+                                if (countResult != null)
+                                    voiceCount = Convert.ToInt32(countResult);
                             }
                             catch (Exception)
                             {
@@ -722,10 +722,10 @@ namespace Client.MirSounds
 
                 Type synthesizerType = _synthesizer.GetType();
                 
-                var skipMethod = synthesizerType.GetMethod("CancelAll");
-                if (skipMethod != null)
+                var stopMethod = synthesizerType.GetMethod("CancelAll");
+                if (stopMethod != null)
                 {
-                    skipMethod.Invoke(_synthesizer, null);
+                    stopMethod.Invoke(_synthesizer, null);
                 }
                 else if (IsSapi(synthesizerType))
                 {
@@ -741,10 +741,10 @@ namespace Client.MirSounds
                 else
                 {
                     // Try Skip method with string parameter (for WinRT)
-                    skipMethod = synthesizerType.GetMethod("Skip", new Type[] { typeof(string), typeof(int) });
-                    if (skipMethod != null)
+                    stopMethod = synthesizerType.GetMethod("Skip", new Type[] { typeof(string), typeof(int) });
+                    if (stopMethod != null)
                     {
-                        skipMethod.Invoke(_synthesizer, new object[] { "Sentence", int.MaxValue });
+                        stopMethod.Invoke(_synthesizer, new object[] { "Sentence", int.MaxValue });
                     }
                 }
             }
