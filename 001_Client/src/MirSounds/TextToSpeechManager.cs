@@ -780,7 +780,7 @@ namespace Client.MirSounds
                     try
                     {
                         // read-back to ensure COM accepted the value
-                        var read = synthesizerType.InvokeMember("Volume", System.Reflection.BindingFlags.GetProperty, null, _synthesizer, null);
+                        synthesizerType.InvokeMember("Volume", System.Reflection.BindingFlags.GetProperty, null, _synthesizer, null);
                     }
                     catch { }
                     return;
