@@ -148,10 +148,8 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check for SAPI first (more common on Windows 7/8)
-                bool isSAPI = IsSapi(synthesizerType);
-                
                 // IsSapi is the only thing that separates the SAPI engine from the WinRT one here.
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
@@ -182,11 +180,11 @@ namespace Client.MirSounds
                             {
                                 // Count is read late-bound first, then through reflection. If both
                                 // fail it stays 0 and no voice is examined.
-                                var countMethod = voicesType.InvokeMember("Count",
+                                var countResult = voicesType.InvokeMember("Count",
                                     System.Reflection.BindingFlags.GetProperty,
                                     null, voices, null);
-                                if (countMethod != null)
-                                    voiceCount = Convert.ToInt32(countMethod);
+                                if (countResult != null)
+                                    voiceCount = Convert.ToInt32(countResult);
                             }
                             catch (Exception)
                             {
@@ -422,9 +420,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // SAPI doesn't support language selection directly, voices are already language-specific
-                bool isSAPI = IsSapi(synthesizerType);
-                
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
@@ -541,9 +537,7 @@ namespace Client.MirSounds
                 Type synthesizerType = _synthesizer.GetType();
                 
                 // Check if it's SAPI
-                bool isSAPI = IsSapi(synthesizerType);
-                
-                if (isSAPI)
+                if (IsSapi(synthesizerType))
                 {
                     try
                     {
@@ -728,10 +722,10 @@ namespace Client.MirSounds
 
                 Type synthesizerType = _synthesizer.GetType();
                 
-                var skipMethod = synthesizerType.GetMethod("CancelAll");
-                if (skipMethod != null)
+                var stopMethod = synthesizerType.GetMethod("CancelAll");
+                if (stopMethod != null)
                 {
-                    skipMethod.Invoke(_synthesizer, null);
+                    stopMethod.Invoke(_synthesizer, null);
                 }
                 else if (IsSapi(synthesizerType))
                 {
@@ -747,10 +741,10 @@ namespace Client.MirSounds
                 else
                 {
                     // Try Skip method with string parameter (for WinRT)
-                    skipMethod = synthesizerType.GetMethod("Skip", new Type[] { typeof(string), typeof(int) });
-                    if (skipMethod != null)
+                    stopMethod = synthesizerType.GetMethod("Skip", new Type[] { typeof(string), typeof(int) });
+                    if (stopMethod != null)
                     {
-                        skipMethod.Invoke(_synthesizer, new object[] { "Sentence", int.MaxValue });
+                        stopMethod.Invoke(_synthesizer, new object[] { "Sentence", int.MaxValue });
                     }
                 }
             }
@@ -786,7 +780,7 @@ namespace Client.MirSounds
                     try
                     {
                         // read-back to ensure COM accepted the value
-                        var read = synthesizerType.InvokeMember("Volume", System.Reflection.BindingFlags.GetProperty, null, _synthesizer, null);
+                        synthesizerType.InvokeMember("Volume", System.Reflection.BindingFlags.GetProperty, null, _synthesizer, null);
                     }
                     catch { }
                     return;

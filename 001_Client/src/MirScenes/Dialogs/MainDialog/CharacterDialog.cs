@@ -48,19 +48,9 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// </summary>
         private const int StatRowHeight = 18;
         private const int StatPageX = 65;
-        /// <summary>
-        /// This value of 42 is also the spell book Back button's x.
-        /// </summary>
         private const int StatPageY = 42;
         private const int StatPageWidth = 400;
-        /// <summary>
-        /// This value of 30 is also the guild label's height.
-        /// </summary>
         private const int StatContentTop = 30;
-        /// <summary>
-        /// This value of 24 also sizes the mastery button to 120 by 24 and sets the blue channel of
-        /// its back colour. Moving the column therefore changes that button too.
-        /// </summary>
         private const int StatCol1HeaderX = 24;
         /// <summary>
         /// Column 1 values start at 24 + 98 = 122 and end at 122 + 76 = 198.
@@ -73,11 +63,6 @@ namespace Client.MirScenes.Dialogs.MainDialog
         /// </summary>
         private const int StatCol2ValueX = StatCol2HeaderX + 90;
         private const int StatCol2ValueWidth = 76;
-        /// <summary>
-        /// Besides placing the statistics headers, this value of 40 sets other things. It is the
-        /// tab buttons' height, the equipment page's y, and the y of the top equipment cells. It
-        /// also gives the statistics page's x as 40 + 23 = 63. Changing it moves all of these.
-        /// </summary>
         private const int StatisticHeaderX = 40;
         private const int StatisticValueX = 210;
         private const int StatisticValueWidth = 150;
@@ -167,9 +152,9 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = 340,
                 Parent = this,
                 Library = Libraries.Prguse,
-                Location = new Point(62, StatisticHeaderX)
+                Location = new Point(62, 40)
             };
-            // Draws the paper-doll over the equipment page in this order: weapon, armour, helmet
+            // Draws the paper-doll over the equipment page in this order: armour, weapon, helmet
             // or hair, then slot 18. Each later layer covers the earlier ones. DisplayLocation
             // here is the dialog's own, because the lambda runs in the dialog's scope. So every
             // sprite is placed relative to the dialog's corner, not CharacterPage's.
@@ -184,7 +169,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 {
                     int wingEffect = GameScene.User.WingEffect;
                     realItem = Functions.GetRealItem(Grid[1].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
-                    ushort weapon = Grid[1].Item.Image;
+                    ushort armour = Grid[1].Item.Image;
 
                     // Level system values 1 to 10 pick LevelItemLooks[n - 1] and LevelItemGlow[n -
                     // 1]. A look of 0 keeps the item's own image, and a glow of 0 keeps the user's
@@ -198,75 +183,75 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[0];
+                                    armour = realItem.LevelItemLooks[0];
                                 }
                                 wingEffect = realItem.LevelItemGlow[0] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[0];
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[1];
+                                    armour = realItem.LevelItemLooks[1];
                                 }
                                 wingEffect = realItem.LevelItemGlow[1] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[1];
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[2];
+                                    armour = realItem.LevelItemLooks[2];
                                 }
                                 wingEffect = realItem.LevelItemGlow[2] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[2];
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[3];
+                                    armour = realItem.LevelItemLooks[3];
                                 }
                                 wingEffect = realItem.LevelItemGlow[3] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[3];
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[4];
+                                    armour = realItem.LevelItemLooks[4];
                                 }
                                 wingEffect = realItem.LevelItemGlow[4] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[4];
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[5];
+                                    armour = realItem.LevelItemLooks[5];
                                 }
                                 wingEffect = realItem.LevelItemGlow[5] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[5];
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[6];
+                                    armour = realItem.LevelItemLooks[6];
                                 }
                                 wingEffect = realItem.LevelItemGlow[6] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[6];
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[7];
+                                    armour = realItem.LevelItemLooks[7];
                                 }
                                 wingEffect = realItem.LevelItemGlow[7] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[7];
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[8];
+                                    armour = realItem.LevelItemLooks[8];
                                 }
                                 wingEffect = realItem.LevelItemGlow[8] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[8];
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    weapon = (ushort)realItem.LevelItemLooks[9];
+                                    armour = realItem.LevelItemLooks[9];
                                 }
                                 wingEffect = realItem.LevelItemGlow[9] == 0 ? GameScene.User.WingEffect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                weapon = (ushort)realItem.Image;
+                                armour = realItem.Image;
                                 wingEffect = GameScene.User.WingEffect;
                                 break;
                         }
@@ -275,9 +260,9 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     // The wardrobe piece replaces the image after the level-system pick, but
                     // leaves the wing effect chosen above unchanged.
                     if (MapObject.User.WardrobeEquipment[1] != null)
-                        weapon = MapObject.User.WardrobeEquipment[1].Image;
+                        armour = MapObject.User.WardrobeEquipment[1].Image;
 
-                    Libraries.StateItems.Draw(weapon, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(armour, DisplayLocation, Color.White, true);
 
                     // The offset is 0 only for a male user whose wing effect lies within the
                     // Hellbringer range; every other case uses 1.
@@ -294,10 +279,10 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 if (Grid[0].Item != null)
                 {
                     realItem = Functions.GetRealItem(Grid[0].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
-                    int armour = Grid[0].Item.Image;
+                    int weapon = Grid[0].Item.Image;
                     int weaponEffect = realItem.Effect;
-                    // Same 1 to 10 mapping as the weapon, except that a glow of 0 falls back to
-                    // the armour's own Effect rather than the wing effect. weaponEffect here holds
+                    // Same 1 to 10 mapping as the armour, except that a glow of 0 falls back to
+                    // the weapon's own Effect rather than the wing effect. weaponEffect here holds
                     // the effect of the item in slot 0.
                     if (realItem.AllowLvlSys)
                     {
@@ -306,86 +291,86 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[0];
+                                    weapon = (short)realItem.LevelItemLooks[0];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[0] == 0 ? realItem.Effect : realItem.LevelItemGlow[0];
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[1];
+                                    weapon = (short)realItem.LevelItemLooks[1];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[1] == 0 ? realItem.Effect : realItem.LevelItemGlow[1];
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[2];
+                                    weapon = (short)realItem.LevelItemLooks[2];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[2] == 0 ? realItem.Effect : realItem.LevelItemGlow[2];
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[3];
+                                    weapon = (short)realItem.LevelItemLooks[3];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[3] == 0 ? realItem.Effect : realItem.LevelItemGlow[3];
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[4];
+                                    weapon = (short)realItem.LevelItemLooks[4];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[4] == 0 ? realItem.Effect : realItem.LevelItemGlow[4];
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[5];
+                                    weapon = (short)realItem.LevelItemLooks[5];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[5] == 0 ? realItem.Effect : realItem.LevelItemGlow[5];
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[6];
+                                    weapon = (short)realItem.LevelItemLooks[6];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[6] == 0 ? realItem.Effect : realItem.LevelItemGlow[6];
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[7];
+                                    weapon = (short)realItem.LevelItemLooks[7];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[7] == 0 ? realItem.Effect : realItem.LevelItemGlow[7];
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[8];
+                                    weapon = (short)realItem.LevelItemLooks[8];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[8] == 0 ? realItem.Effect : realItem.LevelItemGlow[8];
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    armour = (short)realItem.LevelItemLooks[9];
+                                    weapon = (short)realItem.LevelItemLooks[9];
                                 }
                                 weaponEffect = realItem.LevelItemGlow[9] == 0 ? realItem.Effect : realItem.LevelItemGlow[9];
                                 break;
                             default:
-                                armour = (ushort)realItem.Image;
+                                weapon = realItem.Image;
                                 weaponEffect = realItem.Effect;
                                 break;
                         }
                     }
 
-                    // The wardrobe replaces only the armour image; weaponEffect stays as chosen
+                    // The wardrobe replaces only the weapon image; weaponEffect stays as chosen
                     // above.
                     if (MapObject.User.WardrobeEquipment[0] != null)
-                        armour = MapObject.User.WardrobeEquipment[0].Image;
+                        weapon = MapObject.User.WardrobeEquipment[0].Image;
                     
-                    Libraries.StateItems.Draw(armour, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(weapon, DisplayLocation, Color.White, true);
 
                     // An effect of 0 means no glow layer is drawn.
                     if (weaponEffect > 0)
@@ -419,65 +404,65 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[0];
+                                    helm = realItem.LevelItemLooks[0];
                                 }
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[1];
+                                    helm = realItem.LevelItemLooks[1];
                                 }
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[2];
+                                    helm = realItem.LevelItemLooks[2];
                                 }
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[3];
+                                    helm = realItem.LevelItemLooks[3];
                                 }
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[4];
+                                    helm = realItem.LevelItemLooks[4];
                                 }
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[5];
+                                    helm = realItem.LevelItemLooks[5];
                                 }
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[6];
+                                    helm = realItem.LevelItemLooks[6];
                                 }
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[7];
+                                    helm = realItem.LevelItemLooks[7];
                                 }
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[8];
+                                    helm = realItem.LevelItemLooks[8];
                                 }
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    helm = (ushort)realItem.LevelItemLooks[9];
+                                    helm = realItem.LevelItemLooks[9];
                                 }
                                 break;
                             default:
-                                helm = (ushort)realItem.Image;
+                                helm = realItem.Image;
                                 break;
                         }
                     }
@@ -506,7 +491,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 {
                     realItem = Functions.GetRealItem(Grid[18].Item.Info, MapObject.User.Level, MapObject.User.Class, GameScene.ItemInfoList);
                     int effect = realItem.Effect;
-                    ushort stoneIndex = Grid[18].Item.Image;
+                    ushort shield = Grid[18].Item.Image;
 
                     if (realItem.AllowLvlSys)
                     {
@@ -515,70 +500,70 @@ namespace Client.MirScenes.Dialogs.MainDialog
                             case 1:
                                 if (realItem.LevelItemLooks[0] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[0];
+                                    shield = realItem.LevelItemLooks[0];
                                 }
                                 break;
                             case 2:
                                 if (realItem.LevelItemLooks[1] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[1];
+                                    shield = realItem.LevelItemLooks[1];
                                 }
                                 break;
                             case 3:
                                 if (realItem.LevelItemLooks[2] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[2];
+                                    shield = realItem.LevelItemLooks[2];
                                 }
                                 break;
                             case 4:
                                 if (realItem.LevelItemLooks[3] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[3];
+                                    shield = realItem.LevelItemLooks[3];
                                 }
                                 break;
                             case 5:
                                 if (realItem.LevelItemLooks[4] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[4];
+                                    shield = realItem.LevelItemLooks[4];
                                 }
                                 break;
                             case 6:
                                 if (realItem.LevelItemLooks[5] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[5];
+                                    shield = realItem.LevelItemLooks[5];
                                 }
                                 break;
                             case 7:
                                 if (realItem.LevelItemLooks[6] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[6];
+                                    shield = realItem.LevelItemLooks[6];
                                 }
                                 break;
                             case 8:
                                 if (realItem.LevelItemLooks[7] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[7];
+                                    shield = realItem.LevelItemLooks[7];
                                 }
                                 break;
                             case 9:
                                 if (realItem.LevelItemLooks[8] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[8];
+                                    shield = realItem.LevelItemLooks[8];
                                 }
                                 break;
                             case 10:
                                 if (realItem.LevelItemLooks[9] > 0)
                                 {
-                                    stoneIndex = (ushort)realItem.LevelItemLooks[9];
+                                    shield = realItem.LevelItemLooks[9];
                                 }
                                 break;
                             default:
-                                stoneIndex = (ushort)realItem.Image;
+                                shield = realItem.Image;
                                 break;
                         }
                     }
                     
-                    Libraries.StateItems.Draw(stoneIndex, DisplayLocation, Color.White, true);
+                    Libraries.StateItems.Draw(shield, DisplayLocation, Color.White, true);
                 }
             };
 
@@ -601,7 +586,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = 506,
                 Parent = this,
                 Library = Libraries.Title,
-                Location = new Point(StatisticHeaderX + 23, StatPageY),
+                Location = new Point(63, StatPageY),
                 Visible = false
             };
             // Statistics are read again on every draw of this page.
@@ -629,7 +614,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Parent = this,
                 HoverIndex = TabEquipNormal,
                 PressedIndex = TabEquipActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Equipment", Settings.TranslateOtherDialogs)
             };
@@ -649,7 +634,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabWardrobeNormal,
                 HoverIndex = TabWardrobeNormal,
                 PressedIndex = TabWardrobeActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Opens the Wardrobe Window", Settings.TranslateOtherDialogs)
             };
@@ -671,14 +656,14 @@ namespace Client.MirScenes.Dialogs.MainDialog
             {
                 Location = new Point(140, 393),
                 Parent = StatusPage2,
-                Size = new Size(StatCol1HeaderX + 96, StatCol1HeaderX),
+                Size = new Size(120, 24),
                 Sound = SoundList.ButtonA,
                 Text = "Open Mastery",
                 DrawImage = false,
                 DrawControlTexture = true,
                 Border = true,
                 BorderColour = Color.FromArgb(255, 160, 120, 75),
-                BackColour = Color.FromArgb(255, 48, 38, StatCol1HeaderX),
+                BackColour = Color.FromArgb(255, 48, 38, 24),
                 CenterText = true,
                 FontColour = StatHeaderColour,
                 Hint = "Open Ability Mastery"
@@ -696,7 +681,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabSkillNormal,
                 HoverIndex = TabSkillNormal,
                 PressedIndex = TabSkillActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled("Spell Book", Settings.TranslateOtherDialogs)
             };
@@ -735,7 +720,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 DrawFormat = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter,
                 Parent = this,
                 Location = new Point(142, 450),
-                Size = new Size(264, StatContentTop),
+                Size = new Size(264, 30),
                 NotControl = true              
             };
             ClassImage = new MirImageControl
@@ -761,7 +746,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = 0,
                 GridType = MirGridType.Equipment,
                 Parent = CharacterPage,
-                Location = new Point(28, StatisticHeaderX),
+                Location = new Point(28, 40),
                 Visible = true,
             };
 
@@ -778,7 +763,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 ItemSlot = 2,
                 GridType = MirGridType.Equipment,
                 Parent = CharacterPage,
-                Location = new Point(363, StatisticHeaderX)
+                Location = new Point(363, 40)
             };
 
             Grid[ 3] = new MirItemCell
@@ -1577,7 +1562,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                     Parent = StatisticsPage,
                     Location = Point.Empty,
                     NotControl = true,
-                    ForeColour = Color.FromArgb(255, 235, 225, 200),
+                    ForeColour = StatValueColour,
                     Font = new Font(Settings.FontName, 8F)
                 };
 
@@ -1635,7 +1620,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
             BackButton = new MirButton
             {
                 Index = 398,
-                Location = new Point(StatPageY, 390),
+                Location = new Point(42, 390),
                 Library = Libraries.Prguse,
                 Parent = SkillPage,
                 PressedIndex = 399,
@@ -2150,7 +2135,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
                 Index = TabScrollNormal,
                 HoverIndex = TabScrollNormal,
                 PressedIndex = TabScrollActive,
-                Size = new Size(59, StatisticHeaderX),
+                Size = new Size(59, 40),
                 Sound = SoundList.ButtonA,
                 Hint = TranslationManager.TranslateIfEnabled(hint, Settings.TranslateOtherDialogs)
             };
@@ -2411,8 +2396,7 @@ namespace Client.MirScenes.Dialogs.MainDialog
 
         private MirLabel CreateMasteryLabel(MirControl parent, ParagonStat stat, Point location)
         {
-            MirLabel label = CreateStatValueLabel(parent, location);
-            return label;
+            return CreateStatValueLabel(parent, location);
         }
 
         /// <summary>
