@@ -44,14 +44,14 @@ namespace Client.MirScenes.Dialogs
         /// </summary>
         private static Size RollButtonSize()
         {
-            try { return Libraries.Title?.GetTrueSize(997) ?? new Size(76, TitleHeight); }
-            catch { return new Size(76, TitleHeight); }
+            try { return Libraries.Title?.GetTrueSize(997) ?? new Size(76, 22); }
+            catch { return new Size(76, 22); }
         }
 
         private static Size PassButtonSize()
         {
-            try { return Libraries.Title?.GetTrueSize(994) ?? new Size(76, TitleHeight); }
-            catch { return new Size(76, TitleHeight); }
+            try { return Libraries.Title?.GetTrueSize(994) ?? new Size(76, 22); }
+            catch { return new Size(76, 22); }
         }
 
         /// <summary>
@@ -343,14 +343,14 @@ namespace Client.MirScenes.Dialogs
 
                 int sec = Math.Max(0, (int)Math.Ceiling((entry.EndTime - now) / 1000.0));
                 // The countdown sits over the centre of the button pair, shifted left by 14 px.
-                int secX = rollBtnX + (rollSize.Width + ActionBtnGap + passSize.Width) / 2 - ScrollButtonW;
+                int secX = rollBtnX + (rollSize.Width + ActionBtnGap + passSize.Width) / 2 - 14;
                 int secY = btnY - 15;
 
                 var secLabel = new MirLabel
                 {
                     Parent = row,
                     Location = new Point(secX, secY),
-                    Size = new Size(28, ScrollButtonW),
+                    Size = new Size(28, 14),
                     AutoSize = false,
                     Text = sec + "s",
                     ForeColour = Color.Gold,
@@ -362,7 +362,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     Parent = row,
                     Location = new Point(IconColW, votesY),
-                    Size = new Size(nameColW, ScrollButtonW),
+                    Size = new Size(nameColW, 14),
                     AutoSize = false,
                     Text = $"Roll/Pass: {entry.Rolled}/{entry.Passed}" +
                            (entry.Eligible > 0 ? $" (of {entry.Eligible})" : ""),
