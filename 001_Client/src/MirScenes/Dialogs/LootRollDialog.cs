@@ -196,7 +196,7 @@ namespace Client.MirScenes.Dialogs
                 RollId = p.RollId,
                 Item = p.Item,
                 DroppedBy = p.DroppedBy ?? "",
-                EndTime = now + (long)p.SecondsTotal * 1000L,
+                EndTime = now + p.SecondsTotal * 1000L,
                 Eligible = 0,
                 Rolled = 0,
                 Passed = 0
