@@ -33,7 +33,7 @@ namespace Client.MirScenes.Dialogs
         private static readonly Color TabBackSelectedColour = Color.FromArgb(255, 72, 52, 28);
         private static readonly Color TabBorderColour = Color.FromArgb(255, 140, 110, 55);
         private const int DialogWidth = 750;
-        private const int TxtContentTop = 100;
+        private const int ContentTop = 100;
         private const int DialogHeight = 520;
         private const int HintY = 58;
         private const int ToolbarY = 78;
@@ -57,7 +57,7 @@ namespace Client.MirScenes.Dialogs
 
         private int ViewportHeight
         {
-            get { return ContentBottom - TxtContentTop; }
+            get { return ContentBottom - ContentTop; }
         }
 
         private int ListWidth
@@ -170,14 +170,14 @@ namespace Client.MirScenes.Dialogs
 
             // The thumb travels between the up arrow's bottom, at 114, and 28px above the content
             // bottom, at 440.
-            _scrollBarMinY = TxtContentTop + 14;
+            _scrollBarMinY = ContentTop + 14;
             _scrollBarMaxY = ContentBottom - 28;
 
             _scrollUpButton = new MirButton
             {
                 Parent = this, Index = 197, HoverIndex = 198, PressedIndex = 199,
                 Library = Libraries.Prguse2,
-                Location = new Point(ScrollBarX, TxtContentTop),
+                Location = new Point(ScrollBarX, ContentTop),
                 Size = new Size(16, 14), Sound = SoundList.ButtonA, Visible = false,
             };
             _scrollUpButton.Click += (o, e) => ScrollBy(-ScrollStep);
@@ -203,7 +203,7 @@ namespace Client.MirScenes.Dialogs
             _listHost = new MirControl
             {
                 Parent = this,
-                Location = new Point(24, TxtContentTop),
+                Location = new Point(24, ContentTop),
                 Size = new Size(ListWidth, ViewportHeight),
                 NotControl = false,
                 Enabled = true,
