@@ -318,10 +318,10 @@ namespace Client.MirScenes.Dialogs
             if (anchoredY < _scrollBarMinY) anchoredY = _scrollBarMinY;
             if (anchoredY > _scrollBarMaxY) anchoredY = _scrollBarMaxY;
 
-            var mouseTravelWidth = _scrollBarMaxY - _scrollBarMinY;
-            _scrollOffset = mouseTravelWidth <= 0
+            var travel = _scrollBarMaxY - _scrollBarMinY;
+            _scrollOffset = travel <= 0
                 ? 0
-                : (int)Math.Round((anchoredY - _scrollBarMinY) / (double)mouseTravelWidth * max);
+                : (int)Math.Round((anchoredY - _scrollBarMinY) / (double)travel * max);
 
             _scrollBarBody.Location = new Point(ScrollBarX, anchoredY);
             // updateScrollBar is false because the thumb is the control being dragged. If it were
