@@ -83,7 +83,7 @@ namespace Client.MirScenes.Dialogs
             // --- Custom TITLE BAR ---
             _titleBar = new Panel
             {
-                Height = 24,      // keep your original height
+                Height = TitleBarHeight,      // keep your original height
                 Dock = DockStyle.Top,
                 BackColor = Color.FromArgb(180, 20, 20, 20) // semi-transparent like HUD
             };
