@@ -378,18 +378,18 @@ namespace Client.MirScenes.Dialogs
                 // WebView2 is Dock=Fill in _contentPanel, so WebView2 height = content panel height.
                 // _contentPanel has padding of TitleBarHeight on top.
                 // We need to calculate the total client height needed.
-                int contentHeight = TitleBarHeight; // Content panel top padding
+                int contentTopPadding = TitleBarHeight; // Content panel top padding
                 // These 2 extra pixels are added on top of the computed stage height.
                 int platformInsetAdjust = 2;
                 // Worked example: with stageHeight 470, the target is 24 + 24 + 470 + 2 = 520 for
                 // the content panel.
-                int targetContentPanelHeight = TitleBarHeight + contentHeight + stageHeight + platformInsetAdjust;
+                int targetContentPanelHeight = TitleBarHeight + contentTopPadding + stageHeight + platformInsetAdjust;
                 // Continuing the example: 24 + 520 = 544 is requested as the form's client height.
                 // The title bar height is counted once here and twice in the line above.
                 int targetClientHeight = TitleBarHeight + targetContentPanelHeight; // Total form client height
 
                 // Sane minimum so the window doesn't shrink down to nothing
-                int minClientH = TitleBarHeight + contentHeight + 200;
+                int minClientH = TitleBarHeight + contentTopPadding + 200;
                 // The floor is 24 + 24 + 200 = 248, so a tiny or zero stage height never collapses
                 // the window.
                 if (targetClientHeight < minClientH)
