@@ -66,7 +66,7 @@ namespace Client.MirScenes.Dialogs
             base.OnKeyDown(e);
             
             // ESC key to close dialog
-            if ((int)e.KeyCode == 27) // ESC = 27 (0x1B)
+            if (e.KeyCode == Keys.Escape) // ESC = 27 (0x1B)
             {
                 e.Handled = true;
                 Hide();
