@@ -288,8 +288,7 @@ namespace Client.MirScenes.Dialogs
                 BuyCells[i].NameLabel.AutoSize = false;
                 BuyCells[i].NameLabel.Size = new Size(128, 27);
                 BuyCells[i].NameLabel.ForeColour = Color.White;
-                // The x offset reuses the constant InvSortLabelY (38) as the name column position.
-                BuyCells[i].NameLabel.Location = new Point(InvSortLabelY, 5);
+                BuyCells[i].NameLabel.Location = new Point(38, 5);
                 BuyCells[i].CountLabel.AutoSize = false;
                 BuyCells[i].CountLabel.Size = new Size(BuyQtyColW, BuyCells[i].Size.Height);
                 BuyCells[i].CountLabel.DrawFormat = TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter;
