@@ -123,7 +123,7 @@ namespace Client.MirScenes.Dialogs
         /// Static storage for the 36 staged sell items. IsShopSellCell relies on reference equality
         /// with this array.
         /// </summary>
-        public static UserItem[] SellSlots = new UserItem[36];
+        public static UserItem[] SellSlots = new UserItem[SellGridSize];
         public UserItem SelectedItem;
         public bool UsePearls;
         public bool IsSellAll;

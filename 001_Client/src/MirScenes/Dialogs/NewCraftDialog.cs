@@ -21,8 +21,8 @@ namespace Client.MirScenes.Dialogs
         public ClientRecipeInfo Recipe;
 
         // Ring slots: tools first, then ingredients
-        public static UserItem[] Slots = new UserItem[8];
-        public static UserItem[] ShadowItems = new UserItem[8];
+        public static UserItem[] Slots = new UserItem[RingSlotCount];
+        public static UserItem[] ShadowItems = new UserItem[RingSlotCount];
 
         private const int GridColumns = 6;
         private const int GridRows = 7;
