@@ -340,11 +340,10 @@ namespace Client.MirScenes.Dialogs
             int trackRange = trackBottom - trackTop;
             // Each row of scroll corresponds to trackRange / maxRowStart pixels, so the offset is
             // converted back to a row. With a 270px range and 3 extra rows, y = trackTop + 135
-            // gives round(135 / 90) = row 2 of 0..3. The integer division sits inside the float
-            // cast, so the quotient is already float and Round acts on it.
+            // gives round(135 / 90) = row 2 of 0..3.
             _gridRowStartIndex = trackRange <= 0
                 ? 0
-                : (int)System.Math.Round((double)((currentY - trackTop) / ((float)trackRange / maxRowStart)));
+                : (int)System.Math.Round((currentY - trackTop) / ((float)trackRange / maxRowStart));
 
             CategoryPositionBar.Location = new Point(GridScrollX, currentY);
             UpdateProductGrid();

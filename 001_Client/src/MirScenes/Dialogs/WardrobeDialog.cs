@@ -269,7 +269,7 @@ namespace Client.MirScenes.Dialogs
                     // item index.
                     if (!label.GrayScale)
                     {
-                        int index = (int)label.Tag;
+                        int index = label.Tag;
 
                         ItemInfo item = GameScene.ItemInfoList.FirstOrDefault(x => x.Index == index);
 
@@ -374,7 +374,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     if (ItemImages[i].Visible)
                     {
-                        int itemIndex = (int)ItemImages[i].Tag;
+                        int itemIndex = ItemImages[i].Tag;
                         TickIcons[i].Visible = itemIndex == currentEquippedIndex;
                         TickIcons[i].BringToFront();
                     }
