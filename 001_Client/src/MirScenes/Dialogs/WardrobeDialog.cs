@@ -252,16 +252,15 @@ namespace Client.MirScenes.Dialogs
 
             for (int i = 1; i < ItemImages.Length; i++)
             {
-                int capture = i;
-                ItemImages[capture] = new WardrobeItemSlot(new Size(47, 47))
+                ItemImages[i] = new WardrobeItemSlot(new Size(47, 47))
                 {
-                    Location = new Point(200 + capture % 10 * 47, 70 + capture / 10 * 47),
+                    Location = new Point(200 + i % 10 * 47, 70 + i / 10 * 47),
                     Library = Libraries.Items,
                     Parent = this,
                     GrayScale = true,
                     Visible = false,
                 };
-                ItemImages[capture].Click += (o, e) =>
+                ItemImages[i].Click += (o, e) =>
                 {
                     MirImageControl label = (MirImageControl)o;
 
@@ -291,12 +290,12 @@ namespace Client.MirScenes.Dialogs
                         messageBox.Show();
                     }
                 };
-                TickIcons[capture] = new MirImageControl
+                TickIcons[i] = new MirImageControl
                 {
                     Library = Libraries.Prguse,
                     Index = 3082, // CheckedBox icon
                     Location = new Point(-2, -9), // align as top-left overlay
-                    Parent = ItemImages[capture],
+                    Parent = ItemImages[i],
                     NotControl = true,
                     Visible = false
                 };
@@ -339,15 +338,15 @@ namespace Client.MirScenes.Dialogs
             }
             for (int i = 0; i < items.Count && i + 1 < ItemImages.Length; i++)
             {
-                int capture = i + 1;
-                ItemImages[capture].Index = items[i].Image;
-                ItemImages[capture].Visible = true;
-                ItemImages[capture].Hint = TranslationManager.TranslateIfEnabled(
+                int slot = i + 1;
+                ItemImages[slot].Index = items[i].Image;
+                ItemImages[slot].Visible = true;
+                ItemImages[slot].Hint = TranslationManager.TranslateIfEnabled(
                     items[i].WardrobeToolTip,
                     Settings.TranslateWardrobe);
                 // Items the player has not unlocked stay grey and cannot be clicked.
-                ItemImages[capture].GrayScale = !GameScene.WardrobeUnlocks.Contains(items[i].Index);
-                ItemImages[capture].Tag = items[i].Index;
+                ItemImages[slot].GrayScale = !GameScene.WardrobeUnlocks.Contains(items[i].Index);
+                ItemImages[slot].Tag = items[i].Index;
             }
 
             if (GameScene.User?.WardrobeEquipment != null)
