@@ -262,13 +262,13 @@ namespace Client.MirScenes.Dialogs
                 };
                 ItemImages[i].Click += (o, e) =>
                 {
-                    MirImageControl label = (MirImageControl)o;
+                    MirImageControl image = (MirImageControl)o;
 
                     // Grayscale marks a locked item, and clicks on it are ignored. Tag holds the
                     // item index.
-                    if (!label.GrayScale)
+                    if (!image.GrayScale)
                     {
-                        int index = label.Tag;
+                        int index = image.Tag;
 
                         ItemInfo item = GameScene.ItemInfoList.FirstOrDefault(x => x.Index == index);
 
