@@ -247,16 +247,14 @@ namespace Client.MirScenes.Dialogs
             // Ring slots (42x42 each)
             for (int i = 0; i < RingSlotCount; i++)
             {
-                int slotIndex = i;
-                Point loc = CraftRingSlotPositions[System.Math.Min(i, CraftRingSlotPositions.Length - 1)];
                 RingGrid[i] = new MirItemCell
                 {
-                    ItemSlot = slotIndex,
+                    ItemSlot = i,
                     GridType = MirGridType.CraftingGrid,
                     Library = MirGraphics.Libraries.Items,
                     Parent = this,
                     Size = new Size(GridCellSize, GridCellSize),
-                    Location = loc,
+                    Location = CraftRingSlotPositions[System.Math.Min(i, CraftRingSlotPositions.Length - 1)],
                     SuppressCraftSlotFrame = true,
                 };
                 RingGrid[i].Click += RingGrid_Click;
