@@ -21,8 +21,8 @@ namespace Client.MirScenes.Dialogs
         public ClientRecipeInfo Recipe;
 
         // Ring slots: tools first, then ingredients
-        public static UserItem[] Slots = new UserItem[8];
-        public static UserItem[] ShadowItems = new UserItem[8];
+        public static UserItem[] Slots = new UserItem[RingSlotCount];
+        public static UserItem[] ShadowItems = new UserItem[RingSlotCount];
 
         private const int GridColumns = 6;
         private const int GridRows = 7;
@@ -247,16 +247,14 @@ namespace Client.MirScenes.Dialogs
             // Ring slots (42x42 each)
             for (int i = 0; i < RingSlotCount; i++)
             {
-                int slotIndex = i;
-                Point loc = CraftRingSlotPositions[System.Math.Min(i, CraftRingSlotPositions.Length - 1)];
                 RingGrid[i] = new MirItemCell
                 {
-                    ItemSlot = slotIndex,
+                    ItemSlot = i,
                     GridType = MirGridType.CraftingGrid,
                     Library = MirGraphics.Libraries.Items,
                     Parent = this,
                     Size = new Size(GridCellSize, GridCellSize),
-                    Location = loc,
+                    Location = CraftRingSlotPositions[System.Math.Min(i, CraftRingSlotPositions.Length - 1)],
                     SuppressCraftSlotFrame = true,
                 };
                 RingGrid[i].Click += RingGrid_Click;
@@ -340,11 +338,10 @@ namespace Client.MirScenes.Dialogs
             int trackRange = trackBottom - trackTop;
             // Each row of scroll corresponds to trackRange / maxRowStart pixels, so the offset is
             // converted back to a row. With a 270px range and 3 extra rows, y = trackTop + 135
-            // gives round(135 / 90) = row 2 of 0..3. The integer division sits inside the float
-            // cast, so the quotient is already float and Round acts on it.
+            // gives round(135 / 90) = row 2 of 0..3.
             _gridRowStartIndex = trackRange <= 0
                 ? 0
-                : (int)System.Math.Round((double)((currentY - trackTop) / ((float)trackRange / maxRowStart)));
+                : (int)System.Math.Round((currentY - trackTop) / ((float)trackRange / maxRowStart));
 
             CategoryPositionBar.Location = new Point(GridScrollX, currentY);
             UpdateProductGrid();
