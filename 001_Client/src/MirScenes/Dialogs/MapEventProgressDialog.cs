@@ -54,7 +54,7 @@ namespace Client.MirScenes.Dialogs
             TitleLabel = new MirLabel
             {
                 Location = new Point(Padding, Padding),
-                Size = new Size(Size.Width - LineHeight, LineHeight),
+                Size = new Size(Size.Width - 20, LineHeight),
                 DrawFormat = TextFormatFlags.Left | TextFormatFlags.VerticalCenter,
                 Parent = this,
                 NotControl = true,
@@ -66,7 +66,7 @@ namespace Client.MirScenes.Dialogs
             TimeLabel = new MirLabel
             {
                 Location = new Point(Padding, 35),
-                Size = new Size(Size.Width - LineHeight, LineHeight),
+                Size = new Size(Size.Width - 20, LineHeight),
                 DrawFormat = TextFormatFlags.Left | TextFormatFlags.VerticalCenter,
                 Parent = this,
                 NotControl = true,
@@ -78,7 +78,7 @@ namespace Client.MirScenes.Dialogs
             ProgressLabel = new MirLabel
             {
                 Location = new Point(15, 60),
-                Size = new Size(Size.Width - LineHeight - Padding, 0),
+                Size = new Size(Size.Width - 20 - Padding, 0),
                 DrawFormat = TextFormatFlags.Left | TextFormatFlags.Top,
                 Parent = this,
                 NotControl = true,
@@ -93,7 +93,7 @@ namespace Client.MirScenes.Dialogs
             ModifiersLabel = new MirLabel
             {
                 Location = new Point(Padding, 0),
-                Size = new Size(Size.Width - LineHeight, 15),
+                Size = new Size(Size.Width - 20, 15),
                 DrawFormat = TextFormatFlags.Left | TextFormatFlags.VerticalCenter,
                 Parent = this,
                 NotControl = true,
@@ -261,7 +261,7 @@ namespace Client.MirScenes.Dialogs
                 var modifierText = "Modifiers: " + modifierSb.ToString();
                 // Estimates 6 px per character plus 40. A 15-character text gives 130 and stays at
                 // 140; a 40-character text gives 280 and is clamped to 250.
-                var modifierLength = modifierText.Length * 6 + LineHeight + LineHeight;
+                var modifierLength = modifierText.Length * 6 + 40;
                 if (modifierLength > maxLineLength)
                 {
                     maxLineLength = Math.Min(modifierLength, 250);
@@ -277,13 +277,13 @@ namespace Client.MirScenes.Dialogs
             }
 
             // Update label widths
-            var titleSize = new Size(Size.Width - LineHeight, LineHeight);
+            var titleSize = new Size(Size.Width - 20, LineHeight);
             if (TitleLabel.Size != titleSize)
             {
                 TitleLabel.Size = titleSize;
             }
 
-            var timeSize = new Size(Size.Width - LineHeight, LineHeight);
+            var timeSize = new Size(Size.Width - 20, LineHeight);
             if (TimeLabel.Size != timeSize)
             {
                 TimeLabel.Size = timeSize;
@@ -307,7 +307,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     BackgroundPanel.Location = bgLocation;
                 }
-                var bgSize = new Size(Size.Width - LineHeight, bgHeight);
+                var bgSize = new Size(Size.Width - 20, bgHeight);
                 if (BackgroundPanel.Size != bgSize)
                 {
                     BackgroundPanel.Size = bgSize;
@@ -315,7 +315,7 @@ namespace Client.MirScenes.Dialogs
                 if (!BackgroundPanel.Visible) BackgroundPanel.Visible = true;
 
                 // Update progress label size
-                var progressSize = new Size(Size.Width - LineHeight - Padding, bgHeight - Padding);
+                var progressSize = new Size(Size.Width - 20 - Padding, bgHeight - Padding);
                 if (ProgressLabel.Size != progressSize)
                 {
                     ProgressLabel.Size = progressSize;
@@ -326,7 +326,7 @@ namespace Client.MirScenes.Dialogs
                 // Hide background panel if no progress label content
                 if (BackgroundPanel.Visible) BackgroundPanel.Visible = false;
 
-                var progressSize = new Size(Size.Width - LineHeight - Padding, progressLabelHeight);
+                var progressSize = new Size(Size.Width - 20 - Padding, progressLabelHeight);
                 if (ProgressLabel.Size != progressSize)
                 {
                     ProgressLabel.Size = progressSize;
@@ -370,7 +370,7 @@ namespace Client.MirScenes.Dialogs
                 {
                     ModifiersLabel.Location = modifierLocation;
                 }
-                var modifierSize = new Size(Size.Width - LineHeight, 15);
+                var modifierSize = new Size(Size.Width - 20, 15);
                 if (ModifiersLabel.Size != modifierSize)
                 {
                     ModifiersLabel.Size = modifierSize;
