@@ -395,7 +395,7 @@ namespace Client.MirScenes.Dialogs
                                 SetLabels.Add(new SetLabel { Set = set, Parent = this, Location = new Point(2, 14 * i), Visible = false, Shiny = true });
                             }
                             
-                            Size = new Size(Size.Width, Size.Height + MaxLineCount);
+                            Size = new Size(Size.Width, Size.Height + 28);
                         }
                     }
                 }
