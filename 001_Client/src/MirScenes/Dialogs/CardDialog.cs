@@ -298,7 +298,7 @@ namespace Client.MirScenes.Dialogs
             if (location > 445) location = 445;
             ScrollBarBody.Location = new Point(215, location);
 
-            float LocationVariance = ((ScrollBarBody.Location.Y) - (101)) / 344f * 100f;
+            float LocationVariance = ((ScrollBarBody.Location.Y) - (101)) / (float)ScrollBarHeight * 100f;
 
             float cutOfVariance = (LineCount - MaxLineCount) / (float)100;
             LocationVariance *= cutOfVariance;
