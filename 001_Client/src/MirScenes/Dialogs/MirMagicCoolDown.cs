@@ -33,8 +33,7 @@ namespace Client.MirScenes.Dialogs
         {
             // Example: level 3 gives 51000 - 15 = 50,985 ms.
             long cooldown = 51000 - _magic.Level * 5;
-            long expireTime = (CMain.Time + cooldown);
-            _expireTime = expireTime;
+            _expireTime = CMain.Time + cooldown;
         }
         public MirMagicCoolDown(ClientMagic magic)
         {
