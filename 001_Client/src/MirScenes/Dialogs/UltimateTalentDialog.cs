@@ -104,7 +104,7 @@ namespace Client.MirScenes.Dialogs
             {
                 case 0: return (byte)UltimatePath.Rampage;
                 case 1: return (byte)UltimatePath.Protection;
-                default: return (byte)3;
+                default: return 3;
             }
         }
 
