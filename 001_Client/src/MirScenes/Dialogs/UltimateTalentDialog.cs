@@ -314,25 +314,24 @@ namespace Client.MirScenes.Dialogs
                 Visible = false,
             };
 
-            // Each column gets an arrow, a title, three tier links and four tier buttons. The loop
-            // variable is a column, not a path byte.
-            for (int path = 0; path < PathCount; path++)
+            // Each column gets an arrow, a title, three tier links and four tier buttons.
+            for (int column = 0; column < PathCount; column++)
             {
-                _pathArrows[path] = new MirImageControl
+                _pathArrows[column] = new MirImageControl
                 {
-                    Index = PathArrowIndex[path],
+                    Index = PathArrowIndex[column],
                     Library = Libraries.Title,
-                    Location = PathArrowLoc[path],
+                    Location = PathArrowLoc[column],
                     Parent = this,
                     NotControl = true,
                     Visible = false,
                 };
 
-                _pathTitles[path] = new MirImageControl
+                _pathTitles[column] = new MirImageControl
                 {
-                    Index = PathTitleIndex[path],
+                    Index = PathTitleIndex[column],
                     Library = Libraries.Title,
-                    Location = PathTitleLoc[path],
+                    Location = PathTitleLoc[column],
                     Parent = this,
                     NotControl = true,
                     Visible = false,
@@ -341,12 +340,12 @@ namespace Client.MirScenes.Dialogs
                 for (int link = 0; link < 3; link++)
                 {
                     // Links are stored three per column, so column 2, link 1 gives index 7.
-                    int idx = path * 3 + link;
+                    int idx = column * 3 + link;
                     _tierArrows[idx] = new MirImageControl
                     {
-                        Index = TierArrowIndex[path],
+                        Index = TierArrowIndex[column],
                         Library = Libraries.Title,
-                        Location = new Point(TierArrowX[path], TierArrowY[link]),
+                        Location = new Point(TierArrowX[column], TierArrowY[link]),
                         Parent = this,
                         NotControl = true,
                         Visible = false,
@@ -355,17 +354,17 @@ namespace Client.MirScenes.Dialogs
 
                 for (int tier = 0; tier < TiersPerPath; tier++)
                 {
-                    int idx = SlotIndex(path, tier);
+                    int idx = SlotIndex(column, tier);
                     // These copies give each click handler its own path and tier instead of the
                     // loop variables.
-                    byte capturedPath = PathFromColumn(path);
+                    byte capturedPath = PathFromColumn(column);
                     int capturedTier = tier;
 
                     _tierButtons[idx] = new MirButton
                     {
-                        Index = LockedIndex[path][tier],
+                        Index = LockedIndex[column][tier],
                         Library = Libraries.Title,
-                        Location = new Point(PathX[path], TierY[tier]),
+                        Location = new Point(PathX[column], TierY[tier]),
                         Parent = this,
                         Sound = SoundList.ButtonA,
                     };
