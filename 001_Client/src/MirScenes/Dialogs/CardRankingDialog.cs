@@ -191,15 +191,15 @@ namespace Client.MirScenes.Dialogs
             };
             ScrollBar.OnMoving += (o, e) =>
             {
-                int Location = ScrollBar.Location.Y;
+                int scrollBarY = ScrollBar.Location.Y;
 
-                if (Location < 88) Location = 88;
-                if (Location > 346) Location = 346;
+                if (scrollBarY < 88) scrollBarY = 88;
+                if (scrollBarY > 346) scrollBarY = 346;
 
-                ScrollBar.Location = new Point(ScrollBar.Location.X, Location);
+                ScrollBar.Location = new Point(ScrollBar.Location.X, scrollBarY);
 
                 // Converts thumb pixels to a row offset, clamped to 0..RankCount - 20.
-                float value = Math.Max(0, Math.Min(RankCount - 20, (Location - PrevButton.Location.Y - 13) / GapPerRow));
+                float value = Math.Max(0, Math.Min(RankCount - 20, (scrollBarY - PrevButton.Location.Y - 13) / GapPerRow));
 
                 RowOffset = (int) value;
 
