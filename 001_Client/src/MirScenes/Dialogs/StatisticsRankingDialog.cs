@@ -174,8 +174,8 @@ namespace Client.MirScenes.Dialogs
 
                 // offset = (barY - PrevButton.Y - 13) / GapPerRow, kept within 0 and RankCount -
                 // 20. With a gap of 2.54 and barY 218, this gives (218 - 91) / 2.54 = 50.
-                float y = Math.Max(0, Math.Min(RankCount - 20, (scrollBarY - PrevButton.Location.Y - 13) / GapPerRow));
-                RowOffset = (int)y;
+                float offset = Math.Max(0, Math.Min(RankCount - 20, (scrollBarY - PrevButton.Location.Y - 13) / GapPerRow));
+                RowOffset = (int)offset;
 
                 NextRequestTime = CMain.Now + TimeSpan.FromSeconds(0.5);
             };
