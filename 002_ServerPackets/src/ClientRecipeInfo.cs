@@ -37,12 +37,12 @@ public class ClientRecipeInfo
         Chance = reader.ReadByte();
         Item = new UserItem(reader);
 
-        int shit = reader.ReadInt32();
-        for (var i = 0; i < shit; i++)
+        int count = reader.ReadInt32();
+        for (var i = 0; i < count; i++)
             Tools.Add(new UserItem(reader));
 
-        shit = reader.ReadInt32();
-        for (var i = 0; i < shit; i++)
+        count = reader.ReadInt32();
+        for (var i = 0; i < count; i++)
             Ingredients.Add(new UserItem(reader));
 
         // A stream that ends after the ingredients has no extended block. The remaining fields
@@ -67,8 +67,8 @@ public class ClientRecipeInfo
         }
         else
         {
-            shit = reader.ReadInt32();
-            for (var i = 0; i < shit; i++)
+            count = reader.ReadInt32();
+            for (var i = 0; i < count; i++)
                 Boosts.Add(new ClientRecipeBoostInfo(reader));
 
             AllowBoost = Boosts.Count > 0;
