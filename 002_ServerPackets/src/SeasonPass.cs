@@ -45,8 +45,8 @@ public class SeasonPassInfo
         writer.Write(EndDate.ToBinary());
 
         writer.Write(Items.Count);
-        foreach (var menuItem in Items)
-            menuItem.Save(writer);
+        foreach (var item in Items)
+            item.Save(writer);
     }
 
     public override string ToString()
