@@ -97,19 +97,19 @@ public sealed class InspectViewData
         ParagonStats = new ParagonRanks(reader);
         UltimateActivePath = reader.ReadByte();
         UltimateBaseLevel = reader.ReadByte();
-        int i = reader.ReadInt32();
+        int count = reader.ReadInt32();
         bool canSeek = reader.BaseStream.CanSeek;
         // The count comes from the stream, so it is checked before anything is allocated. A
         // negative count always fails. When the stream can seek, a count larger than the remaining
         // bytes divided by 8 also fails. For example, 40 bytes left allows at most 5 entries.
-        if (i < 0 || (canSeek && i > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong)))
+        if (count < 0 || (canSeek && count > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong)))
             throw new InvalidDataException("Invalid statistics count.");
         // Capacity is only preset when the count has been bounded by the stream length. On a
         // non-seekable stream the list grows as entries are read, so a huge count cannot force a
         // large allocation up front. A short stream then ends with an EndOfStreamException from
         // ReadUInt64.
-        List<ulong> statistics = new(canSeek ? i : 0);
-        for (int index = 0; index < i; index++)
+        List<ulong> statistics = new(canSeek ? count : 0);
+        for (int index = 0; index < count; index++)
         {
             statistics.Add(reader.ReadUInt64());
         }
