@@ -7,7 +7,7 @@ using System.Linq;
 /// </summary>
 public sealed class ParagonRanks
 {
-    public ushort[] Ranks = new ushort[19];
+    public ushort[] Ranks = new ushort[ParagonHelper.StatCount];
 
     public ParagonRanks()
     {
@@ -20,7 +20,7 @@ public sealed class ParagonRanks
     public ParagonRanks(System.IO.BinaryReader reader)
     {
         int count = reader.ReadInt32();
-        Ranks = new ushort[19];
+        Ranks = new ushort[ParagonHelper.StatCount];
         for (int i = 0; i < count; i++)
         {
             var value = reader.ReadUInt16();
