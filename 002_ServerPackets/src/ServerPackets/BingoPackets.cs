@@ -108,8 +108,8 @@ namespace ServerPackets
                 writer.Write(GameStartTime.Value.ToBinary());
             }
             
-            // The settings object writes a fixed 127 bytes: 3 ulongs (24), 4 bools (4) and 3
-            // decimals (48), which is 76 bytes, so that figure is 76.
+            // The settings object writes a fixed 76 bytes: 3 ulongs (24), 4 bools (4) and 3
+            // decimals (48).
             PrizeSettings.Write(writer);
             
             writer.Write(GameHistory?.Count ?? 0);
