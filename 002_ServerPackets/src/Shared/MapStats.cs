@@ -556,7 +556,6 @@ namespace Shared
             SessionLastActiveTime = DateTime.Now;
             SessionAccumulatedTime = TimeSpan.Zero;
             SessionTimeSpentSeconds = 0;
-            SessionTimeSpentSeconds = 0;
             SessionSteps = 0;
             // The session dictionaries are cleared in place rather than replaced, so other code
             // holding a reference to them sees them empty.
