@@ -190,7 +190,7 @@ namespace Shared
         /// Item value per minute over all-time seconds. Example: a value of 3000 over 600 s gives
         /// 300.
         /// </summary>
-        public double ItemValueEfficiency => TimeSpentSeconds > 0 ? (double)TotalItemValue / (TimeSpentSeconds / 60.0) : 0;
+        public double ItemValueEfficiency => TimeSpentSeconds > 0 ? TotalItemValue / (TimeSpentSeconds / 60.0) : 0;
 
         /// <summary>
         /// Can be negative when repair costs exceed item value.
@@ -499,7 +499,7 @@ namespace Shared
                 if (TimeSpentSeconds < 60) return "No Data";
                 // The 0.01 h floor keeps the divisor positive, although the 60 s check above
                 // already guarantees at least about 0.0167 h.
-                double deathsPerHour = TotalDeaths / (Math.Max(0.01, (double)TimeSpentSeconds / 3600.0));
+                double deathsPerHour = TotalDeaths / (Math.Max(0.01, TimeSpentSeconds / 3600.0));
                 if (deathsPerHour == 0) return "Peaceful";
                 if (deathsPerHour < 1) return "Easy";
                 if (deathsPerHour < 3) return "Moderate";
