@@ -82,6 +82,15 @@ public class SharedTests
         Assert.True(old.IsFavorite);
         Assert.Equal(42, old.DeathsFromMonsters);
         Assert.Equal(0, old.DeathsFromPlayers);
+
+        // A stream that ends after the time spent keeps the skill use read before it.
+        stats.SkillUsageVsMonsters["Fire"] = new SkillStats(2, 90);
+        stats.TimeSpentSeconds = 0x1122334455667788;
+        stream = new MemoryStream();
+        stats.Save(new BinaryWriter(stream));
+        byte[] bytes = stream.ToArray(), time = BitConverter.GetBytes(stats.TimeSpentSeconds);
+        int end = Enumerable.Range(0, bytes.Length - 7).First(i => bytes.Skip(i).Take(8).SequenceEqual(time)) + 8;
+        Assert.Equal(2, Load(bytes.Take(end).ToArray()).SkillUsageVsMonsters["Fire"].UsageCount);
     }
 
     [Fact]

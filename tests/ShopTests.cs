@@ -184,6 +184,10 @@ public class ShopTests : IClassFixture<ClientFixture>
     public void CodexAsksForACategoryAndDepositsADroppedItem()
     {
         Scene.CodexDialog.Show();
+        // The hide option toggles on and off while no category has come.
+        MirButton hide = Scene.CodexDialog.Controls.OfType<MirButton>().First(x => x.Index == 1346);
+        Click(hide);
+        Click(hide);
         Scene.ProcessPacket(new S.CodexCategories { Categories = new List<string> { "Weapons" } });
         Assert.Equal("Weapons", _client.Receive<ClientPackets.RequestCodexInfos>().Category);
         var info = new CodexInfo { Index = 3, Name = "Blades" };

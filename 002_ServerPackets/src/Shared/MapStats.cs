@@ -916,10 +916,6 @@ namespace Shared
                             SessionGlobalCardsUsed = 0;
                             SessionGlobalBenedictionOilsUsed = 0;
                             SessionGlobalPotionsUsed = 0;
-                            SkillUsageVsMonsters = new Dictionary<string, SkillStats>();
-                            SkillUsageVsPlayers = new Dictionary<string, SkillStats>();
-                            SessionSkillUsageVsMonsters = new Dictionary<string, SkillStats>();
-                            SessionSkillUsageVsPlayers = new Dictionary<string, SkillStats>();
                         }
                     }
                     catch (EndOfStreamException)

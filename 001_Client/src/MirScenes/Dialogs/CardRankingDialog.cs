@@ -253,11 +253,12 @@ namespace Client.MirScenes.Dialogs
 
         /// <summary>
         /// One wheel notch (usually 120 delta) moves one row; wheel up gives a positive delta and
-        /// so moves up.
+        /// so moves up. A partial notch truncates to 0 and is ignored.
         /// </summary>
         public void Ranking_MouseWheel(object sender, MouseEventArgs e)
         {
             int notches = e.Delta / SystemInformation.MouseWheelScrollDelta;
+            if (notches == 0) return;
 
             Move(-notches);
         }

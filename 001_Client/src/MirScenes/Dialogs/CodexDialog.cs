@@ -305,7 +305,7 @@ namespace Client.MirScenes.Dialogs
                     return;
             }
 
-            GetCurrentInfos();
+            RefreshCodexList();
         }
 
         /// <summary>

@@ -249,8 +249,9 @@ namespace Client.MirScenes.Dialogs
         public void Ranking_MouseWheel(object sender, MouseEventArgs e)
         {
             // One standard wheel notch gives ±1. Wheeling up (positive delta) scrolls toward rank
-            // 1.
+            // 1. A partial notch truncates to 0 and is ignored.
             int t = e.Delta / SystemInformation.MouseWheelScrollDelta;
+            if (t == 0) return;
             Move(-t);
         }
 
